@@ -1,0 +1,13 @@
+using System.Drawing;
+using Comma.Core.Properties;
+
+namespace Comma.Core
+{
+    public static class SharedResources
+    {
+        /// <summary>
+        /// Each read goes through the resource manager; the shown code keeps no cached copy.
+        /// </summary>
+        public static Bitmap Logo24x24 => Resources.Comma_Logo_24x24;
+    }
+}

@@ -1,0 +1,114 @@
+using Grasshopper;
+using Grasshopper.Kernel;
+using Grasshopper.Kernel.Data;
+using Grasshopper.Kernel.Special;
+using Grasshopper.Kernel.Types;
+using Rhino;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+
+namespace Comma.GH.ColorGroups.ColorGroups
+{
+    /// <summary>
+    /// Turns referenced document geometry in the selected inputs into stored copies held by the
+    /// parameters themselves.
+    /// </summary>
+    public class InternalizeSelectedInputs
+    {
+        public void Run()
+        {
+            RhinoDoc rhinoDoc = RhinoDoc.ActiveDoc;
+            GH_Document ghDoc = Instances.ActiveCanvas?.Document;
+            if (rhinoDoc == null || ghDoc == null) return;
+
+            var selectedObjects = ghDoc.SelectedObjects();
+            if (!selectedObjects.Any()) return;
+
+            // Resolve all IGH_Param inputs from selection — including params inside selected groups
+            var targetParams = new HashSet<IGH_Param>();
+            var resolvedComponents = new HashSet<IGH_DocumentObject>();
+
+            foreach (var obj in selectedObjects)
+            {
+                // Only direct group members are expanded; a group nested in a selected group is
+                // added as an object, not searched.
+                if (obj is GH_Group group)
+                {
+                    foreach (var nested in group.Objects())
+                        resolvedComponents.Add(nested);
+                }
+                else
+                {
+                    resolvedComponents.Add(obj);
+                }
+            }
+
+            foreach (var obj in resolvedComponents)
+            {
+                // For components only input parameters are collected; output parameters are left
+                // alone.
+                if (obj is IGH_Component component)
+                    targetParams.UnionWith(component.Params.Input);
+                else if (obj is IGH_Param param)
+                    targetParams.Add(param);
+            }
+
+            if (!targetParams.Any()) return;
+
+            bool changedAny = false;
+
+            foreach (var param in targetParams)
+            {
+                if (InternaliseParam(param, rhinoDoc))
+                    changedAny = true;
+            }
+
+            if (changedAny)
+            {
+                // One solution is started after all parameters change, rather than one per
+                // parameter.
+                ghDoc.NewSolution(false);
+                Instances.ActiveCanvas?.Refresh();
+            }
+        }
+
+        private bool InternaliseParam(IGH_Param param, RhinoDoc rhinoDoc)
+        {
+            // Looked up by reflection because persistent data is not on the common parameter
+            // interface; parameters without it are skipped.
+            var pd = param.GetType().GetProperty("PersistentData");
+            if (pd == null) return false;
+
+            IGH_Structure structure = pd.GetValue(param) as IGH_Structure;
+            if (structure == null || structure.DataCount == 0) return false;
+
+            // Collect all referenced geometry goo found in the structure
+            var referencedGoo = structure.AllData(false)
+                .OfType<IGH_GeometricGoo>()
+                .Where(g => g.IsReferencedGeometry)
+                .ToList();
+
+            if (referencedGoo.Count == 0) return false;
+
+            // The undo record is taken before the goo is changed so undo restores the references.
+            param.RecordUndoEvent("Internalise Data");
+
+            foreach (var goo in referencedGoo)
+            {
+                // The geometry is loaded before the ID is cleared; clearing first would leave
+                // nothing to load from.
+                goo.LoadGeometry(rhinoDoc);
+                goo.ReferenceID = System.Guid.Empty;
+            }
+
+            // Do NOT call ClearData or SetDataTree — the structure already contains
+            // the correct goo objects, just now internalised with ReferenceID = Guid.Empty.
+            param.ExpireSolution(false);
+
+            return true;
+        }
+    }
+}
