@@ -256,7 +256,8 @@ namespace Comma.GH.Components.Curves
 
 			// With a seam-wrapping pair the scan also starts at 0, comparing the first value with
 			// the last one in a circular way.
-			var scanIndex = invalidOrder ? 0 : 2;
+			var scanStart = invalidOrder ? 0 : 2;
+			var scanIndex = scanStart;
 			while (chamferTs.Count >= 4 && scanIndex < chamferTs.Count)
 			{
 				var previousIndex = (scanIndex + chamferTs.Count - 1) % chamferTs.Count;
@@ -293,8 +294,9 @@ namespace Comma.GH.Components.Curves
 					validInputTs.RemoveAt(cIndex);
 				}
 
-				// Stepping back one pair rechecks the new neighbour after a removal.
-				scanIndex = Math.Max(scanIndex - 2, 0);
+				// Stepping back one pair rechecks the new neighbour after a removal, but never before
+				// where the scan began.
+				scanIndex = Math.Max(scanIndex - 2, scanStart);
 			}
 
 			invalidOrder = false;

@@ -154,8 +154,7 @@ namespace Comma.GH.Components.Curves
 
             if (_mode == OutputMode.Arcs)
             {
-                // ToArcsAndLines and ToPolyline take the tolerances in a different order: distance
-                // first here, angle first below.
+                // ToArcsAndLines and ToPolyline both take the distance tolerance first, then the angle.
                 var arcsAndLines = workingCurve.ToArcsAndLines(distanceTolerance, angleRadians, minLength, maxLength);
                 if ((arcsAndLines != null) && (arcsAndLines.SpanCount > 0))
                 {
@@ -164,7 +163,7 @@ namespace Comma.GH.Components.Curves
             }
             else
             {
-                var polyline = workingCurve.ToPolyline(angleRadians, distanceTolerance, minLength, maxLength);
+                var polyline = workingCurve.ToPolyline(distanceTolerance, angleRadians, minLength, maxLength);
                 // A polyline with fewer than two points is treated as a failure.
                 if ((polyline != null) && (polyline.PointCount > 1))
                 {

@@ -194,7 +194,8 @@ namespace Comma.GH.Components.Curves
             // Without a wrap, checking starts at index 2, comparing the first fillet's end with
             // the second's start. With a wrap it starts at 0, so the last cut is compared with the
             // first.
-            int start = crossover ? 0 : 2;
+            int scanStart = crossover ? 0 : 2;
+            int start = scanStart;
 
             // Remove any overlaps
             while (cuttingPts.Count >= 4 && start < cuttingPts.Count)
@@ -227,8 +228,9 @@ namespace Comma.GH.Components.Curves
                         tSorted.RemoveAt(n);
                     }
 
-                    // Stepping back two re-checks the earlier fillet against its new neighbour.
-                    start = Math.Max(start - 2, 0);
+                    // Stepping back two re-checks the earlier fillet against its new neighbour, but
+                    // never before where the scan began.
+                    start = Math.Max(start - 2, scanStart);
                 }
                 else
                 {
