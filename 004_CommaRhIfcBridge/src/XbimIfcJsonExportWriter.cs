@@ -422,11 +422,6 @@ namespace Comma.Rh.IfcBridge
                             }
                         };
 
-                        bool useBridgeSpatialNote =
-                            useBridgeSpatial && sites.Count > 0 && log != null;
-                        if (useBridgeSpatialNote)
-                            log("[Xbim] Spatial hierarchy: IfcSite → IfcBridge → IfcBridgePart (per layer path).");
-
                         int exported = 0, failed = 0;
 
                         Dictionary<string, IfcMaterial> matCache = new Dictionary<string, IfcMaterial>(StringComparer.OrdinalIgnoreCase);
@@ -580,6 +575,10 @@ namespace Comma.Rh.IfcBridge
                         // This must run after both product loops, since those loops are what
                         // populate sites, buildings and storeys.
                         createSpatialHierarchy();
+                        bool useBridgeSpatialNote =
+                            useBridgeSpatial && sites.Count > 0 && log != null;
+                        if (useBridgeSpatialNote)
+                            log("[Xbim] Spatial hierarchy: IfcSite → IfcBridge → IfcBridgePart (per layer path).");
 
                         // Assign products into their Storeys
                         foreach (KeyValuePair<string, List<IIfcProduct>> kvp in byStorey)
