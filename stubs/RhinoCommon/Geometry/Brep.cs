@@ -30,7 +30,7 @@ namespace Rhino.Geometry
         public override bool IsValid => _faces.Count > 0 && _faces.All(f => f.UnderlyingSurface().IsValid);
         public bool IsSolid => _edges.Count > 0 && _edges.All(e => e.TrimCount == 2);
         public bool IsManifold => _edges.All(e => e.TrimCount <= 2);
-        public bool IsSurface => _faces.Count == 1;
+        public bool IsSurface => _faces.Count == 1 && _faces[0].IsUntrimmed();
 
         /// <summary>Adds a face on a surface; each loop is a closed chain of 3-D curves (the first the outer one).
         /// Edges already in the Brep within the tolerance are shared.</summary>

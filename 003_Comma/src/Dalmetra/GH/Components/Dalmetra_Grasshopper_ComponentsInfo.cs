@@ -1,7 +1,7 @@
 using Grasshopper.Kernel;
 using System;
 using System.Drawing;
-using Dalmetra.Core;
+using Comma.Core;
 
 namespace Dalmetra.GH.Components
 {

@@ -40,7 +40,7 @@ namespace Comma.GH.Components.Datas
                 0);
 
             // The named values put a pick list of the case modes on the integer input.
-            if (pManager.Param(1) is Param_Integer iParam)
+            if (pManager[1] is Param_Integer iParam)
             {
                 iParam.AddNamedValue("Sentence case", (int)CaseChange.SentenceCase);
                 iParam.AddNamedValue("lowercase", (int)CaseChange.LowerCase);
@@ -190,5 +190,14 @@ namespace Comma.GH.Components.Datas
         protected override Bitmap Icon => Properties.Resources.Comma_Data_ChangeCase;
         public override Guid ComponentGuid => new Guid("AD7CDB49-CF74-4FCB-B9EC-EEFEF409190F");
         public override GH_Exposure Exposure => GH_Exposure.secondary;
+    }
+
+    public enum CaseChange
+    {
+        SentenceCase,
+        LowerCase,
+        UpperCase,
+        CapitalizeEachWord,
+        ToggleCase
     }
 }

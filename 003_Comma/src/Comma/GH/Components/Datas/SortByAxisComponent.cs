@@ -45,7 +45,7 @@ namespace Comma.GH.Components.Datas
             Point3d pt = default(Point3d);
             for (int i = 0; i < inGeoms.Count; i++)
             {
-                if (!GeometryAnchor.TryGetAnchorPoint(inGeoms[i], ref pt))
+                if (!GeometryAnchor.TryGetAnchorPoint(inGeoms[i], out pt))
                 {
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Remark, $"Item #{i} has no valid anchor point; skipped.");
                     continue;

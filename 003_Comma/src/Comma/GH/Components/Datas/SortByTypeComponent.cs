@@ -187,7 +187,7 @@ namespace Comma.GH.Components.Datas
                 switch (sv)
                 {
                     case Point3d _:
-                    case Point _:
+                    case Rhino.Geometry.Point _:
                         add("pt", item, "Point");
                         break;
                     // Extrusion has to be tested before Curve, Surface and Brep so it gets its own
