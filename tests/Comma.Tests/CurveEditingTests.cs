@@ -81,5 +81,132 @@ namespace Comma.Tests
             crv.ClosestPoint(P(10, 4), out double t);
             Assert.True(Near(crv.PointAt(t), P(10, 4)));
         }
+    
+        /// <summary>A polyline and a line with a half circle, both 7500 long.</summary>
+        static Curve[] DivideItems()
+        {
+            var mixed = new PolyCurve();
+            double r = 2000 / Math.PI;
+            mixed.Append(new LineCurve(P(0, 0), P(5500, 0)));
+            mixed.Append(new ArcCurve(new Arc(P(5500, 0), P(5500 + r, r), P(5500, 2 * r))));
+            return new Curve[] { Poly(0, 0, 4000, 0, 4000, 3500), mixed };
+        }
+        static double[] Lengths(Curve c, System.Collections.Generic.IEnumerable<double> ts) => ts.Select(t => c.GetLength(new Interval(c.Domain.T0, t))).ToArray();
+        static double[] Nums(string s) => s.Split(' ').Select(x => double.Parse(x, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+
+        [Theory]
+        [InlineData(0, "By number", "0 2500 5000 7500", null)]
+        [InlineData(1, "By length", "0 1071.429 2142.857 3214.286 4285.714 5357.143 6428.571 7500", null)]
+        [InlineData(2, "Flexible first", "0 500 1500 2500 3500 4500 5500 6500 7500", null)]
+        [InlineData(3, "Flexible middle", "0 1000 2000 3000 4500 5500 6500 7500", null)]
+        [InlineData(4, "Flexible last", "0 1000 2000 3000 4000 5000 6000 7000 7500", null)]
+        [InlineData(5, "Flexible first and last", "0 285.714 1285.714 2285.714 3285.714 4285.714 5285.714 6285.714 7500",
+            "0 0.393 1000.393 2000.393 3000.393 4000.393 5000.393 6000.393 7000.393 7500")]
+        [InlineData(6, "Exact spacings", "0 500 2500 4500 6500 7000", null)]
+        public void DividePlus_EachDistribution(int mode, string badge, string polyline, string mixed)
+        {
+            var items = DivideItems();
+            var c = Host.Component("Divide Curve Plus", out _).Set(0, items).Set(1, mode).Set(3, 3).Set(5, "500 3*2000 500").Solve();
+            var ts = c.Out<double>(2);
+            var expected = new[] { Nums(polyline), Nums(mixed ?? polyline) };
+            Assert.Equal(expected[0].Length + expected[1].Length, ts.Count);
+            var got = Lengths(items[0], ts.Take(expected[0].Length)).Concat(Lengths(items[1], ts.Skip(expected[0].Length)));
+            Assert.Equal(expected.SelectMany(e => e), got, (a, b) => Math.Abs(a - b) < 2e-3);
+            Assert.Equal(ts.Select((t, i) => (i < expected[0].Length ? items[0] : items[1]).PointAt(t)), c.Out<Point3d>(0), (a, b) => a.DistanceTo(b) < 1e-6);
+            Assert.Equal(ts.Count, c.Out<Vector3d>(1).Count);
+            Assert.Equal(badge, c.Message);
+        }
+
+        [Theory]
+        [InlineData(0, "0 1 2 3 4")]
+        [InlineData(1, "1 2 3 4")]
+        [InlineData(2, "0 1 2 3")]
+        [InlineData(3, "1 2 3")]
+        [InlineData(4, "0 2 3 4")]
+        [InlineData(5, "0 1 2 4")]
+        [InlineData(6, "0 2 4")]
+        public void DividePlus_ExcludeOptions(int exclude, string kept)
+        {
+            var items = DivideItems();
+            var c = Host.Component("Divide Curve Plus", out _).Set(0, items).Set(3, 4).Set(4, exclude).Solve();
+            var ts = c.Out<double>(2);
+            var idx = Nums(kept);
+            Assert.Equal(idx.Concat(idx).Select(i => i * 1875), Lengths(items[0], ts.Take(idx.Length)).Concat(Lengths(items[1], ts.Skip(idx.Length))), (a, b) => Math.Abs(a - b) < 1e-6);
+            Assert.Equal(ts.Select((t, i) => (i < idx.Length ? items[0] : items[1]).TangentAt(t)), c.Out<Vector3d>(1));
+        }
+
+        [Theory]
+        [InlineData(0, 0.0001, 3, "1", "Division length too small, operation aborted.")]
+        [InlineData(0, 1000, -1, "1", "The division count must be at least 0.")]
+        [InlineData(6, 1000, 3, "2*x 5", "Invalid spacing values. Use format: \"115 15*200 115\"")]
+        public void DividePlus_RefusesBadInput(int mode, double length, int count, string spacings, string error)
+        {
+            var c = Host.Component("Divide Curve Plus", out _).Set(0, DivideItems()[1]).Set(1, mode).Set(2, length).Set(3, count).Set(5, spacings).Solve();
+            Assert.Equal(new[] { error }, c.Messages(GH_RuntimeMessageLevel.Error));
+            Assert.Empty(c.Out(0));
+        }
+
+        [Theory]
+        [InlineData(0)]
+        [InlineData(1)]
+        [InlineData(2)]
+        [InlineData(3)]
+        public void ExtendOnSurface_ExtendsTheChosenEndsToTheEdge(int curveEnd)
+        {
+            bool s = (curveEnd & 1) != 0, e = (curveEnd & 2) != 0;
+            var mixed = new PolyCurve();
+            mixed.Append(new LineCurve(P(20, 25), P(40, 25)));
+            mixed.Append(new ArcCurve(new Arc(P(40, 25), P(40 + 20 * Math.Sqrt(0.5), 45 - 20 * Math.Sqrt(0.5)), P(60, 45))));
+            // the first curve lies above the surface: it is passed through with a warning
+            var c = Host.Component("Extend On Surface", out _)
+                .Set(0, new LineCurve(new Point3d(10, 10, 5), new Point3d(20, 10, 5)), Poly(10, 10, 30, 10, 30, 30), mixed)
+                .Set(1, new GH_Surface(new PlaneSurface(Plane.WorldXY, new Interval(0, 100), new Interval(0, 50))))
+                .Set(2, curveEnd).Solve();
+            var outs = c.Out<Curve>(0);
+            Assert.True(Near(outs[0].PointAtStart, new Point3d(10, 10, 5)) && Near(outs[0].PointAtEnd, new Point3d(20, 10, 5)));
+            Assert.True(Near(outs[1].PointAtStart, s ? P(0, 10) : P(10, 10)) && Near(outs[1].PointAtEnd, e ? P(30, 50) : P(30, 30)));
+            Assert.True(Near(outs[2].PointAtStart, s ? P(0, 25) : P(20, 25)) && Near(outs[2].PointAtEnd, e ? P(40 + Math.Sqrt(375), 50) : P(60, 45)));
+            if (e) Assert.Equal(outs[2].GetLength(), 20 + (s ? 20 : 0) + 20 * (Math.PI / 2 + Math.Asin(0.25)), 6);
+            Assert.Equal(curveEnd == 0 ? "Can't extend" : "Extended", c.Message);
+            var warnings = new[] { s ? "Curve start is not on the surface." : null, e ? "Curve end is not on the surface." : null };
+            Assert.Equal(warnings.Where(w => w != null), c.Messages(GH_RuntimeMessageLevel.Warning));
+        }
+
+        [Fact]
+        public void Convert_LinesThenArcs_ModeKeptThroughSaveAndOpen()
+        {
+            var dense = new PolylineCurve(Enumerable.Range(0, 31).Select(i => P(10 * Math.Cos(i * Math.PI / 60), 10 * Math.Sin(i * Math.PI / 60))));
+            // the third item has no tolerance at all: the arc cannot be converted, the curve is passed on
+            Func<GH_Document, GH_Component> setUp = d => (d.Objects.OfType<GH_Component>().FirstOrDefault() ?? d.Add("Convert Curve"))
+                .Set(0, LineArcLine(), dense, LineArcLine()).Set(2, 45.0, 45.0, 0.0).Set(3, 0.01, 0.01, 0.0);
+            var doc = new GH_Document();
+            var c = setUp(doc).Solve();
+            Assert.Equal("Lines", c.Message);
+            var outs = c.Out<Curve>(0);
+            // 0.01 from the radius-10 arc allows 90/18 degree chords; the 45 degree angle is looser
+            var poly = Assert.IsType<PolylineCurve>(outs[0]);
+            Assert.Equal(21, poly.PointCount);
+            Assert.All(Enumerable.Range(0, 40).Select(i => poly.PointAt(i * 0.5)), p => { LineArcLine().ClosestPoint(p, out double t); Assert.True(LineArcLine().PointAt(t).DistanceTo(p) <= 0.01); });
+            Assert.Equal(31, Assert.IsType<PolylineCurve>(outs[1]).PointCount);
+            Assert.IsType<PolyCurve>(outs[2]);
+            Assert.Equal(new[] { "Conversion failed. Outputting simplified/original curve instead." }, c.Messages(GH_RuntimeMessageLevel.Warning));
+
+            var menu = new ContextMenuStrip();
+            c.AppendMenuItems(menu);
+            menu.Items.OfType<ToolStripMenuItem>().Single(i => i.Text == "Arcs").PerformClick();
+            string path = System.IO.Path.GetTempFileName();
+            new GH_DocumentIO(doc).SaveQuiet(path);
+            var io = new GH_DocumentIO();
+            Assert.True(io.Open(path));
+            foreach (var conv in new[] { c, setUp(io.Document).Solve() })
+            {
+                Assert.Equal("Arcs", conv.Message);
+                outs = conv.Out<Curve>(0);
+                Assert.Equal(new[] { "LineCurve", "ArcCurve", "LineCurve" }, outs[0].DuplicateSegments().Select(x => x.GetType().Name));
+                var arc = Assert.IsType<ArcCurve>(Assert.IsType<PolyCurve>(outs[1]).SegmentCurve(0));
+                Assert.Equal(10, arc.Radius, 9);
+                Assert.Equal(Math.PI / 2, arc.AngleRadians, 9);
+            }
+        }
     }
 }
