@@ -33,11 +33,11 @@ namespace Comma.Tests
             var c = Host.Component("Chamfer Curve Plus", out _)
                 .SetTree(0, Host.Tree(Goo(Poly(0, 0, 10, 0, 10, 10, 20, 10)), Goo(arcCurve)))
                 .SetTree(1, Host.Tree(Goo(1.0, 2.0, 7.0), Joints(arcCurve).Cast<object>().ToArray()))
-                .Set(2, 2.0).Set(3, 3.0).Solve();
+                .SetTree(2, Host.Tree(Goo(2.0, 1.0, 9.0), Goo(2.0))).Set(3, 3.0).Solve();
             var outs = c.Out<Curve>(0);
-            // the polyline: 2 back along the incoming segment, 3 on along the outgoing one
-            Assert.True(HasSegment(outs[0], P(8, 0), P(10, 3)) && HasSegment(outs[0], P(10, 8), P(13, 10)));
-            Assert.Equal(30 - 10 + Math.Sqrt(13) * 2, outs[0].GetLength(), 6);
+            // the polyline: X (one per corner) back along the incoming segment, Y (one for all) on along the outgoing one
+            Assert.True(HasSegment(outs[0], P(8, 0), P(10, 3)) && HasSegment(outs[0], P(10, 9), P(13, 10)));
+            Assert.Equal(30 - 9 + Math.Sqrt(13) + Math.Sqrt(10), outs[0].GetLength(), 6);
             // on the arc the distance is measured along it
             Assert.True(HasSegment(outs[1], P(10 - Math.Sqrt(2), Math.Sqrt(2)), P(10 + 10 * Math.Sin(0.3), 10 - 10 * Math.Cos(0.3))));
             Assert.True(HasSegment(outs[1], P(10 + 10 * Math.Cos(0.2), 10 - 10 * Math.Sin(0.2)), P(20 + 3 * Math.Sqrt(0.5), 10 + 3 * Math.Sqrt(0.5))));
@@ -73,7 +73,7 @@ namespace Comma.Tests
         [InlineData("Fillet Curve Plus", "fillet")]
         public void ChamferAndFilletPlus_OverlapDropsOnlyTheLaterCut(string name, string word)
         {
-            // corners at t 1, 2, 3 with 4 between the first two: cuts of 3 overlap there only
+            // corners at t 1, 2, 3 with 4 between the first two: cuts of 3 overlap there only (Chamfer's Y copies X)
             var c = Host.Component(name, out _).Set(0, Poly(0, 0, 10, 0, 10, 4, 20, 4, 20, 14)).Set(1, 1.0, 2.0, 3.0).Set(2, 3.0).Solve();
             Assert.Equal(new[] { 1.0, 3.0 }, c.Out<double>(1));
             Assert.Equal(new[] { $"Overlapping {word} at parameter 2 was removed." }, c.Messages(GH_RuntimeMessageLevel.Remark));
