@@ -1,0 +1,86 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Grasshopper;
+using Grasshopper.GUI;
+using Grasshopper.GUI.Canvas;
+using Grasshopper.Kernel;
+using Grasshopper.Kernel.Types;
+using Rhino;
+
+namespace GrasshopperHost
+{
+    /// <summary>Does Grasshopper's part: loads every *.gha beside the program, then opens the editor, or with
+    /// --solve places one component on a new document, sets its inputs from text, solves and prints its outputs.</summary>
+    static class Program
+    {
+        [STAThread]
+        static int Main(string[] args)
+        {
+            var folder = AppDomain.CurrentDomain.BaseDirectory;
+            foreach (var gha in Directory.GetFiles(folder, "*.gha").OrderBy(f => f))
+            {
+                var info = Instances.ComponentServer.LoadAssembly(gha);
+                Console.WriteLine($"Loaded {Path.GetFileName(gha)}: {info?.Name}");
+            }
+            return args.Length > 1 && args[0] == "--solve" ? Solve(args[1], args.Skip(2).ToArray()) : OpenEditor();
+        }
+
+        static int OpenEditor()
+        {
+            foreach (var p in Instances.ComponentServer.ObjectProxies.OrderBy(p => p.Category).ThenBy(p => p.SubCategory).ThenBy(p => p.Name))
+                Console.WriteLine($"  {p.Category} > {p.SubCategory} > {p.Name}");
+            Application.EnableVisualStyles();
+            var editor = new GH_DocumentEditor { Text = "Grasshopper", Width = 1200, Height = 800 };
+            var canvas = editor.Controls.OfType<GH_Canvas>().FirstOrDefault();
+            if (canvas == null) editor.Controls.Add(canvas = new GH_Canvas { Dock = DockStyle.Fill });
+            canvas.Document = new GH_Document();
+            Instances.DocumentEditor = editor;
+            Instances.OnCanvasCreated(canvas);
+            Application.Idle += (s, e) => RhinoApp.RaiseIdle();
+            Application.Run(editor);
+            return 0;
+        }
+
+        static int Solve(string name, string[] inputs)
+        {
+            var proxy = Instances.ComponentServer.Find(name);
+            if (proxy == null || !(proxy.CreateInstance() is GH_Component component))
+            {
+                Console.Error.WriteLine($"No component named \"{name}\".");
+                return 1;
+            }
+            var doc = new GH_Document();
+            doc.AddObject(component, false);
+            foreach (var group in inputs.Select(a => a.Split(new[] { '=' }, 2)).GroupBy(kv => kv[0]))
+            {
+                var param = component.Params.Input.FirstOrDefault(p => p.Name == group.Key || p.NickName == group.Key);
+                if (param == null) { Console.Error.WriteLine($"No input named \"{group.Key}\"."); return 1; }
+                // each value goes through the param's own goo and its text cast
+                var values = group.Select(kv => kv.Length > 1 ? kv[1] : "").Select(text =>
+                    param.Type.IsInterface ? GH_Convert.ToGoo(text) : Cast(param.Type, text)).ToArray();
+                param.GetType().GetMethod("SetPersistentData").Invoke(param, new object[] { values });
+            }
+            doc.NewSolution(true);
+            foreach (var output in component.Params.Output)
+            {
+                Console.WriteLine($"{output.Name}:");
+                foreach (var path in output.VolatileData.Paths)
+                {
+                    Console.WriteLine($"  {path}");
+                    foreach (var item in output.VolatileData.get_Branch(path)) Console.WriteLine($"    {item?.ToString() ?? "<null>"}");
+                }
+            }
+            foreach (var level in new[] { GH_RuntimeMessageLevel.Error, GH_RuntimeMessageLevel.Warning, GH_RuntimeMessageLevel.Remark })
+                foreach (var message in component.RuntimeMessages(level)) Console.WriteLine($"{level}: {message}");
+            return component.RuntimeMessageLevel == GH_RuntimeMessageLevel.Error ? 2 : 0;
+        }
+
+        static object Cast(Type gooType, string text)
+        {
+            var goo = (IGH_Goo)Activator.CreateInstance(gooType);
+            return goo.CastFrom(text) ? goo : (object)text;
+        }
+    }
+}
