@@ -46,3 +46,127 @@ namespace Comma.Tests
         }
     }
 }
+
+namespace Comma.Tests
+{
+    using System;
+    using System.Collections.Generic;
+    using System.IO;
+    using System.Windows.Forms;
+    using Grasshopper.Kernel.Data;
+
+    public class DataSortAndListTests
+    {
+        static Mesh Quad(double size)
+        {
+            var m = new Mesh();
+            m.Vertices.Add(0, 0, 0); m.Vertices.Add(size, 0, 0); m.Vertices.Add(size, size, 0); m.Vertices.Add(0, size, 0);
+            m.Faces.AddFace(0, 1, 2, 3);
+            return m;
+        }
+        static Brep Box(double size) => Brep.CreateFromBox(new BoundingBox(0, 0, 0, size, size, size));
+
+        [Fact]
+        public void SortLength_SortsAndSkipsInvalid()
+        {
+            var c = Host.Component("Sort Length", out _).Set(0,
+                new LineCurve(Point3d.Origin, new Point3d(5, 0, 0)), new LineCurve(Point3d.Origin, new Point3d(0, 2, 0)),
+                new LineCurve(Point3d.Origin, Point3d.Origin), new ArcCurve(new Circle(1))).Solve();
+            Assert.Equal(new[] { 1, 0, 3 }, c.Out<int>(1));
+            Assert.Equal(new[] { 2.0, 5.0, Math.Round(2 * Math.PI, 9) }, c.Out<Curve>(0).Select(x => Math.Round(x.GetLength(), 9)));
+            Assert.Contains("Item #2 is null or invalid; skipped.", c.Messages(GH_RuntimeMessageLevel.Warning));
+        }
+
+        [Fact]
+        public void SortArea_MeasuresEachKind()
+        {
+            var c = Host.Component("Sort Area", out _).Set(0, new GH_Brep(Box(2)), new GH_Mesh(Quad(1)), new GH_Curve(new ArcCurve(new Circle(1))),
+                new GH_Surface(new PlaneSurface(Plane.WorldXY, new Interval(0, 2), new Interval(0, 3))), new GH_Curve(new LineCurve(Point3d.Origin, new Point3d(1, 0, 0)))).Solve();
+            Assert.Equal(new[] { 1, 2, 3, 0 }, c.Out<int>(1));
+            Assert.Contains("Item #4 has no computable area; skipped.", c.Messages(GH_RuntimeMessageLevel.Remark));
+        }
+
+        [Fact]
+        public void SortVolume_MeasuresClosedShapesOnly()
+        {
+            var ext = Extrusion.Create(new ArcCurve(new Circle(1)), 1, true);
+            var c = Host.Component("Sort Volume", out _).Set(0, new GH_Brep(Box(2)), new GH_Brep(Box(1)), new GH_Brep(ext.ToBrep()), new GH_Mesh(Quad(1))).Solve();
+            Assert.Equal(new[] { 1, 2, 0 }, c.Out<int>(1));
+            Assert.Contains("Item #3 has no computable volume; skipped.", c.Messages(GH_RuntimeMessageLevel.Warning));
+        }
+
+        [Fact]
+        public void SortByType_BothModes_VariableOutputs_AndSavedMode()
+        {
+            var c = Host.Component("Sort By Type", out var doc).Set(0, new GH_Point(new Point3d(1, 2, 3)), new GH_Curve(new LineCurve(Point3d.Origin, new Point3d(1, 0, 0))),
+                new GH_Surface(new PlaneSurface(Plane.WorldXY, new Interval(0, 1), new Interval(0, 1))), new GH_Brep(Box(1)), new GH_Mesh(Quad(1))).Solve();
+            Assert.Equal("Simple", c.Message);
+            Assert.Equal(new[] { "Points", "Curves", "Surfaces", "Breps", "Other", "Type" }, c.Params.Output.Select(p => p.Name));
+            Assert.Equal(new[] { "Point", "Curve", "Surface", "Brep", "Mesh" }, c.Out<string>(5));
+            Assert.Single(c.Out(4));
+
+            var menu = new ContextMenuStrip();
+            c.AppendMenuItems(menu);
+            menu.Items.OfType<ToolStripMenuItem>().First(i => i.Text == "Full").PerformClick();
+            Assert.Equal("Full", c.Message);
+            Assert.Equal(12, c.Params.Output.Count);
+            Assert.Single(c.Out(c.Params.Output.FindIndex(p => p.Name == "Meshes")));
+            Assert.Empty(c.Out(c.Params.Output.FindIndex(p => p.Name == "Other")));
+
+            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".ghx");
+            Assert.True(new GH_DocumentIO(doc).SaveQuiet(file));
+            var io = new GH_DocumentIO();
+            Assert.True(io.Open(file));
+            var read = (GH_Component)io.Document.Objects.Single();
+            Assert.Equal("Full", read.Message);
+            Assert.Equal(12, read.Params.Output.Count);
+            File.Delete(file);
+        }
+
+        [Fact]
+        public void CullEnds_SplitsEndsFromTheRest()
+        {
+            var c = Host.Component("Cull Ends", out _).Set(0, 1, 2, 3, 4).Solve();
+            Assert.Equal(new object[] { 2, 3 }, c.Out(0));
+            Assert.Equal(new object[] { 1, 4 }, c.Out(1));
+            c.Set(0, 7).Solve();
+            Assert.Empty(c.Out(0));
+            Assert.Equal(new object[] { 7, 7 }, c.Out(1));
+        }
+
+        [Fact]
+        public void PartitionListPlus_OverlapsWrapsAndDropsShortTail()
+        {
+            var c = Host.Component("Partition List Plus", out _).Set(0, 1, 2, 3, 4, 5).Set(1, 3).Set(2, 1).Solve();
+            var tree = c.OutTree(0);
+            Assert.Equal(new[] { "{0}", "{1}" }, tree.Paths.Select(p => p.ToString()));
+            Assert.Equal(new object[] { 3, 4, 5 }, tree.get_Branch(1).Cast<IGH_Goo>().Select(g => g.ScriptVariable()));
+            c.Set(3, true).Solve();
+            Assert.Equal(new object[] { 5, 1, 2 }, c.OutTree(0).get_Branch(2).Cast<IGH_Goo>().Select(g => g.ScriptVariable()));
+            c.Set(1, 0).Solve();
+            Assert.Equal(0, c.OutTree(0).DataCount);
+        }
+
+        [Fact]
+        public void GroupByKeys_GroupsPerBranchIgnoringCase()
+        {
+            var c = Host.Component("Group By Keys", out _)
+                .SetTree(0, Host.Tree(new object[] { "a", "b", "A ", "c" }, new object[] { "x", "y" }))
+                .SetTree(1, Host.Tree(new object[] { 1, 2, 3, 4 }, new object[] { 5 })).Solve();
+            var keys = c.OutTree(0);
+            Assert.Equal(new[] { "{0;0}", "{0;1}", "{0;2}", "{1;0}" }, keys.Paths.Select(p => p.ToString()));
+            Assert.Equal(new object[] { 1, 3 }, c.OutTree(1).get_Branch(new GH_Path(0, 0)).Cast<IGH_Goo>().Select(g => g.ScriptVariable()));
+            Assert.Contains("Branch {1}: keys and values counts differ; using 1 pairs.", c.Messages(GH_RuntimeMessageLevel.Remark));
+        }
+
+        [Fact]
+        public void BranchByIndex_PicksBranchOrReportsRange()
+        {
+            var c = Host.Component("Branch Index", out _).SetTree(0, Host.Tree(new object[] { 1, 2 }, new object[] { 3 })).Set(1, 1).Solve();
+            Assert.Equal(new object[] { 3 }, c.Out(0));
+            c.Set(1, 5).Solve();
+            Assert.Empty(c.Out(0));
+            Assert.Contains("Branch index 5 is out of range. Valid range is 0 to 1", c.Messages(GH_RuntimeMessageLevel.Error));
+        }
+    }
+}

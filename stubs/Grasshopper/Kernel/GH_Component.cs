@@ -138,6 +138,42 @@ namespace Grasshopper.Kernel
             AfterSolveInstance();
         }
 
+        /// <summary>A component with variable params keeps its outputs in the file.</summary>
+        public override bool Write(GH_IO.Serialization.GH_IWriter writer)
+        {
+            if (this is IGH_VariableParameterComponent)
+            {
+                writer.SetInt32("OutputCount", Params.Output.Count);
+                for (int i = 0; i < Params.Output.Count; i++)
+                {
+                    var p = Params.Output[i];
+                    var chunk = writer.CreateChunk("param_output_" + i);
+                    chunk.SetString("Type", p.GetType().AssemblyQualifiedName);
+                    chunk.SetString("Name", p.Name); chunk.SetString("NickName", p.NickName); chunk.SetString("Description", p.Description);
+                    chunk.SetInt32("Access", (int)p.Access);
+                }
+            }
+            return base.Write(writer);
+        }
+        public override bool Read(GH_IO.Serialization.GH_IReader reader)
+        {
+            int count = 0;
+            if (this is IGH_VariableParameterComponent variable && reader.TryGetInt32("OutputCount", ref count))
+            {
+                foreach (var p in Params.Output.ToList()) Params.UnregisterOutputParameter(p);
+                for (int i = 0; i < count; i++)
+                {
+                    var chunk = reader.FindChunk("param_output_" + i);
+                    var p = (IGH_Param)Activator.CreateInstance(Type.GetType(chunk.GetString("Type")));
+                    p.Name = chunk.GetString("Name"); p.NickName = chunk.GetString("NickName"); p.Description = chunk.GetString("Description");
+                    p.Access = (GH_ParamAccess)chunk.GetInt32("Access");
+                    Params.RegisterOutputParam(p);
+                }
+                variable.VariableParameterMaintenance();
+            }
+            return base.Read(reader);
+        }
+
         internal static IList Branch(IGH_Param p, int b)
         {
             var tree = p.VolatileData;
