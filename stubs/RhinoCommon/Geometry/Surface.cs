@@ -55,11 +55,11 @@ namespace Rhino.Geometry
             frame = new Plane(PointAt(u, v), du, Vector3d.CrossProduct(n, du));
             return true;
         }
-        public bool Evaluate(double u, double v, int numberDerivatives, out Point3d point, out Vector3d[] derivatives)
+        public bool Evaluate(double u, double v, int numberOfDerivatives, out Point3d point, out Vector3d[] derivatives)
         {
             point = PointAt(u, v);
             Partials(u, v, out var du, out var dv);
-            derivatives = numberDerivatives > 0 ? new[] { du, dv } : new Vector3d[0];
+            derivatives = numberOfDerivatives > 0 ? new[] { du, dv } : new Vector3d[0];
             return true;
         }
         public bool ClosestPoint(Point3d testPoint, out double u, out double v)
