@@ -93,6 +93,9 @@ namespace Grasshopper.Kernel
         {
             if (paramIndex < 0 || paramIndex >= _c.Params.Output.Count) return false;
             var p = _c.Params.Output[paramIndex];
+            // an item output holds one value per iteration: setting it again in the same iteration replaces it
+            var branch = EnsureBranch(p, OutPath(p));
+            if (p.Access == GH_ParamAccess.item && branch.Count > _item) branch.RemoveAt(_item);
             p.AddVolatileData(OutPath(p), data);
             return true;
         }
