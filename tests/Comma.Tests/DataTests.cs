@@ -38,6 +38,7 @@ namespace Comma.Tests
         [InlineData(2, "HELLO WORLD. BYE NOW")]
         [InlineData(3, "Hello World. Bye Now")]
         [InlineData(4, "HELLO wORLD. BYE NOW")]
+        [InlineData(9, "hello World. bye now")]
         public void ChangeCase_AllFiveCases(int mode, string expected)
         {
             var c = Host.Component("Change Case", out _).Set(0, "hello World. bye now", "HeLLo").Set(1, mode).Solve();
@@ -99,11 +100,11 @@ namespace Comma.Tests
         public void SortByType_BothModes_VariableOutputs_AndSavedMode()
         {
             var c = Host.Component("Sort By Type", out var doc).Set(0, new GH_Point(new Point3d(1, 2, 3)), new GH_Curve(new LineCurve(Point3d.Origin, new Point3d(1, 0, 0))),
-                new GH_Surface(new PlaneSurface(Plane.WorldXY, new Interval(0, 1), new Interval(0, 1))), new GH_Brep(Box(1)), new GH_Mesh(Quad(1))).Solve();
+                new GH_Surface(new PlaneSurface(Plane.WorldXY, new Interval(0, 1), new Interval(0, 1))), new GH_Brep(Box(1)), new GH_Mesh(Quad(1)), null).Solve();
             Assert.Equal("Simple", c.Message);
             Assert.Equal(new[] { "Points", "Curves", "Surfaces", "Breps", "Other", "Type" }, c.Params.Output.Select(p => p.Name));
-            Assert.Equal(new[] { "Point", "Curve", "Surface", "Brep", "Mesh" }, c.Out<string>(5));
-            Assert.Single(c.Out(4));
+            Assert.Equal(new[] { "Point", "Curve", "Surface", "Brep", "Mesh", "null" }, c.Out<string>(5));
+            Assert.Equal(2, c.Out(4).Count);
 
             var menu = new ContextMenuStrip();
             c.AppendMenuItems(menu);
@@ -111,7 +112,7 @@ namespace Comma.Tests
             Assert.Equal("Full", c.Message);
             Assert.Equal(12, c.Params.Output.Count);
             Assert.Single(c.Out(c.Params.Output.FindIndex(p => p.Name == "Meshes")));
-            Assert.Empty(c.Out(c.Params.Output.FindIndex(p => p.Name == "Other")));
+            Assert.Single(c.Out(c.Params.Output.FindIndex(p => p.Name == "Other")));
 
             var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".ghx");
             Assert.True(new GH_DocumentIO(doc).SaveQuiet(file));
