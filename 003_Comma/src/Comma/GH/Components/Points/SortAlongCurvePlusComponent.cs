@@ -71,7 +71,7 @@ namespace Comma.GH.Components.Points
                 // output.
                 if (goo == null || !goo.IsValid) continue;
 
-                if (!GeometryAnchor.TryGetAnchorPoint(goo, ref anchor))
+                if (!GeometryAnchor.TryGetAnchorPoint(goo, out anchor))
                 {
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, $"Item #{i} has no valid anchor point; skipped.");
                     continue;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Grasshopper.Kernel;
+using Rhino;
 using Rhino.Geometry;
 using Comma.Core;
 using Comma.GH.Components.Properties;

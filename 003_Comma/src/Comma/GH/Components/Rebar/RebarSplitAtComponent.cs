@@ -333,8 +333,8 @@ namespace Comma.GH.Components.Rebar
                 default: // LapSideMode.Middle
                     switch (stagger)
                     {
-                        case StaggerMode.Left:   a1 = t + 0.5*l;   a2 = t + 0.5*l;         b1 = t - 0.5*l;       b2 = t - 0.5*l; break;
-                        case StaggerMode.Middle: a1 = t - 0.5*(s-l); a2 = t + 0.5*(s+l);   b1 = t + 0.5*(s+l);   b2 = t + 0.5*(s-l); break;
+                        case StaggerMode.Left:   a1 = t + 0.5*l;   a2 = t - s + 0.5*l;     b1 = t - 0.5*l;       b2 = t - s - 0.5*l; break;
+                        case StaggerMode.Middle: a1 = t - 0.5*(s-l); a2 = t + 0.5*(s+l);   b1 = t - 0.5*(s+l);   b2 = t + 0.5*(s-l); break;
                         case StaggerMode.Right:  a1 = t + s + 0.5*l; a2 = t + 0.5*l;       b1 = t + s - 0.5*l;   b2 = t - 0.5*l; break;
                         default:                 a1 = t + 0.5*l;   a2 = t + 0.5*l;         b1 = t - 0.5*l;       b2 = t - 0.5*l; break;
                     }

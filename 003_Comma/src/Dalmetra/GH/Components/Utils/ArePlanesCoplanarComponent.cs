@@ -110,7 +110,7 @@ namespace Dalmetra.GH.Components.Utils
             DA.SetData(0, withNormals ? 1 : -1);
         }
 
-        protected override System.Drawing.Bitmap Icon => Properties.Resources.Dalmetra_Util_ArePlanesCoplanarParallel;
+        protected override System.Drawing.Bitmap Icon => Comma.GH.Components.Properties.Resources.Comma_Util_ArePlanesCoplanarParallel;
         /// <summary>
         /// Keep this GUID fixed. Saved definitions find the component by it.
         /// </summary>

@@ -89,7 +89,7 @@ namespace Dalmetra.GH.Components.Utils
             DA.SetData(0, result);
         }
 
-        protected override System.Drawing.Bitmap Icon => Properties.Resources.Dalmetra_Util_ArePlanesParallel;
+        protected override System.Drawing.Bitmap Icon => Comma.GH.Components.Properties.Resources.Comma_Util_ArePlanesParallel;
         public override Guid ComponentGuid => new Guid("DB03D5E1-0CBA-4AD6-BFE4-51D7121391FE");
         public override GH_Exposure Exposure => GH_Exposure.tertiary;
     }

@@ -77,7 +77,7 @@ namespace Dalmetra.GH.Components.Utils
             DA.SetData(0, result);
         }
 
-        protected override System.Drawing.Bitmap Icon => Properties.Resources.Dalmetra_Util_AreVectorsParallel;
+        protected override System.Drawing.Bitmap Icon => Comma.GH.Components.Properties.Resources.Comma_Util_AreVectorsParallel;
         public override Guid ComponentGuid => new Guid("4A736512-CEA7-4B24-A6CE-2CE4A07D12A5");
         public override GH_Exposure Exposure => GH_Exposure.tertiary;
     }

@@ -94,7 +94,7 @@ namespace Dalmetra.GH.Components.Utils
             DA.SetData(3, c2);
         }
 
-        protected override System.Drawing.Bitmap Icon => Properties.Resources.Dalmetra_Util_GoldenDivide;
+        protected override System.Drawing.Bitmap Icon => Comma.GH.Components.Properties.Resources.Comma_Util_GoldenDivide;
         public override Guid ComponentGuid => new Guid("41A3ABAF-AC95-4BE3-AC2A-4D8A67D3050B");
         public override GH_Exposure Exposure => GH_Exposure.quarternary;
     }

@@ -62,7 +62,7 @@ namespace Dalmetra.GH.Components.Utils
             DA.SetData(0, rect);
         }
 
-        protected override System.Drawing.Bitmap Icon => Properties.Resources.Dalmetra_Util_GoldenRectangle;
+        protected override System.Drawing.Bitmap Icon => Comma.GH.Components.Properties.Resources.Comma_Util_GoldenRectangle;
         public override Guid ComponentGuid => new Guid("057C064C-64B9-4F29-BCBE-52245963B61B");
         public override GH_Exposure Exposure => GH_Exposure.quarternary;
     }

@@ -117,7 +117,7 @@ namespace Dalmetra.GH.Components.Utils
             DA.SetData(0, triangle);
         }
 
-        protected override System.Drawing.Bitmap Icon => Properties.Resources.Dalmetra_Util_GoldenTriangle;
+        protected override System.Drawing.Bitmap Icon => Comma.GH.Components.Properties.Resources.Comma_Util_GoldenTriangle;
         public override Guid ComponentGuid => new Guid("4163093F-5AFF-4D7C-9E5F-6E487FA8CC0E");
         public override GH_Exposure Exposure => GH_Exposure.quarternary;
 
