@@ -1,25 +1,23 @@
-// Stand-in for RhinoCommon: 2d points and rectangles on a plane.
+// Stand-in for RhinoCommon: rectangles on a plane.
+using System.Linq;
+
 namespace Rhino.Geometry
 {
-    public partial struct Point2d
-    {
-        public Point2d(double x, double y) { X = x; Y = y; }
-        public double X { get; set; }
-        public double Y { get; set; }
-    }
-
     public partial struct Rectangle3d
     {
-        public Rectangle3d(Plane plane, Interval xSize, Interval ySize) { Plane = plane; X = xSize; Y = ySize; }
+        public Rectangle3d(Plane plane, double width, double height) : this(plane, new Interval(0, width), new Interval(0, height)) { }
+        public Rectangle3d(Plane plane, Interval width, Interval height) { Plane = plane; X = width; Y = height; }
         public Plane Plane { get; set; }
         public Interval X { get; set; }
         public Interval Y { get; set; }
         public double Width => System.Math.Abs(X.Length);
         public double Height => System.Math.Abs(Y.Length);
-        public bool IsValid => Plane.IsValid && X.IsValid && Y.IsValid;
-        /// <summary>Corners counter-clockwise from (X.T0, Y.T0).</summary>
-        public Point3d Corner(int index) =>
-            Plane.PointAt(index == 0 || index == 3 ? X.T0 : X.T1, index < 2 ? Y.T0 : Y.T1);
-        public PolylineCurve ToNurbsCurve() => new PolylineCurve(new[] { Corner(0), Corner(1), Corner(2), Corner(3), Corner(0) });
+        public double Area => Width * Height;
+        public bool IsValid => Plane.IsValid && X.Length != 0 && Y.Length != 0;
+        public Point3d Center => Plane.PointAt(X.Mid, Y.Mid);
+        /// <summary>Corners 0-3 counter-clockwise from (X.T0, Y.T0).</summary>
+        public Point3d Corner(int index) => index == 0 ? Plane.PointAt(X.T0, Y.T0) : index == 1 ? Plane.PointAt(X.T1, Y.T0) : index == 2 ? Plane.PointAt(X.T1, Y.T1) : Plane.PointAt(X.T0, Y.T1);
+        public Polyline ToPolyline() => new Polyline(new[] { 0, 1, 2, 3, 0 }.Select(Corner));
+        public PolylineCurve ToNurbsCurve() => new PolylineCurve(ToPolyline());
     }
 }
