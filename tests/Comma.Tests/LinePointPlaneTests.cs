@@ -61,5 +61,137 @@ namespace Comma.Tests
             back.Set(1, Vector3d.XAxis).Solve();
             Near(new Point3d(-500, 0, 0), back.Out<Line>(0)[0].From);
         }
+
+        [Theory]
+        [InlineData("FlipX", 0)]
+        [InlineData("FlipY", 1)]
+        [InlineData("FlipZ", 2)]
+        public void Flip_TurnsCurvesLinesAndVectorsTowardItsAxis(string name, int axis)
+        {
+            Point3d P(double k) => new Point3d(axis == 0 ? k : 1, axis == 1 ? k : 1, axis == 2 ? k : 1);
+            var c = Host.Component(name, out _).Set(0, -(Vector3d)P(5), new Line(P(4), P(-4)), new LineCurve(P(-2), P(3)), "text").Solve();
+            var o = c.Out(0);
+            Near((Vector3d)P(5), (Vector3d)o[0]);
+            Near(P(-4), ((Line)o[1]).From);
+            Near(P(-2), ((Curve)o[2]).PointAtStart);
+            Assert.Contains("Input must be a Curve, Line, or Vector3d", c.Messages(GH_RuntimeMessageLevel.Warning));
+        }
+
+        [Fact]
+        public void TryGetArcAndCircle_ReadTheShape_WarnOnTheOtherKind()
+        {
+            var arc = new ArcCurve(new Arc(new Point3d(0, 0, 0), new Point3d(5, 5, 0), new Point3d(10, 0, 0)));
+            var circle = new ArcCurve(new Circle(new Plane(new Point3d(1, 2, 3), Vector3d.XAxis), 4));
+            var a = Host.Component("Try Get Arc", out _).Set(0, arc, circle).Solve();
+            Assert.Equal(5, a.Out<Arc>(0)[0].Radius, 6);
+            Near(new Point3d(5, 0, 0), a.Out<Arc>(0)[0].Center);
+            Assert.Contains("The provied curve is a closed curve. Use 'Try Get Circle' component instead", a.Messages(GH_RuntimeMessageLevel.Warning));
+            var c = Host.Component("Try Get Circle", out _).Set(0, circle, arc).Solve();
+            Assert.Equal(4, c.Out<Circle>(0)[0].Radius, 6);
+            Near(new Point3d(1, 2, 3), c.Out<Circle>(0)[0].Center);
+            Assert.Contains("The provied curve is a open curve. Use 'Try Get Arc' component instead", c.Messages(GH_RuntimeMessageLevel.Warning));
+        }
+
+        [Fact]
+        public void AbovePlane_SidesOfATiltedPlane()
+        {
+            var plane = new Plane(new Point3d(0, 0, 1), Vector3d.XAxis, Vector3d.ZAxis); // normal -Y
+            var c = Host.Component("Above Plane", out _).Set(0, new Point3d(0, -3, 0), new Point3d(5, 2, 9), new Point3d(4, 0, -7)).Set(1, plane).Solve();
+            Assert.Equal(new[] { true, false, true }, c.Out<bool>(0));
+            Assert.Equal(new[] { 1, -1, 0 }, c.Out<int>(1));
+        }
+
+        [Fact]
+        public void PlaneQuadrant_IndicesPerQuadrant_InvalidPlaneIsAnError()
+        {
+            var plane = new Plane(new Point3d(10, 0, 0), Vector3d.YAxis, -Vector3d.XAxis);
+            var c = Host.Component("Plane Quadrant", out _)
+                .Set(0, new Point3d(11, 1, 0), new Point3d(9, 1, 0), new Point3d(9, -1, 5), new Point3d(11, -1, 0), new Point3d(10, 3, 0), new Point3d(12, 2, 0)).Set(1, plane).Solve();
+            // plane X is world Y, plane Y is world -X
+            Assert.Equal(new[] { 4, 1, 2, 3, 0, 4 }, c.Out<int>(0));
+            Assert.Equal(new[] { new[] { 1 }, new[] { 2 }, new[] { 3 }, new[] { 0, 5 } }, Enumerable.Range(1, 4).Select(i => c.Out<int>(i).ToArray()));
+            c.Set(1, Plane.Unset).Solve();
+            Assert.Contains("Invalid plane.", c.Messages(GH_RuntimeMessageLevel.Error));
+        }
+
+        [Fact]
+        public void RadialSort_ByAngleAroundThePlane()
+        {
+            var c = Host.Component("Radial Sort", out _).Set(0, new Point3d(0, 1, 0), new Point3d(0, -2, 0), new Point3d(3, 3, 0), new Point3d(-1, 0, 4)).Set(1, Plane.WorldXY).Solve();
+            // the angle is measured from each point to the plane's X axis, so the order runs clockwise
+            Assert.Equal(new[] { 1, 3, 0, 2 }, c.Out<int>(1));
+            Near(new Point3d(0, -2, 0), c.Out<Point3d>(0)[0]);
+        }
+
+        [Fact]
+        public void SortAlongCurvePlus_ByAnchorsAlongTheCurve_InvalidCurveIsAnError()
+        {
+            var crv = new PolylineCurve(new[] { new Point3d(0, 0, 0), new Point3d(10, 0, 0), new Point3d(10, 10, 0) });
+            var c = Host.Component("Sort Along Curve Plus", out _)
+                .Set(0, new Point3d(11, 7, 0), new LineCurve(new Point3d(2, 0, 0), new Point3d(4, 0, 0)), new Point3d(9, -1, 0), new Point3d(1, 5, 0)).Set(1, crv).Solve();
+            Assert.Equal(new[] { 3, 1, 2, 0 }, c.Out<int>(1));
+            Near(new Point3d(11, 7, 0), (Point3d)c.Out(0)[3]);
+            c.Set(1, new LineCurve(Point3d.Origin, Point3d.Origin)).Solve();
+            Assert.Contains("Curve is null or invalid.", c.Messages(GH_RuntimeMessageLevel.Error));
+        }
+
+        [Fact]
+        public void PHPlane_UprightFramesEvenInPlan()
+        {
+            var c = Host.Component("Perp and Horizontal Frame", out _).Set(0, new LineCurve(new Point3d(0, 0, 0), new Point3d(3000, 0, 900)), new LineCurve(new Point3d(0, 0, 0), new Point3d(0, 1500, 0))).Solve();
+            var f = c.Out<Plane>(0);
+            Assert.Equal(4 + 2, f.Count);
+            for (int i = 0; i < 4; i++) Near(new Point3d(1000 * i, 0, 300 * i), f[i].Origin, 1e-3);
+            Near(new Vector3d(0, -1, 0), f[1].XAxis);
+            Near(Vector3d.ZAxis, f[1].YAxis);
+            Near(new Point3d(0, 1500, 0), f[5].Origin, 1e-3);
+            Near(new Vector3d(1, 0, 0), f[5].XAxis);
+        }
+
+        [Fact]
+        public void PHAtT_FrameAtT_OutsideDomainWarns()
+        {
+            var line = new LineCurve(new Point3d(0, 0, 0), new Point3d(10, 0, 10));
+            var c = Host.Component("Perp and Horizontal Frame at t", out _).Set(0, line).Set(1, line.Domain.Mid, 0.0, 99.0).Solve();
+            var f = c.Out<Plane>(0);
+            Assert.Equal(2, f.Count);
+            Near(new Point3d(5, 0, 5), f[0].Origin);
+            Near(new Vector3d(0, -1, 0), f[0].XAxis);
+            Near(Vector3d.ZAxis, f[0].YAxis);
+            Near(Point3d.Origin, f[1].Origin);
+            Near(new Vector3d(0, -1, 0), f[1].XAxis);
+            Assert.Contains("Parameter outside of domain", c.Messages(GH_RuntimeMessageLevel.Warning));
+        }
+
+        [Fact]
+        public void PlaneLineZ_UprightThroughTheMidpoint()
+        {
+            var c = Host.Component("Line + Z", out _).Set(0, new Line(new Point3d(0, 0, 0), new Point3d(4, 0, 2)), new Line(new Point3d(1, 1, 1), new Point3d(1, 5, 1))).Solve();
+            var p = c.Out<Plane>(0);
+            Near(new Point3d(2, 0, 1), p[0].Origin);
+            Near(new Vector3d(2, 0, 1) / Math.Sqrt(5), p[0].XAxis);
+            Near(new Vector3d(0, -1, 0), p[0].ZAxis);
+            Near(new Point3d(1, 3, 1), p[1].Origin);
+            Near(Vector3d.ZAxis, p[1].YAxis);
+        }
+
+        [Fact]
+        public void TweenPlane_OriginsLinearAxesTurned_CountBelowOneWarns()
+        {
+            var b = new Plane(new Point3d(10, 0, 0), Vector3d.YAxis, -Vector3d.XAxis);
+            var c = Host.Component("Tween Plane", out _).Set(0, Plane.WorldXY).Set(1, b).Set(2, 3).Solve();
+            var p = c.Out<Plane>(0);
+            Assert.Equal(3, p.Count);
+            for (int i = 0; i < 3; i++)
+            {
+                double a = Math.PI / 8 * (i + 1);
+                Near(new Point3d(2.5 * (i + 1), 0, 0), p[i].Origin);
+                Near(new Vector3d(Math.Cos(a), Math.Sin(a), 0), p[i].XAxis);
+                Near(Vector3d.ZAxis, p[i].ZAxis);
+            }
+            c.Set(2, 0).Solve();
+            Assert.Empty(c.Out(0));
+            Assert.Contains("Count must be at least 1.", c.Messages(GH_RuntimeMessageLevel.Warning));
+        }
     }
 }
