@@ -3,7 +3,7 @@ using System.Drawing;
 
 namespace Comma.GH.ColorGroups
 {
-    public class Comma_GH_ColorGroupsInfo : Grasshopper.Kernel.GH_AssemblyInfo
+    public partial class Comma_GH_ColorGroupsInfo : Grasshopper.Kernel.GH_AssemblyInfo
     {
         public override string Name => "Comma_GH_ScriptOrganizer";
         public override Bitmap Icon => null;

@@ -14,7 +14,7 @@ namespace Comma.GH.ColorGroups.ColorGroups;
 /// Clears stored values and/or removes incoming wires on the selected items, with groups treated as
 /// their members.
 /// </summary>
-public class ClearComponentInputs
+public partial class ClearComponentInputs
 {
     public void ClearSelectedInputs(bool clearPersistentData, bool disconnectWires)
     {
@@ -79,52 +79,6 @@ public class ClearComponentInputs
             document.NewSolution(false);
             Instances.ActiveCanvas.Refresh();
         }
-    }
-
-    private bool ClearPersistentDataForParam(IGH_Param param)
-    {
-        Type paramType = param.GetType();
-
-        // Read through reflection because persistent data lives on generic parameter types that
-        // have no shared non-generic member for it.
-        PropertyInfo? countProp = paramType.GetProperty("PersistentDataCount");
-        if (countProp != null && (int)countProp.GetValue(param)! > 0)
-        {
-            object? dataObj = paramType.GetProperty("PersistentData")?.GetValue(param);
-            MethodInfo? clearMethod = dataObj?.GetType().GetMethod("Clear");
-            if (clearMethod != null)
-            {
-                param.RecordUndoEvent("Clear Values");
-                clearMethod.Invoke(dataObj, null);
-                param.ExpireSolution(true);
-                param.ExpirePreview(true);
-                return true;
-            }
-        }
-
-        // Special objects with no persistent data are reset to their default: slider to its
-        // minimum, panel emptied, toggle off, value list with nothing selected.
-        switch (param)
-        {
-            case GH_NumberSlider slider when slider.Slider.Value != slider.Slider.Minimum:
-                slider.Slider.Value = slider.Slider.Minimum;
-                slider.ExpireSolution(true);
-                return true;
-            case GH_Panel panel when !string.IsNullOrEmpty(panel.UserText):
-                panel.UserText = string.Empty;
-                panel.ExpireSolution(true);
-                return true;
-            case GH_BooleanToggle toggle when toggle.Value:
-                toggle.Value = false;
-                toggle.ExpireSolution(true);
-                return true;
-            case GH_ValueList valueList when valueList.FirstSelectedItem != null:
-                valueList.SelectItem(-1);
-                valueList.ExpireSolution(true);
-                return true;
-        }
-
-        return false;
     }
 
     private bool DisconnectWiresForParam(IGH_Param param)

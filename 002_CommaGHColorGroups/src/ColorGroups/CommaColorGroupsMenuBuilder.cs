@@ -233,7 +233,7 @@ public class CommaColorGroupsMenuBuilder
                 // Both flags are on, so inputs lose wires and stored values together.
                 action.ClearSelectedInputs(
                     disconnectWires : true,
-                    clearPersistent : true);
+                    clearPersistentData : true);
             };
         }
         EditTab.DropDownItems.Add(_clearInputsItem);

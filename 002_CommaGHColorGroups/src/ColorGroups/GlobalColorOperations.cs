@@ -20,7 +20,7 @@ namespace Comma.GH.ColorGroups.ColorGroups
     /// Holds the user's colour choices in memory and mirrors them to the Grasshopper settings
     /// store; every getter loads lazily on first use, and every setter saves at once.
     /// </summary>
-    public static class GlobalColorOperations
+    public static partial class GlobalColorOperations
     {
         // Settings key for persistent storage
         private const string SETTINGS_KEY = "Comma_ColorGroups_UserColors";
@@ -39,7 +39,6 @@ namespace Comma.GH.ColorGroups.ColorGroups
         private static Color? _currentDefaultGroupColor = null;
         
         // Public properties to access current colors
-        public static IReadOnlyDictionary<string, Color> DefaultPrefixColors => _defaultPrefixColors;
         /// <summary>
         /// Loading happens on first read; after LoadSettings this is never null, because it falls
         /// back to a copy of the defaults.
@@ -132,55 +131,6 @@ namespace Comma.GH.ColorGroups.ColorGroups
             catch { }
         }
 
-        private static void SetGrasshopperDefaultGroupColor(Color color)
-        {
-            Type skinType = typeof(GH_Skin);
-            // Candidate names are tried in order, and the first writable static Color property
-            // wins; a name that is missing or of the wrong type just moves on to the next.
-            foreach (string propertyName in new[] { "group_back", "group_fill", "group_colour", "GroupBack", "GroupColour" })
-            {
-                try
-                {
-                    PropertyInfo property = skinType.GetProperty(propertyName, BindingFlags.Public | BindingFlags.Static);
-                    if (property != null && property.CanWrite && property.PropertyType == typeof(Color))
-                    {
-                        property.SetValue(null, color, null);
-                        return;
-                    }
-                }
-                catch { }
-            }
-
-            // Reached only if no GH_Skin property matched. It then tries static fields and
-            // properties on GH_Group, public or not, and stops at the first one that is a Color.
-            Type groupType = typeof(GH_Group);
-            foreach (string memberName in new[] { "m_default_colour", "s_default_colour", "DefaultColour", "m_default_color", "s_default_color", "DefaultColor" })
-            {
-                try
-                {
-                    BindingFlags flags = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static;
-                    FieldInfo field = groupType.GetField(memberName, flags);
-                    if (field != null && field.FieldType == typeof(Color))
-                    {
-                        field.SetValue(null, color);
-                        // break ends the search at the first match, just as the return does in the
-                        // loop above.
-                        break;
-                    }
-
-                    PropertyInfo property = groupType.GetProperty(memberName, flags);
-                    if (property != null && property.CanWrite && property.PropertyType == typeof(Color))
-                    {
-                        property.SetValue(null, color, null);
-                        break;
-                    }
-                }
-                catch { }
-            }
-        }
-
-        public static event Action ColorsChanged;
-
         /// <summary>
         /// Keys are normalised and compared without case, so "A" and "a_" collapse to one entry and
         /// the first one seen is kept; null or blank keys all become the empty string.
@@ -205,19 +155,6 @@ namespace Comma.GH.ColorGroups.ColorGroups
             SaveSettings();
             ColorGroupsManager.RunOnce();
             ColorsChanged?.Invoke(); 
-        }
-
-        public static void ResetToDefaults()
-        {
-            // A copy is taken so that later edits can never change the static defaults.
-            _currentPrefixColors = CloneDictionary(_defaultPrefixColors);
-            _currentCanvasColor = DefaultCanvasColor;
-            _currentPanelColor = DefaultPanelColor;
-            _currentDefaultGroupColor = DefaultDefaultGroupColor;
-            SaveSettings();
-            ApplyCanvasAndPanelColors(); // Apply canvas and panel color changes
-            ColorGroupsManager.RunOnce(); // Reapply grouping
-            ColorsChanged?.Invoke(); // Notify subscribers that colors have changed
         }
 
         /// <summary>
@@ -356,17 +293,5 @@ namespace Comma.GH.ColorGroups.ColorGroups
             if (!_currentPanelColor.HasValue) _currentPanelColor = DefaultPanelColor;
             if (!_currentDefaultGroupColor.HasValue) _currentDefaultGroupColor = DefaultDefaultGroupColor;
         }
-
-        // Default Colors
-        private static readonly Dictionary<string, Color> _defaultPrefixColors = new Dictionary<string, Color>(StringComparer.OrdinalIgnoreCase)
-        {
-            { "r_references", Color.FromArgb(150, 255, 231, 54) },   // #FFE736
-            { "s_settings", Color.FromArgb(150, 245, 243, 237) },     // #F5F3ED
-            { "a_analysis", Color.FromArgb(150, 255, 189, 189) },     // #FFBDBD
-            { "i_intermediateOutputs", Color.FromArgb(150, 232, 224, 255) }, // #E8E0FF
-            { "o_outputs", Color.FromArgb(150, 156, 255, 215) },      // #9CFFD7
-            { "u_updated", Color.FromArgb(150, 242, 63, 63) },        // #F23F3F
-            { "od_outdated", Color.FromArgb(150, 97, 97, 97) }        // #616161
-        };
     }
 }

@@ -15,7 +15,7 @@ namespace Comma.GH.ColorGroups.ColorGroups
     /// Turns the upstream (volatile) data of the selected inputs into persistent data and
     /// disconnects their wires.
     /// </summary>
-    public class InternalizeSelectedInputs
+    public partial class InternalizeSelectedInputs
     {
         public void Run()
         {

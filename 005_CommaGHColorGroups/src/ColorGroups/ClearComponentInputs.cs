@@ -7,65 +7,8 @@ using System.Windows.Forms;
 
 namespace Comma.GH.ColorGroups.ColorGroups
 {
-    public class ClearComponentInputs
+    public partial class ClearComponentInputs
     {
-        /// <summary>
-        /// Does nothing when both flags are false. Otherwise it works on the selected inputs, with
-        /// selected groups expanded to their members.
-        /// </summary>
-        public void ClearSelectedInputs(bool clearPersistentData, bool disconnectWires)
-        {
-            if (!clearPersistentData && !disconnectWires) return;
-            var doc    = Instances.ActiveCanvas?.Document;
-            var canvas = Instances.ActiveCanvas;
-            if (doc == null) return;
-            var selected = doc.SelectedObjects();
-            if (!selected.Any()) return;
-
-            // Sets drop duplicates, so a param reached both through a group and directly is
-            // cleared only once.
-            var targetParams = new HashSet<IGH_Param>();
-            var flatObjects  = new HashSet<IGH_DocumentObject>();
-
-            // Top-level: groups expand to their members
-            foreach (var obj in selected)
-            {
-                if (obj is GH_Group grp)
-                    foreach (var member in grp.Objects())
-                        flatObjects.Add(member);
-                else
-                    flatObjects.Add(obj);
-            }
-
-            // Second pass: components → their input params; standalone params → as-is
-            foreach (var obj in flatObjects)
-            {
-                if (obj is IGH_Component comp)
-                    targetParams.UnionWith(comp.Params.Input);
-                else if (obj is IGH_Param p)
-                    targetParams.Add(p);
-            }
-            // Stops here when the selection holds no components or params, for example only groups
-            // with no such members.
-            if (!targetParams.Any()) return;
-
-            bool changed = false;
-            foreach (var param in targetParams)
-            {
-                if (clearPersistentData && ClearPersistentDataForParam(param))
-                    changed = true;
-                if (disconnectWires && DisconnectWiresForParam(param))
-                    changed = true;
-            }
-
-            // The solution is recomputed only when something actually changed.
-            if (changed)
-            {
-                doc.NewSolution(false);
-                canvas.Refresh();
-            }
-        }
-
         /// <summary>
         /// Returns true only if a value was actually cleared, so no-op calls do not force a
         /// recompute.
@@ -117,19 +60,6 @@ namespace Comma.GH.ColorGroups.ColorGroups
                     valueList.SelectItem(-1);
                     valueList.ExpireSolution(true);
                     return true;
-            }
-            return false;
-        }
-
-        private bool DisconnectWiresForParam(IGH_Param param)
-        {
-            // Params with no wires are skipped, so no empty undo record is created.
-            if (param.SourceCount > 0)
-            {
-                param.RecordUndoEvent("Disconnect Wires");
-                param.RemoveAllSources();
-                param.ExpireSolution(true);
-                return true;
             }
             return false;
         }

@@ -13,87 +13,8 @@ using System.Drawing;
 namespace Comma.GH.ColorGroups.ColorGroups
 {
 
-    public static class ColorGroupsManager
+    public static partial class ColorGroupsManager
     {
-        private const string SettingsKeyEnabled = "Comma.ColorGroups.ColorGroups.Enabled";
-        private const string SettingsKeyRename = "Comma.ColorGroups.ColorGroups.Rename";
-        private const string SettingsKeyDebug = "Comma.ColorGroups.ColorGroups.Debug";
-
-        private static bool _enabled;
-        private static bool _rename;
-        private static bool _debug;
-
-        private static readonly Dictionary<Guid, string> _lastKnownNames = new Dictionary<Guid, string>();
-        private static GH_Document _attachedDoc = null;
-
-        public static event Action EnabledChanged;
-
-        /// <summary>
-        /// Settings are read before any handler is attached, so the stored Enabled value decides
-        /// whether hooks are made at start-up. When no canvas exists yet, attaching waits for
-        /// CanvasCreated.
-        /// </summary>
-        static ColorGroupsManager()
-        {
-            _enabled = Instances.Settings.GetValue(SettingsKeyEnabled, true);
-            _rename = Instances.Settings.GetValue(SettingsKeyRename, false);
-            _debug = Instances.Settings.GetValue(SettingsKeyDebug, false);
-
-            GlobalColorOperations.ApplyCanvasAndPanelColors();
-
-            if (Instances.ActiveCanvas != null)
-            {
-                Instances.ActiveCanvas.DocumentChanged += ActiveCanvas_DocumentChanged;
-                if (_enabled)
-                {
-                    AttachHandlers();
-                }
-            }
-            else
-            {
-                Instances.CanvasCreated += OnCanvasCreated;
-            }
-        }
-
-        public static bool Enabled
-        {
-            get => _enabled;
-            // The setting is saved and handlers are attached or detached before listeners are
-            // told, so EnabledChanged handlers see the final state.
-            set
-            {
-                if (_enabled == value)
-                {
-                    return;
-                }
-
-                _enabled = value;
-
-                Instances.Settings.SetValue(SettingsKeyEnabled, _enabled);
-
-                if (_enabled)
-                    AttachHandlers();
-                else
-                    DetachHandlers();
-
-                EnabledChanged?.Invoke();
-            }
-        }
-
-        public static bool RenameGroups
-        {
-            get => _rename;
-            set
-            {
-                if (_rename == value)
-                {
-                    return;
-                }
-                _rename = value;
-                Instances.Settings.SetValue(SettingsKeyRename, _rename);
-            }
-        }
-
         public static bool Debug
         {
             get => _debug;
@@ -108,8 +29,6 @@ namespace Comma.GH.ColorGroups.ColorGroups
                 Instances.Settings.SetValue(SettingsKeyDebug, _debug);
             }
         }
-
-        public static void RunOnce() => RecolorAllGroups();
 
         public static void ResetAll()
         {
@@ -155,8 +74,6 @@ namespace Comma.GH.ColorGroups.ColorGroups
             foreach (var grp in changedGroups)
                 grp.Colour = GlobalColorOperations.CurrentDefaultGroupColor;
         }
-
-        private static GH_Document ActiveDoc => Instances.ActiveCanvas?.Document;
 
         /// <summary>
         /// Hooks only the active document. Switching documents detaches the old one first, so
@@ -226,22 +143,6 @@ namespace Comma.GH.ColorGroups.ColorGroups
                 RhinoApp.WriteLine(groups.Count > 0
                     ? "[ColorGroup] Groups added – colour applied, ObjectChanged attached."
                     : "[ColorGroup] Objects added – no groups.");
-        }
-
-        private static void OnObjectsDeleted(object sender, GH_DocObjectEventArgs e)
-        {
-            bool any = false;
-            foreach (var grp in e.Objects.OfType<GH_Group>())
-            {
-                grp.ObjectChanged -= OnGroupChanged;
-                _lastKnownNames.Remove(grp.InstanceGuid);
-                any = true;
-            }
-
-            if (_debug)
-                RhinoApp.WriteLine(any
-                    ? "[ColorGroup] Groups removed – detached ObjectChanged."
-                    : "[ColorGroup] Objects removed – no groups.");
         }
 
         /// <summary>
@@ -408,12 +309,6 @@ namespace Comma.GH.ColorGroups.ColorGroups
 
             if (_enabled)
                 AttachHandlers();
-        }
-
-        private static void ActiveCanvas_DocumentChanged(GH_Canvas sender, GH_CanvasDocumentChangedEventArgs e)
-        {
-            if (!_enabled) return; 
-            AttachHandlers();
         }
     }
 }

@@ -16,65 +16,8 @@ namespace Comma.GH.ColorGroups.ColorGroups
     /// Turns referenced document geometry in the selected inputs into stored copies held by the
     /// parameters themselves.
     /// </summary>
-    public class InternalizeSelectedInputs
+    public partial class InternalizeSelectedInputs
     {
-        public void Run()
-        {
-            RhinoDoc rhinoDoc = RhinoDoc.ActiveDoc;
-            GH_Document ghDoc = Instances.ActiveCanvas?.Document;
-            if (rhinoDoc == null || ghDoc == null) return;
-
-            var selectedObjects = ghDoc.SelectedObjects();
-            if (!selectedObjects.Any()) return;
-
-            // Resolve all IGH_Param inputs from selection — including params inside selected groups
-            var targetParams = new HashSet<IGH_Param>();
-            var resolvedComponents = new HashSet<IGH_DocumentObject>();
-
-            foreach (var obj in selectedObjects)
-            {
-                // Only direct group members are expanded; a group nested in a selected group is
-                // added as an object, not searched.
-                if (obj is GH_Group group)
-                {
-                    foreach (var nested in group.Objects())
-                        resolvedComponents.Add(nested);
-                }
-                else
-                {
-                    resolvedComponents.Add(obj);
-                }
-            }
-
-            foreach (var obj in resolvedComponents)
-            {
-                // For components only input parameters are collected; output parameters are left
-                // alone.
-                if (obj is IGH_Component component)
-                    targetParams.UnionWith(component.Params.Input);
-                else if (obj is IGH_Param param)
-                    targetParams.Add(param);
-            }
-
-            if (!targetParams.Any()) return;
-
-            bool changedAny = false;
-
-            foreach (var param in targetParams)
-            {
-                if (InternaliseParam(param, rhinoDoc))
-                    changedAny = true;
-            }
-
-            if (changedAny)
-            {
-                // One solution is started after all parameters change, rather than one per
-                // parameter.
-                ghDoc.NewSolution(false);
-                Instances.ActiveCanvas?.Refresh();
-            }
-        }
-
         private bool InternaliseParam(IGH_Param param, RhinoDoc rhinoDoc)
         {
             // Looked up by reflection because persistent data is not on the common parameter

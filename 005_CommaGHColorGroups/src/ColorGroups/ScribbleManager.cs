@@ -15,7 +15,7 @@ namespace Comma.GH.ColorGroups.ColorGroups
     /// <summary>
     /// Provides scribble utilities for the Grasshopper canvas.
     /// </summary>
-    public static class ScribbleManager
+    public static partial class ScribbleManager
     {
         /// <summary>
         /// For each selected GH_Group with a non-empty NickName, creates a scribble with
@@ -87,16 +87,6 @@ namespace Comma.GH.ColorGroups.ColorGroups
         private const float SizeStep = 10f;
         private const float MinSize = 5f;
         private const float MaxSize = 100f;
-
-        /// <summary>Increases the font size of all selected scribbles by <see cref="SizeStep"/>.</summary>
-        public static void IncreaseSelectedSize() => ChangeSize(SizeStep);
-
-        /// <summary>Decreases the font size of all selected scribbles by <see cref="SizeStep"/>.</summary>
-        public static void DecreaseSelectedSize() => ChangeSize(-SizeStep);
-
-        /// <summary>Cached reflection handle for GH_Scribble's private m_font field.</summary>
-        private static readonly FieldInfo _fontField =
-            typeof(GH_Scribble).GetField("m_font", BindingFlags.NonPublic | BindingFlags.Instance);
 
         /// <summary>
         /// Core resize: for each selected GH_Scribble, replaces it with a new instance

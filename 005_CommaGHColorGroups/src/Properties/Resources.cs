@@ -3,7 +3,7 @@ using System.Drawing;
 
 namespace Comma.GH.ColorGroups.Properties
 {
-    internal static class Resources
+    internal static partial class Resources
     {
         /// <summary>
         /// Returns null when the named resource is not embedded, so callers must handle a missing
