@@ -146,6 +146,9 @@ namespace Grasshopper.Kernel
         }
         protected override void CollectPersistentData()
         {
+            // Referenced geometry is loaded from the Rhino document before it is handed on.
+            foreach (var g in _persistent.AllData(false).OfType<IGH_GeometricGoo>())
+                if (g.IsReferencedGeometry) g.LoadGeometry();
             foreach (var path in _persistent.Paths)
                 m_data.AppendRange(_persistent.get_Branch(path).Select(g => (T)g?.Duplicate()), path);
         }
