@@ -32,6 +32,8 @@ namespace Comma.ColorGroups.Tests
             Instances.ComponentServer.LoadAssembly(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Comma.GH.ColorGroups.gha"));
             Editor = new GH_DocumentEditor();
             Editor.Canvas.Document = new GH_Document();
+            Instances.DocumentEditor = Editor;
+            Instances.OnCanvasCreated(Editor.Canvas);
             Rhino.RhinoApp.RaiseIdle();
         }
 

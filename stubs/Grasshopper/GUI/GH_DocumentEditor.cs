@@ -37,8 +37,6 @@ namespace Grasshopper.GUI
             Controls.Add(Canvas);
             Controls.Add(_CanvasToolbar);
             Controls.Add(menu);
-            Instances.DocumentEditor = this;
-            Instances.OnCanvasCreated(Canvas);
         }
 
         public GH_Canvas Canvas { get; }
