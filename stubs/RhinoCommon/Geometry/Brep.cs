@@ -141,6 +141,9 @@ namespace Rhino.Geometry
         public override GeometryBase Duplicate()
         {
             var b = new Brep();
+            // vertices and edges first, so the copy keeps their order and the edges their direction
+            foreach (var v in _vertices) b.VertexAt(v.Location, 1e-6);
+            foreach (var e in _edges) b.NewEdge(e.EdgeCurve, 1e-6);
             foreach (var f in _faces)
                 b.AddFace((Surface)f.UnderlyingSurface().Duplicate(), f._loops.Select(l => (IList<Curve>)l._trims.Select(t => t.Curve3d()).ToList()), f.OrientationIsReversed);
             return b;
@@ -334,7 +337,7 @@ namespace Rhino.Geometry.Collections
         public IEnumerator<T> GetEnumerator() => _items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
-    public class BrepFaceList : BrepListBase<BrepFace> { internal BrepFaceList(List<BrepFace> f) : base(f) { } }
+    public partial class BrepFaceList : BrepListBase<BrepFace> { internal BrepFaceList(List<BrepFace> f) : base(f) { } }
     public class BrepEdgeList : BrepListBase<BrepEdge> { internal BrepEdgeList(List<BrepEdge> e) : base(e) { } }
     public class BrepVertexList : BrepListBase<BrepVertex> { internal BrepVertexList(List<BrepVertex> v) : base(v) { } }
     public class BrepLoopList : BrepListBase<BrepLoop> { internal BrepLoopList(List<BrepLoop> l) : base(l) { } }
