@@ -24,9 +24,9 @@ namespace Rhino.Geometry
         }
 
         /// <summary>A ruled face bounded by rail a, the end ruling, rail b backwards and the start ruling; rail edges keep the rails' direction.</summary>
-        internal BrepFace AddRuledFace(NurbsSurface s, double tol)
+        internal BrepFace AddRuledFace(NurbsSurface s, double tol) => AddRuledFace(s, s._a.DuplicateCurve(), s._b.DuplicateCurve(), tol);
+        internal BrepFace AddRuledFace(Surface s, Curve a, Curve b, double tol)
         {
-            Curve a = s._a.DuplicateCurve(), b = s._b.DuplicateCurve();
             foreach (var c in new[] { a, b })
                 if (c.GetLength() > tol && FindEdge(c, tol, out _) == null) NewEdge(c, tol);
             var loop = new List<Curve>();

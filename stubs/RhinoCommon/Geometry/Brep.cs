@@ -64,8 +64,12 @@ namespace Rhino.Geometry
                 var mid = c.PointAt(c.Domain.Mid);
                 e.ClosestPoint(mid, out double t);
                 if (e.PointAt(t).DistanceTo(mid) > tol) continue;
-                if (e.PointAtStart.DistanceTo(c.PointAtStart) <= tol && e.PointAtEnd.DistanceTo(c.PointAtEnd) <= tol) return e;
-                if (e.PointAtStart.DistanceTo(c.PointAtEnd) <= tol && e.PointAtEnd.DistanceTo(c.PointAtStart) <= tol) { reversed = true; return e; }
+                bool same = e.PointAtStart.DistanceTo(c.PointAtStart) <= tol && e.PointAtEnd.DistanceTo(c.PointAtEnd) <= tol;
+                bool opposite = e.PointAtStart.DistanceTo(c.PointAtEnd) <= tol && e.PointAtEnd.DistanceTo(c.PointAtStart) <= tol;
+                // a closed edge shows its direction a quarter of the way along
+                if (same && opposite) { reversed = e.Evaluate(0.25).DistanceTo(c.Evaluate(0.25)) > tol; return e; }
+                if (same) return e;
+                if (opposite) { reversed = true; return e; }
             }
             return null;
         }

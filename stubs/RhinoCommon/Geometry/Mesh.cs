@@ -82,10 +82,9 @@ namespace Rhino.Geometry
             foreach (var seg in _profile is PolyCurve pc ? pc.Explode() : new[] { _profile })
             {
                 var bottom = seg.DuplicateCurve(); var top = seg.DuplicateCurve(); top.Translate(_path);
-                var side = new LineCurve(bottom.PointAtStart, bottom.PointAtStart + _path);
                 var ext = Create(bottom, 1, false); ext._path = _path; ext._domV = new Interval(0, _path.Length);
-                var topRev = top.DuplicateCurve(); topRev.Reverse();
-                brep.AddFace(ext, new[] { (IList<Curve>)new List<Curve> { bottom, new LineCurve(bottom.PointAtEnd, bottom.PointAtEnd + _path), topRev, new LineCurve(side.PointAtEnd, side.PointAtStart) } });
+                // bottom, end side, top backwards, start side; the top edge runs along the profile as the bottom one does
+                brep.AddRuledFace(ext, bottom, top, 1e-6);
             }
             if (_capped)
             {
