@@ -78,7 +78,7 @@ namespace Comma.GH.Components.Surfaces
                 {
                     Line temp = new Line(polyline[i], polyline[i + 1]);
                     Point3d midPoint = temp.PointAt(0.5);
-                    double dist = plane.DistanceTo(midPoint);
+                    double dist = Math.Abs(plane.DistanceTo(midPoint));
                     if (dist < minDistance)
                     {
                         minDistance = dist;
@@ -111,7 +111,7 @@ namespace Comma.GH.Components.Surfaces
                     {
                         Line temp = new Line(polyline[i], polyline[i + 1]);
                         Point3d midPoint = temp.PointAt(0.5);
-                        double dist = plane.DistanceTo(midPoint);
+                        double dist = Math.Abs(plane.DistanceTo(midPoint));
                         if (dist < minDistance)
                         {
                             minDistance = dist;

@@ -1,0 +1,196 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using GH_IO.Serialization;
+using Grasshopper.Kernel;
+using Rhino.Geometry;
+using Tekla.Structures.Catalogs;
+using Tekla.Structures.Geometry3d;
+using Xunit;
+
+namespace Comma.Tests
+{
+    public class SurfaceTests
+    {
+        static PolylineCurve Sq(double a, double b, double z = 0) =>
+            new PolylineCurve(new[] { new Point3d(a, a, z), new Point3d(b, a, z), new Point3d(b, b, z), new Point3d(a, b, z), new Point3d(a, a, z) });
+        static ArcCurve Circle(double r) => new ArcCurve(new Circle(r));
+        static Curve Up(Curve c, double h) { c = c.DuplicateCurve(); c.Translate(new Vector3d(0, 0, h)); return c; }
+        static Brep Loft(Curve a, Curve b)
+        {
+            var l = Brep.CreateFromLoft(new[] { a, b }, Point3d.Unset, Point3d.Unset, LoftType.Normal, false)[0];
+            l.Faces.SplitFacesAtTangents();
+            return l;
+        }
+        /// <summary>A prism on the outer curve, with a hole through it on the inner one.</summary>
+        static Brep Prism(Curve outer, Curve inner, double h)
+        {
+            var parts = new List<Brep> { Loft(outer, Up(outer, h)) };
+            if (inner != null) parts.Add(Loft(inner, Up(inner, h)));
+            foreach (var z in new[] { 0.0, h })
+                parts.AddRange(Brep.CreatePlanarBreps(new[] { Up(outer, z), inner == null ? null : Up(inner, z) }, 0.001));
+            return Brep.JoinBreps(parts, 0.001).Single();
+        }
+        static Brep Twisted() => Brep.CreateFromLoft(new Curve[] { new ArcCurve(new Arc(new Point3d(0, 0, 0), new Point3d(50, 20, 0), new Point3d(100, 0, 0))),
+            new LineCurve(new Point3d(0, 0, 50), new Point3d(100, 0, 80)) }, Point3d.Unset, Point3d.Unset, LoftType.Normal, false)[0];
+
+        [Fact]
+        public void IsPlanar_CurvesAndOneFaceBreps_RejectsSolids()
+        {
+            var plate = Brep.CreatePlanarBreps(new[] { Sq(0, 10) }, 0.001)[0];
+            var c = Host.Component("Is Planar", out _).Set(0, Circle(5), plate, Loft(Circle(5), Up(Circle(5), 10)), Prism(Sq(0, 10), null, 5)).Solve();
+            Assert.Equal(new[] { true, true, false }, c.Out<bool>(0));
+            Assert.Equal(1, Math.Abs(c.Out<Plane>(1)[1].ZAxis.Z), 9);
+            Assert.Contains("Input must be a curve or a surface.", c.Messages(GH_RuntimeMessageLevel.Error));
+        }
+
+        [Fact]
+        public void BrepTopology_LoopsPerFace_HolesOnTheCaps()
+        {
+            var c = Host.Component("Brep Topology", out _).Set(0, Loft(Sq(0, 10), Sq(0, 10, 5)), Prism(Sq(0, 10), Sq(3, 6), 5), Prism(Sq(0, 10), null, 5)).Solve();
+            Assert.Contains("Brep is not solid.", c.Messages(GH_RuntimeMessageLevel.Error));
+            Assert.Equal(8 + 16 + 8, c.Out(0).Count);
+            Assert.Equal(16, c.OutTree(1).PathCount);
+            Assert.All(c.OutTree(1).AllData(false), g => Assert.InRange(((Grasshopper.Kernel.Types.GH_Integer)g).Value, 0, 15));
+            Assert.Equal(8, c.OutTree(2).DataCount);
+            Assert.Equal(2, c.Out<bool>(3).Count(h => h));
+            Assert.Equal("Solid planar brep", c.Message);
+            // the top cap's outer loop winds counter-clockwise seen from above (its normal)
+            var v = c.Out<Point3d>(0).Skip(8).ToList();
+            var top = c.OutTree(1).AllData(false).Take(40).Select(g => ((Grasshopper.Kernel.Types.GH_Integer)g).Value).Skip(36).Select(i => v[i]).ToList();
+            Assert.True(top.All(p => p.Z == 5) && Vector3d.CrossProduct(top[1] - top[0], top[2] - top[1]).Z > 0);
+        }
+
+        [Theory]
+        [InlineData(0, 0, 10)]
+        [InlineData(1, -10, 10)]
+        [InlineData(2, -5, 5)]
+        [InlineData(7, -5, 5)]
+        public void ExtrudeBothSides_EachType(int type, double z0, double z1)
+        {
+            // the circle has no direction: its own normal (+Z, counter-clockwise) is taken
+            var c = Host.Component("Extrude Both Sides", out _).Set(0, Sq(0, 10), Circle(5)).Set(1, Vector3d.ZAxis * 3, Vector3d.Zero).Set(2, 10.0).Set(3, type).Solve();
+            var b = c.Out<Brep>(0);
+            Assert.Equal(new[] { 4, 1 }, b.Select(x => x.Faces.Count));
+            Assert.All(b, x => { var bb = x.GetBoundingBox(true); Assert.Equal(z0, bb.Min.Z, 6); Assert.Equal(z1, bb.Max.Z, 6); });
+            Assert.True(b[1].Faces[0].IsCylinder(0.001));
+        }
+
+        [Fact]
+        public void UntrimHole_AllOrOneHole_WarnsOutOfRange()
+        {
+            var hole = new ArcCurve(new Circle(new Point3d(7, 7, 0), 1));
+            var plate = Brep.CreatePlanarBreps(new Curve[] { Sq(0, 10), Sq(1, 3), hole }, 0.001).Single();
+            var c = Host.Component("Untrim Hole", out _).Set(0, plate).Set(1, -1, 1, 5).Solve();
+            var r = c.Out<Brep>(0);
+            Assert.Equal(new[] { 1, 2, 3 }, r.Select(b => b.Loops.Count));
+            Assert.Equal(new[] { 100.0, 96 }, r.Take(2).Select(b => Math.Round(AreaMassProperties.Compute(b).Area, 9)));
+            Assert.Contains("Index 5 is out of range. There are only 2 inner loops.", c.Messages(GH_RuntimeMessageLevel.Warning));
+        }
+
+        [Fact]
+        public void FaceFromDirection_NormalAndCull_ModeKeptThroughWriteRead()
+        {
+            var box = Brep.CreateFromBox(new BoundingBox(0, 0, 0, 10, 10, 5));
+            var c = Host.Component("Face From Direction", out var doc).Set(0, box).Set(1, Vector3d.ZAxis, Vector3d.XAxis, Vector3d.Zero).Set(4, false, true, false).Solve();
+            Assert.Equal(new[] { 1, 3, 5 }, c.Out<int>(1));
+            Assert.True(c.Out<Brep>(0)[0].Faces[0].NormalAt(0, 0).Z > 0.99);
+            Assert.Contains("Direction vector must be non-zero.", c.Messages(GH_RuntimeMessageLevel.Error));
+
+            var menu = new ToolStripDropDownMenu();
+            c.AppendMenuItems(menu);
+            menu.Items.OfType<ToolStripMenuItem>().First(i => i.Text == "Cull").PerformClick();
+            Assert.Equal("Cull", c.Message);
+            Assert.Equal(new[] { 0, 2, 3, 4, 5, 0, 1, 2, 4 }, c.Out<int>(1));
+
+            var chunk = new GH_Chunk("FaceFromDirection");
+            c.Write(chunk);
+            var again = doc.Add("Face From Direction");
+            Assert.Equal("Normal", again.Message);
+            again.Read(chunk);
+            Assert.Equal("Cull", again.Message);
+        }
+
+        [Fact]
+        public void FitPlanarCurve_MovesTheNearestEdgeToThePlane()
+        {
+            // the square lies behind the plane (negative side): the nearest edge is the one at x = 10
+            var plane = new Plane(new Point3d(20, 0, 0), Vector3d.XAxis);
+            var open = new PolylineCurve(new[] { new Point3d(0, 0, 0), new Point3d(5, 0, 0), new Point3d(5, 5, 0) });
+            var reversed = Sq(0, 10); reversed.Reverse();
+            var c = Host.Component("Fit Planar Curve", out _).Set(0, Sq(0, 10), reversed, open)
+                .Set(1, plane).Set(2, 2.0).Solve();
+            var r = c.Out<Curve>(0);
+            Assert.Equal(new[] { 22.0, 22 }, r.Select(x => Math.Round(x.GetBoundingBox(true).Max.X, 9)));
+            var bb = r[0].GetBoundingBox(true);
+            Assert.Equal(new[] { 0.0, 0, 10 }, new[] { bb.Min.X, bb.Min.Y, bb.Max.Y });
+            Assert.True(r.All(x => x.IsClosed));
+            Assert.Contains("Curve is not Planar/Closed", c.Messages(GH_RuntimeMessageLevel.Error));
+        }
+
+        [Fact]
+        public void UnifyUv_TurnsSurfacesToTheGuideFrame()
+        {
+            var guide = new PlaneSurface(Plane.WorldXY, new Interval(0, 10), new Interval(0, 10));
+            var turned = guide.Transpose().Reverse(0);
+            var moved = guide.Reverse(1); moved.Translate(new Vector3d(0, 0, 5));
+            var c = Host.Component("Unify UVs", out _).Set(0, guide).Set(1, turned, moved).Solve();
+            var s = c.Out<Surface>(0);
+            Assert.Equal(2, s.Count);
+            foreach (var x in s)
+            {
+                Assert.Equal(new Interval(0, 1), x.Domain(0));
+                Assert.True(x.FrameAt(0.5, 0.5, out var f) && f.XAxis.X > 0.99 && f.YAxis.Y > 0.99);
+            }
+            c.Set(0, new PlaneSurface(Plane.WorldXY, new Interval(0, 0), new Interval(0, 1))).Solve();
+            Assert.Contains("Invalid guide surface.", c.Messages(GH_RuntimeMessageLevel.Error));
+        }
+
+        [Fact]
+        public void SimplifyBrepByChord_ExactCylinderAndHoledBlock_SharedFreeForm()
+        {
+            var c = Host.Component("Simplify Brep By Chord", out _).Set(0, Prism(Circle(100), null, 50), Prism(Sq(0, 10), Sq(3, 6), 5), Twisted()).Set(1, -1.0).Solve();
+            var s = c.Out<Brep>(0);
+            var log = c.Out<string>(1);
+            // 2*acos(1 - 1/100) per step: a full circle in 23 quads, and the two caps
+            Assert.Equal(new[] { 25, 10 }, s.Take(2).Select(b => b.Faces.Count));
+            Assert.All(s.Take(2), b => Assert.True(b.IsSolid && b.SolidOrientation == BrepSolidOrientation.Outward));
+            Assert.True(s[2].Faces.Count > 20 && s[2].Faces.All(f => f.IsPlanar(0.01)));
+            Assert.Contains("[0] Simplified (25 facets, chord tol 1mm).", log);
+            Assert.Contains("[2] face #0 -> shared-boundary tessellation (doubly-curved or free-form surface).", log);
+            Assert.All(s[2].Vertices, v => { Twisted().Faces[0].ClosestPoint(v.Location, out double u, out double w); Assert.True(Twisted().Faces[0].PointAt(u, w).DistanceTo(v.Location) < 0.02); });
+        }
+
+        [Fact]
+        public void CreateShapePlus_ShapesNamedSuffixedOrAuto_ReplaceStale()
+        {
+            var block = Prism(Sq(0, 10), Sq(3, 6), 5);
+            var box = Brep.CreateFromBox(new BoundingBox(0, 0, 0, 10, 20, 30));
+            var c = Host.Component("Create Shape Plus", out _).Set(0, box, block).Set(1, new Line(0, 0, 0, 0, 1000, 0)).Set(2, "Plate").Set(4, 0.0).Solve();
+            Assert.Equal(new[] { "Plate_0", "Plate_1" }, c.Out<string>(0));
+            Assert.Contains("[1] Created 'Plate_1' (10 faces, 48 verts, smoothing 35 deg).", c.Out<string>(1));
+            var shape = new ShapeItem { Name = "Plate_1" };
+            Assert.True(shape.Select());
+            var fb = (FacetedBrepWithNormals)shape.ShapeFacetedBrep;
+            Assert.Equal(new[] { 10, 48, 48, 2 }, new[] { fb.OuterLoops.Length, fb.Vertices.Count, fb.Normals.Count, fb.InnerLoops.Count });
+            // the reference line along +Y is turned onto +X: the box's 20 along Y now runs along X
+            Assert.Equal(20, Extent("Plate_0"), 6);
+
+            c.Set(0, box).Set(2, "Plate", "Beam").Set(3, 1).Solve();
+            Assert.Equal(new[] { "Plate" }, c.Out<string>(0));
+            Assert.Contains("Deleted stale shape: Plate_1", c.Out<string>(1));
+            Assert.False(new ShapeItem { Name = "Plate_1" }.Select());
+
+            c.Set(2, "").Solve();
+            Assert.Matches("^_[A-Za-z0-9_-]{22}_0$", c.Out<string>(0)[0]);
+        }
+        static double Extent(string name)
+        {
+            var s = new ShapeItem { Name = name };
+            s.Select();
+            var xs = s.ShapeFacetedBrep.Vertices.Select(v => v.X).ToList();
+            return xs.Max() - xs.Min();
+        }
+    }
+}
