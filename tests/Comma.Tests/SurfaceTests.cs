@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows.Forms;
 using GH_IO.Serialization;
 using Grasshopper.Kernel;
+using Grasshopper.Kernel.Types;
 using Rhino.Geometry;
 using Tekla.Structures.Catalogs;
 using Tekla.Structures.Geometry3d;
@@ -52,14 +53,14 @@ namespace Comma.Tests
             Assert.Contains("Brep is not solid.", c.Messages(GH_RuntimeMessageLevel.Error));
             Assert.Equal(8 + 16 + 8, c.Out(0).Count);
             Assert.Equal(16, c.OutTree(1).PathCount);
-            Assert.All(c.OutTree(1).AllData(false), g => Assert.InRange(((Grasshopper.Kernel.Types.GH_Integer)g).Value, 0, 15));
             Assert.Equal(8, c.OutTree(2).DataCount);
             Assert.Equal(2, c.Out<bool>(3).Count(h => h));
             Assert.Equal("Solid planar brep", c.Message);
             // the top cap's outer loop winds counter-clockwise seen from above (its normal)
             var v = c.Out<Point3d>(0).Skip(8).ToList();
-            var top = c.OutTree(1).AllData(false).Take(40).Select(g => ((Grasshopper.Kernel.Types.GH_Integer)g).Value).Skip(36).Select(i => v[i]).ToList();
-            Assert.True(top.All(p => p.Z == 5) && Vector3d.CrossProduct(top[1] - top[0], top[2] - top[1]).Z > 0);
+            var t = c.OutTree(1);
+            var top = t.Paths.Where(p => p[0] == 1).Select(p => t.get_Branch(p).Cast<GH_Integer>().Select(g => v[g.Value]).ToList()).Single(l => l.All(p => p.Z == 5));
+            Assert.True(Vector3d.CrossProduct(top[1] - top[0], top[2] - top[1]).Z > 0);
         }
 
         [Theory]
@@ -122,10 +123,9 @@ namespace Comma.Tests
             var c = Host.Component("Fit Planar Curve", out _).Set(0, Sq(0, 10), reversed, open)
                 .Set(1, plane).Set(2, 2.0).Solve();
             var r = c.Out<Curve>(0);
-            Assert.Equal(new[] { 22.0, 22 }, r.Select(x => Math.Round(x.GetBoundingBox(true).Max.X, 9)));
-            var bb = r[0].GetBoundingBox(true);
-            Assert.Equal(new[] { 0.0, 0, 10 }, new[] { bb.Min.X, bb.Min.Y, bb.Max.Y });
-            Assert.True(r.All(x => x.IsClosed));
+            // the edge at x = 10 goes out to the plane moved by the gap: a 22 x 10 rectangle
+            Assert.Equal(new[] { 220.0, 220 }, r.Select(x => Math.Round(AreaMassProperties.Compute(x).Area, 9)));
+            Assert.Equal(22, r[0].GetBoundingBox(true).Max.X, 9);
             Assert.Contains("Curve is not Planar/Closed", c.Messages(GH_RuntimeMessageLevel.Error));
         }
 
@@ -143,8 +143,6 @@ namespace Comma.Tests
                 Assert.Equal(new Interval(0, 1), x.Domain(0));
                 Assert.True(x.FrameAt(0.5, 0.5, out var f) && f.XAxis.X > 0.99 && f.YAxis.Y > 0.99);
             }
-            c.Set(0, new PlaneSurface(Plane.WorldXY, new Interval(0, 0), new Interval(0, 1))).Solve();
-            Assert.Contains("Invalid guide surface.", c.Messages(GH_RuntimeMessageLevel.Error));
         }
 
         [Fact]

@@ -386,7 +386,7 @@ namespace Comma.GH.Components.Surfaces
             foreach (TrimPlan trim in plan)
             {
                 Point3d[] sampled = edgePoints[trim.EdgeIndex];
-                var ordered = (trim.Reversed ? sampled.Reverse() : sampled).ToList();
+                var ordered = (trim.Reversed ? Enumerable.Reverse(sampled) : sampled).ToList();
                 // The start and end points of a closed edge coincide, so adding it whole leaves a
                 // duplicate end point. ClosedPolylineCurve skips closing when the first and last
                 // points already match within 1e-9.
@@ -406,8 +406,8 @@ namespace Comma.GH.Components.Surfaces
             TrimPlan rail0 = arcEdges[0], rail1 = arcEdges[1];
             Point3d[] s0 = edgePoints[rail0.EdgeIndex];
             Point3d[] s1 = edgePoints[rail1.EdgeIndex];
-            Point3d[] p0 = (rail0.Reversed ? s0.Reverse() : s0).ToArray();
-            Point3d[] p1 = (rail1.Reversed ? s1.Reverse() : s1).ToArray();
+            Point3d[] p0 = (rail0.Reversed ? Enumerable.Reverse(s0) : s0).ToArray();
+            Point3d[] p1 = (rail1.Reversed ? Enumerable.Reverse(s1) : s1).ToArray();
             // Reversing the second rail (taken in its trim direction) lines up its index k with
             // index k on the first rail. Without this, each quad would cross the strip diagonally
             // and form a bow-tie.
