@@ -135,7 +135,7 @@ namespace Comma.Tests
             var guide = new PlaneSurface(Plane.WorldXY, new Interval(0, 10), new Interval(0, 10));
             var turned = guide.Transpose().Reverse(0);
             var moved = guide.Reverse(1); moved.Translate(new Vector3d(0, 0, 5));
-            var c = Host.Component("Unify UVs", out _).Set(0, guide).Set(1, turned, moved).Solve();
+            var c = Host.Component("Unify UVs", out _).Set(0, guide).Set(1, turned, null, moved).Solve();
             var s = c.Out<Surface>(0);
             Assert.Equal(2, s.Count);
             foreach (var x in s)
@@ -143,6 +143,7 @@ namespace Comma.Tests
                 Assert.Equal(new Interval(0, 1), x.Domain(0));
                 Assert.True(x.FrameAt(0.5, 0.5, out var f) && f.XAxis.X > 0.99 && f.YAxis.Y > 0.99);
             }
+            Assert.Contains("One of the input surfaces is null or invalid; skipped.", c.Messages(GH_RuntimeMessageLevel.Warning));
         }
 
         [Fact]
@@ -157,7 +158,8 @@ namespace Comma.Tests
             Assert.True(s[2].Faces.Count > 20 && s[2].Faces.All(f => f.IsPlanar(0.01)));
             Assert.Contains("[0] Simplified (25 facets, chord tol 1mm).", log);
             Assert.Contains("[2] face #0 -> shared-boundary tessellation (doubly-curved or free-form surface).", log);
-            Assert.All(s[2].Vertices, v => { Twisted().Faces[0].ClosestPoint(v.Location, out double u, out double w); Assert.True(Twisted().Faces[0].PointAt(u, w).DistanceTo(v.Location) < 0.02); });
+            var twisted = Twisted().Faces[0];
+            Assert.All(s[2].Vertices, v => { twisted.ClosestPoint(v.Location, out double u, out double w); Assert.True(twisted.PointAt(u, w).DistanceTo(v.Location) < 0.02); });
         }
 
         [Fact]
