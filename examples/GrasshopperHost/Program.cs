@@ -32,6 +32,8 @@ namespace GrasshopperHost
             foreach (var p in Instances.ComponentServer.ObjectProxies.OrderBy(p => p.Category).ThenBy(p => p.SubCategory).ThenBy(p => p.Name))
                 Console.WriteLine($"  {p.Category} > {p.SubCategory} > {p.Name}");
             Application.EnableVisualStyles();
+            // Eto dialogs (Comma > Settings...) run on the headless Eto platform; no other platform is served.
+            new Eto.Forms.Application(new EtoHeadless.HeadlessPlatform());
             var editor = new GH_DocumentEditor { Text = "Grasshopper", Width = 1200, Height = 800 };
             var canvas = editor.Controls.OfType<GH_Canvas>().FirstOrDefault();
             if (canvas == null) editor.Controls.Add(canvas = new GH_Canvas { Dock = DockStyle.Fill });
