@@ -45,61 +45,75 @@ namespace Comma.ColorGroups.Tests
         public void SettingsDialogAppliesAndKeepsOnOkAndNothingOnCancel()
         {
             string before = State();
+            var old = (ColorGroupsManager.Enabled, ColorGroupsManager.RenameGroups, ColorGroupsManager.Debug, FixParamsManager.Enabled, FixParamsManager.Debug,
+                FixWiresManager.Enabled, FixWiresManager.Debug, GlobalColorOperations.CurrentCanvasColor, GlobalColorOperations.CurrentPanelColor,
+                GlobalColorOperations.CurrentDefaultGroupColor, GlobalColorOperations.CurrentPrefixColors.ToDictionary(kv => kv.Key, kv => kv.Value));
             bool[] flags = null;
-            HeadlessPlatform.ModalShown = w =>
+            try
             {
-                foreach (var cb in Controls(w).OfType<EF.CheckBox>()) cb.Checked = !cb.Checked;
-                Press(w, "Defaults");
-                Pick(Controls(w).OfType<EF.Panel>().First(p => p.ToolTip == "Click to change Canvas color"), Eto.Drawing.Colors.Red);
-                Press(w, "Cancel");
-            };
-            _c.Click("Settings...");
-            Assert.Equal(before, State());
+                HeadlessPlatform.ModalShown = w =>
+                {
+                    foreach (var cb in Controls(w).OfType<EF.CheckBox>()) cb.Checked = !cb.Checked;
+                    Press(w, "Defaults");
+                    Pick(Controls(w).OfType<EF.Panel>().First(p => p.ToolTip == "Click to change Canvas color"), Eto.Drawing.Colors.Red);
+                    Press(w, "Cancel");
+                };
+                _c.Click("Settings...");
+                Assert.Equal(before, State());
 
-            var red = new Eto.Drawing.Color(1f, 0f, 0f); var green = new Eto.Drawing.Color(0f, 1f, 0f);
-            var blue = new Eto.Drawing.Color(0f, 0f, 1f); var yellow = new Eto.Drawing.Color(1f, 1f, 0f);
-            HeadlessPlatform.ModalShown = w =>
+                var red = new Eto.Drawing.Color(1f, 0f, 0f); var green = new Eto.Drawing.Color(0f, 1f, 0f);
+                var blue = new Eto.Drawing.Color(0f, 0f, 1f); var yellow = new Eto.Drawing.Color(1f, 1f, 0f);
+                HeadlessPlatform.ModalShown = w =>
+                {
+                    var boxes = Controls(w).OfType<EF.CheckBox>().ToList();
+                    Assert.Equal(7, boxes.Count);
+                    foreach (var cb in boxes) cb.Checked = !cb.Checked;
+                    flags = boxes.Select(cb => cb.Checked.Value).ToArray();
+                    Press(w, "Defaults");
+                    var swatches = Controls(w).OfType<EF.Panel>().Where(p => p.ToolTip != null && p.ToolTip.StartsWith("Click to change")).ToList();
+                    Pick(swatches[0], red);
+                    Pick(swatches[1], green);
+                    Pick(swatches[2], blue);
+                    Press(w, "+ Add");
+                    Press(w, "+ Add"); // left blank: not kept
+                    var boxesText = Controls(w).OfType<EF.TextBox>().ToList();
+                    Assert.Equal(9, boxesText.Count);
+                    boxesText[7].Text = "mat";
+                    Pick(((EF.Container)boxesText[7].Parent).Children.OfType<EF.Panel>().Single(), yellow);
+                    var outdated = boxesText.Single(t => t.Text == "od_outdated");
+                    ((EF.Container)outdated.Parent).Children.OfType<EF.Button>().Single().PerformClick();
+                    Press(w, "OK");
+                };
+                _c.Click("Settings...");
+
+                Assert.Equal(flags, new[] { ColorGroupsManager.Enabled, ColorGroupsManager.RenameGroups, ColorGroupsManager.Debug,
+                    FixParamsManager.Enabled, FixParamsManager.Debug, FixWiresManager.Enabled, FixWiresManager.Debug });
+                Assert.Equal(Color.Red.ToArgb(), GH_Skin.canvas_back.ToArgb());
+                Assert.Equal(Color.Lime.ToArgb(), GH_Skin.panel_back.ToArgb());
+                Assert.Equal(Color.Blue.ToArgb(), GH_Skin.group_back.ToArgb());
+                var expected = GlobalColorOperations.DefaultPrefixColors.Where(kv => kv.Key != "od_outdated")
+                    .Select(kv => kv.Key + "=" + kv.Value.ToArgb()).Concat(new[] { "mat_=" + Color.Yellow.ToArgb() });
+                Assert.Equal(expected, GlobalColorOperations.CurrentPrefixColors.Select(kv => kv.Key + "=" + kv.Value.ToArgb()));
+
+                var s = Instances.Settings;
+                Assert.Equal(flags, new[] { s.GetValue("Comma.ColorGroups.ColorGroups.Enabled", !flags[0]), s.GetValue("Comma.ColorGroups.ColorGroups.Rename", !flags[1]),
+                    s.GetValue("Comma.ColorGroups.ColorGroups.Debug", !flags[2]), s.GetValue("Comma.ColorGroups.FixParams.Enabled", !flags[3]),
+                    s.GetValue("Comma.ColorGroups.FixParams.Debug", !flags[4]), s.GetValue("Comma.ColorGroups.FixWires.Enabled", !flags[5]), s.GetValue("Comma.ColorGroups.FixWires.Debug", !flags[6]) });
+                Assert.Equal(new[] { Color.Red.ToArgb(), Color.Lime.ToArgb(), Color.Blue.ToArgb() }, new[] { s.GetValue("Comma_ColorGroups_CanvasColor", 0),
+                    s.GetValue("Comma_ColorGroups_PanelColor", 0), s.GetValue("Comma_ColorGroups_DefaultGroupColor", 0) });
+                Assert.Contains("\"mat_\":" + Color.Yellow.ToArgb(), s.GetValue("Comma_ColorGroups_UserColors", ""));
+                Assert.DoesNotContain("od_outdated", s.GetValue("Comma_ColorGroups_UserColors", ""));
+            }
+            finally
             {
-                var boxes = Controls(w).OfType<EF.CheckBox>().ToList();
-                Assert.Equal(7, boxes.Count);
-                foreach (var cb in boxes) cb.Checked = !cb.Checked;
-                flags = boxes.Select(cb => cb.Checked.Value).ToArray();
-                Press(w, "Defaults");
-                var swatches = Controls(w).OfType<EF.Panel>().Where(p => p.ToolTip != null && p.ToolTip.StartsWith("Click to change")).ToList();
-                Pick(swatches[0], red);
-                Pick(swatches[1], green);
-                Pick(swatches[2], blue);
-                Press(w, "+ Add");
-                Press(w, "+ Add"); // left blank: not kept
-                var boxesText = Controls(w).OfType<EF.TextBox>().ToList();
-                Assert.Equal(9, boxesText.Count);
-                boxesText[7].Text = "mat";
-                Pick(((EF.Container)boxesText[7].Parent).Children.OfType<EF.Panel>().Single(), yellow);
-                var outdated = boxesText.Single(t => t.Text == "od_outdated");
-                ((EF.Container)outdated.Parent).Children.OfType<EF.Button>().Single().PerformClick();
-                Press(w, "OK");
-            };
-            _c.Click("Settings...");
-
-            Assert.Equal(flags, new[] { ColorGroupsManager.Enabled, ColorGroupsManager.RenameGroups, ColorGroupsManager.Debug,
-                FixParamsManager.Enabled, FixParamsManager.Debug, FixWiresManager.Enabled, FixWiresManager.Debug });
-            Assert.Equal(Color.Red.ToArgb(), GH_Skin.canvas_back.ToArgb());
-            Assert.Equal(Color.Lime.ToArgb(), GH_Skin.panel_back.ToArgb());
-            Assert.Equal(Color.Blue.ToArgb(), GH_Skin.group_back.ToArgb());
-            var expected = GlobalColorOperations.DefaultPrefixColors.Where(kv => kv.Key != "od_outdated")
-                .Select(kv => kv.Key + "=" + kv.Value.ToArgb()).Concat(new[] { "mat_=" + Color.Yellow.ToArgb() });
-            Assert.Equal(expected, GlobalColorOperations.CurrentPrefixColors.Select(kv => kv.Key + "=" + kv.Value.ToArgb()));
-
-            var s = Instances.Settings;
-            Assert.Equal(flags, new[] { s.GetValue("Comma.ColorGroups.ColorGroups.Enabled", !flags[0]), s.GetValue("Comma.ColorGroups.ColorGroups.Rename", !flags[1]),
-                s.GetValue("Comma.ColorGroups.ColorGroups.Debug", !flags[2]), s.GetValue("Comma.ColorGroups.FixParams.Enabled", !flags[3]),
-                s.GetValue("Comma.ColorGroups.FixParams.Debug", !flags[4]), s.GetValue("Comma.ColorGroups.FixWires.Enabled", !flags[5]), s.GetValue("Comma.ColorGroups.FixWires.Debug", !flags[6]) });
-            Assert.Equal(new[] { Color.Red.ToArgb(), Color.Lime.ToArgb(), Color.Blue.ToArgb() }, new[] { s.GetValue("Comma_ColorGroups_CanvasColor", 0),
-                s.GetValue("Comma_ColorGroups_PanelColor", 0), s.GetValue("Comma_ColorGroups_DefaultGroupColor", 0) });
-            Assert.Contains("\"mat_\":" + Color.Yellow.ToArgb(), s.GetValue("Comma_ColorGroups_UserColors", ""));
-            Assert.DoesNotContain("od_outdated", s.GetValue("Comma_ColorGroups_UserColors", ""));
-            HeadlessPlatform.ModalShown = null;
-            HeadlessPlatform.DialogShown = null;
+                HeadlessPlatform.ModalShown = null;
+                HeadlessPlatform.DialogShown = null;
+                (ColorGroupsManager.Enabled, ColorGroupsManager.RenameGroups, ColorGroupsManager.Debug, FixParamsManager.Enabled, FixParamsManager.Debug,
+                    FixWiresManager.Enabled, FixWiresManager.Debug, GlobalColorOperations.CurrentCanvasColor, GlobalColorOperations.CurrentPanelColor,
+                    GlobalColorOperations.CurrentDefaultGroupColor) = (old.Item1, old.Item2, old.Item3, old.Item4, old.Item5, old.Item6, old.Item7, old.Item8, old.Item9, old.Item10);
+                GlobalColorOperations.ApplyCanvasAndPanelColors();
+                GlobalColorOperations.SetPrefixColors(old.Item11);
+            }
         }
 
         [Fact]
