@@ -13,6 +13,10 @@ namespace Comma.ColorGroups.Tests
 {
     /// <summary>Starts as the host does: stored settings, the component server loads the plug-in (both loaders run),
     /// the editor opens with its canvas, a new document, an idle tick.</summary>
+    /// <summary>One editor for every test class: the plug-in is loaded once, and the classes run one after another.</summary>
+    [Xunit.CollectionDefinition("Canvas")]
+    public class CanvasCollection : Xunit.ICollectionFixture<Canvas> { }
+
     public sealed class Canvas
     {
         public static readonly Color StoredCanvas = Color.FromArgb(255, 40, 60, 80), StoredPanel = Color.FromArgb(255, 200, 220, 240);

@@ -11,7 +11,8 @@ using Xunit;
 
 namespace Comma.ColorGroups.Tests
 {
-    public class CanvasTests : IClassFixture<Canvas>
+    [Collection("Canvas")]
+    public class CanvasTests
     {
         private static readonly Color References = Color.FromArgb(150, 255, 231, 54), Outputs = Color.FromArgb(150, 156, 255, 215);
         private readonly Canvas _c;

@@ -17,7 +17,8 @@ using EF = Eto.Forms;
 
 namespace Comma.ColorGroups.Tests
 {
-    public class SettingsInputsReferenceTests : IClassFixture<Canvas>
+    [Collection("Canvas")]
+    public class SettingsInputsReferenceTests
     {
         private readonly Canvas _c;
         public SettingsInputsReferenceTests(Canvas canvas)
