@@ -180,44 +180,34 @@ namespace Grasshopper.Kernel
             return tree.PathCount == 0 ? null : tree.get_Branch(Math.Min(b, tree.PathCount - 1));
         }
 
-        public class GH_InputParamManager
+        /// <summary>Adds params of each kind to one side of a component.</summary>
+        public abstract class GH_ParamManager
         {
-            private readonly GH_Component _owner;
-            internal GH_InputParamManager(GH_Component owner) { _owner = owner; }
-            public IGH_Param this[int index] => _owner.Params.Input[index];
-            public int ParamCount => _owner.Params.Input.Count;
-            private int Add<P>(P p, string name, string nickname, string description, GH_ParamAccess access, params object[] defaults) where P : IGH_Param
+            protected readonly GH_Component _owner;
+            internal GH_ParamManager(GH_Component owner) { _owner = owner; }
+            protected abstract List<IGH_Param> Side { get; }
+            protected abstract void Register(IGH_Param p);
+            public IGH_Param this[int index] => Side[index];
+            public int ParamCount => Side.Count;
+            protected int Add(IGH_Param p, string name, string nickname, string description, GH_ParamAccess access, params object[] defaults)
             {
                 p.Name = name; p.NickName = nickname; p.Description = description; p.Access = access;
-                if (defaults.Length > 0 && p is GH_DocumentObject)
-                    p.GetType().GetMethod("SetPersistentData").Invoke(p, new object[] { defaults });
-                _owner.Params.RegisterInputParam(p);
-                return _owner.Params.Input.Count - 1;
+                if (defaults.Length > 0) p.GetType().GetMethod("SetPersistentData").Invoke(p, new object[] { defaults });
+                Register(p);
+                return Side.Count - 1;
             }
-            public int AddParameter(IGH_Param parameter) { _owner.Params.RegisterInputParam(parameter); return _owner.Params.Input.Count - 1; }
             public int AddParameter(IGH_Param parameter, string name, string nickname, string description, GH_ParamAccess access) => Add(parameter, name, nickname, description, access);
             public int AddNumberParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Number(), name, nickname, description, access);
-            public int AddNumberParameter(string name, string nickname, string description, GH_ParamAccess access, double @default) => Add(new Param_Number(), name, nickname, description, access, @default);
-            public int AddAngleParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Number { AngleParameter = true }, name, nickname, description, access);
-            public int AddAngleParameter(string name, string nickname, string description, GH_ParamAccess access, double @default) => Add(new Param_Number { AngleParameter = true }, name, nickname, description, access, @default);
             public int AddIntegerParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Integer(), name, nickname, description, access);
-            public int AddIntegerParameter(string name, string nickname, string description, GH_ParamAccess access, int @default) => Add(new Param_Integer(), name, nickname, description, access, @default);
             public int AddBooleanParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Boolean(), name, nickname, description, access);
-            public int AddBooleanParameter(string name, string nickname, string description, GH_ParamAccess access, bool @default) => Add(new Param_Boolean(), name, nickname, description, access, @default);
             public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_String(), name, nickname, description, access);
-            public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access, string @default) => Add(new Param_String(), name, nickname, description, access, @default);
             public int AddColourParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Colour(), name, nickname, description, access);
-            public int AddColourParameter(string name, string nickname, string description, GH_ParamAccess access, Color @default) => Add(new Param_Colour(), name, nickname, description, access, @default);
             public int AddIntervalParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Interval(), name, nickname, description, access);
-            public int AddIntervalParameter(string name, string nickname, string description, GH_ParamAccess access, Interval @default) => Add(new Param_Interval(), name, nickname, description, access, @default);
             public int AddGenericParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_GenericObject(), name, nickname, description, access);
             public int AddGeometryParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Geometry(), name, nickname, description, access);
             public int AddPointParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Point(), name, nickname, description, access);
-            public int AddPointParameter(string name, string nickname, string description, GH_ParamAccess access, Point3d @default) => Add(new Param_Point(), name, nickname, description, access, @default);
             public int AddVectorParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Vector(), name, nickname, description, access);
-            public int AddVectorParameter(string name, string nickname, string description, GH_ParamAccess access, Vector3d @default) => Add(new Param_Vector(), name, nickname, description, access, @default);
             public int AddPlaneParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Plane(), name, nickname, description, access);
-            public int AddPlaneParameter(string name, string nickname, string description, GH_ParamAccess access, Plane @default) => Add(new Param_Plane(), name, nickname, description, access, @default);
             public int AddLineParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Line(), name, nickname, description, access);
             public int AddArcParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Arc(), name, nickname, description, access);
             public int AddCircleParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Circle(), name, nickname, description, access);
@@ -228,38 +218,30 @@ namespace Grasshopper.Kernel
             public int AddMeshParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Mesh(), name, nickname, description, access);
         }
 
-        public class GH_OutputParamManager
+        public class GH_InputParamManager : GH_ParamManager
         {
-            private readonly GH_Component _owner;
-            internal GH_OutputParamManager(GH_Component owner) { _owner = owner; }
-            public IGH_Param this[int index] => _owner.Params.Output[index];
-            public int ParamCount => _owner.Params.Output.Count;
-            private int Add(IGH_Param p, string name, string nickname, string description, GH_ParamAccess access)
-            {
-                p.Name = name; p.NickName = nickname; p.Description = description; p.Access = access;
-                _owner.Params.RegisterOutputParam(p);
-                return _owner.Params.Output.Count - 1;
-            }
-            public int AddParameter(IGH_Param parameter, string name, string nickname, string description, GH_ParamAccess access) => Add(parameter, name, nickname, description, access);
-            public int AddNumberParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Number(), name, nickname, description, access);
-            public int AddIntegerParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Integer(), name, nickname, description, access);
-            public int AddBooleanParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Boolean(), name, nickname, description, access);
-            public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_String(), name, nickname, description, access);
-            public int AddColourParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Colour(), name, nickname, description, access);
-            public int AddIntervalParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Interval(), name, nickname, description, access);
-            public int AddGenericParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_GenericObject(), name, nickname, description, access);
-            public int AddGeometryParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Geometry(), name, nickname, description, access);
-            public int AddPointParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Point(), name, nickname, description, access);
-            public int AddVectorParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Vector(), name, nickname, description, access);
-            public int AddPlaneParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Plane(), name, nickname, description, access);
-            public int AddLineParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Line(), name, nickname, description, access);
-            public int AddArcParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Arc(), name, nickname, description, access);
-            public int AddCircleParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Circle(), name, nickname, description, access);
-            public int AddRectangleParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Rectangle(), name, nickname, description, access);
-            public int AddCurveParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Curve(), name, nickname, description, access);
-            public int AddSurfaceParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Surface(), name, nickname, description, access);
-            public int AddBrepParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Brep(), name, nickname, description, access);
-            public int AddMeshParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Mesh(), name, nickname, description, access);
+            internal GH_InputParamManager(GH_Component owner) : base(owner) { }
+            protected override List<IGH_Param> Side => _owner.Params.Input;
+            protected override void Register(IGH_Param p) => _owner.Params.RegisterInputParam(p);
+            public int AddParameter(IGH_Param parameter) { Register(parameter); return Side.Count - 1; }
+            public int AddNumberParameter(string name, string nickname, string description, GH_ParamAccess access, double @default) => Add(new Param_Number(), name, nickname, description, access, @default);
+            public int AddAngleParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Number { AngleParameter = true }, name, nickname, description, access);
+            public int AddAngleParameter(string name, string nickname, string description, GH_ParamAccess access, double @default) => Add(new Param_Number { AngleParameter = true }, name, nickname, description, access, @default);
+            public int AddIntegerParameter(string name, string nickname, string description, GH_ParamAccess access, int @default) => Add(new Param_Integer(), name, nickname, description, access, @default);
+            public int AddBooleanParameter(string name, string nickname, string description, GH_ParamAccess access, bool @default) => Add(new Param_Boolean(), name, nickname, description, access, @default);
+            public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access, string @default) => Add(new Param_String(), name, nickname, description, access, @default);
+            public int AddColourParameter(string name, string nickname, string description, GH_ParamAccess access, Color @default) => Add(new Param_Colour(), name, nickname, description, access, @default);
+            public int AddIntervalParameter(string name, string nickname, string description, GH_ParamAccess access, Interval @default) => Add(new Param_Interval(), name, nickname, description, access, @default);
+            public int AddPointParameter(string name, string nickname, string description, GH_ParamAccess access, Point3d @default) => Add(new Param_Point(), name, nickname, description, access, @default);
+            public int AddVectorParameter(string name, string nickname, string description, GH_ParamAccess access, Vector3d @default) => Add(new Param_Vector(), name, nickname, description, access, @default);
+            public int AddPlaneParameter(string name, string nickname, string description, GH_ParamAccess access, Plane @default) => Add(new Param_Plane(), name, nickname, description, access, @default);
+        }
+
+        public class GH_OutputParamManager : GH_ParamManager
+        {
+            internal GH_OutputParamManager(GH_Component owner) : base(owner) { }
+            protected override List<IGH_Param> Side => _owner.Params.Output;
+            protected override void Register(IGH_Param p) => _owner.Params.RegisterOutputParam(p);
         }
     }
 }
