@@ -188,7 +188,6 @@ namespace Grasshopper.Kernel
             protected abstract List<IGH_Param> Side { get; }
             protected abstract void Register(IGH_Param p);
             public IGH_Param this[int index] => Side[index];
-            public int ParamCount => Side.Count;
             protected int Add(IGH_Param p, string name, string nickname, string description, GH_ParamAccess access, params object[] defaults)
             {
                 p.Name = name; p.NickName = nickname; p.Description = description; p.Access = access;
@@ -196,7 +195,6 @@ namespace Grasshopper.Kernel
                 Register(p);
                 return Side.Count - 1;
             }
-            public int AddParameter(IGH_Param parameter, string name, string nickname, string description, GH_ParamAccess access) => Add(parameter, name, nickname, description, access);
             public int AddNumberParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Number(), name, nickname, description, access);
             public int AddIntegerParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Integer(), name, nickname, description, access);
             public int AddBooleanParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Boolean(), name, nickname, description, access);
@@ -215,7 +213,6 @@ namespace Grasshopper.Kernel
             public int AddCurveParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Curve(), name, nickname, description, access);
             public int AddSurfaceParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Surface(), name, nickname, description, access);
             public int AddBrepParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Brep(), name, nickname, description, access);
-            public int AddMeshParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Mesh(), name, nickname, description, access);
         }
 
         public class GH_InputParamManager : GH_ParamManager
@@ -223,7 +220,6 @@ namespace Grasshopper.Kernel
             internal GH_InputParamManager(GH_Component owner) : base(owner) { }
             protected override List<IGH_Param> Side => _owner.Params.Input;
             protected override void Register(IGH_Param p) => _owner.Params.RegisterInputParam(p);
-            public int AddParameter(IGH_Param parameter) { Register(parameter); return Side.Count - 1; }
             public int AddNumberParameter(string name, string nickname, string description, GH_ParamAccess access, double @default) => Add(new Param_Number(), name, nickname, description, access, @default);
             public int AddAngleParameter(string name, string nickname, string description, GH_ParamAccess access) => Add(new Param_Number { AngleParameter = true }, name, nickname, description, access);
             public int AddAngleParameter(string name, string nickname, string description, GH_ParamAccess access, double @default) => Add(new Param_Number { AngleParameter = true }, name, nickname, description, access, @default);

@@ -82,11 +82,6 @@ namespace Grasshopper.Kernel
             obj is IGH_Component c ? c.Params.Input.Concat(c.Params.Output) : obj is IGH_Param p ? new[] { p } : Enumerable.Empty<IGH_Param>();
 
         public List<IGH_DocumentObject> SelectedObjects() => _objects.Where(o => o.Attributes != null && o.Attributes.Selected).ToList();
-        public void SelectAll() { foreach (var o in _objects) o.Attributes.Selected = true; }
-        public void DeselectAll() { foreach (var o in _objects) o.Attributes.Selected = false; }
-        public IGH_DocumentObject FindObject(Guid id, bool topLevelOnly) =>
-            _objects.FirstOrDefault(o => o.InstanceGuid == id)
-            ?? (topLevelOnly ? null : _objects.SelectMany(ParamsOf).FirstOrDefault(p => p.InstanceGuid == id));
 
         /// <summary>Solves every object whose data is expired, sources first.</summary>
         public void NewSolution(bool expireAllObjects)

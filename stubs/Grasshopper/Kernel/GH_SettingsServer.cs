@@ -27,7 +27,6 @@ namespace Grasshopper.Kernel
         public string FilePath { get; }
         public int Count => _values.Count;
         public bool ConstainsEntry(string key) => _values.ContainsKey(key);
-        public bool DeleteValue(string key) => _values.Remove(key);
         public void Clear() => _values.Clear();
 
         public void SetValue(string key, bool value) => _values[key] = value.ToString(CultureInfo.InvariantCulture);

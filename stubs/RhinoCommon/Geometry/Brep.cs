@@ -29,7 +29,6 @@ namespace Rhino.Geometry
         public BrepTrimList Trims => new BrepTrimList(_trims);
         public override bool IsValid => _faces.Count > 0 && _faces.All(f => f.UnderlyingSurface().IsValid);
         public bool IsSolid => _edges.Count > 0 && _edges.All(e => e.TrimCount == 2);
-        public bool IsManifold => _edges.All(e => e.TrimCount <= 2);
         public bool IsSurface => _faces.Count == 1 && _faces[0].IsUntrimmed();
 
         /// <summary>Adds a face on a surface; each loop is a closed chain of 3-D curves (the first the outer one).
@@ -153,8 +152,6 @@ namespace Rhino.Geometry
             return b;
         }
         public Point3d[] DuplicateVertices() => _vertices.Select(v => v.Location).ToArray();
-        public Curve[] DuplicateEdgeCurves() => _edges.Select(e => e.DuplicateCurve()).ToArray();
-        public Curve[] DuplicateEdgeCurves(bool nakedOnly) => _edges.Where(e => !nakedOnly || e.TrimCount == 1).Select(e => e.DuplicateCurve()).ToArray();
         public void Flip() { foreach (var f in _faces) f.OrientationIsReversed = !f.OrientationIsReversed; }
         public override BoundingBox GetBoundingBox(bool accurate)
         {
@@ -208,8 +205,6 @@ namespace Rhino.Geometry
         public BrepVertex StartVertex { get; internal set; }
         public BrepVertex EndVertex { get; internal set; }
         public int TrimCount => _trims.Count;
-        public int[] TrimIndices() => _trims.Select(t => t.TrimIndex).ToArray();
-        public int[] AdjacentFaces() => _trims.Select(t => t.Face.FaceIndex).ToArray();
         internal override int Spans => EdgeCurve.SpanCount;
         internal override Point3d Evaluate(double s) => EdgeCurve.Evaluate(s);
         internal override Vector3d Derivative(double s) => EdgeCurve.Derivative(s);
@@ -238,7 +233,6 @@ namespace Rhino.Geometry
         public BrepTrimType TrimType => Edge == null ? BrepTrimType.Singular : Edge.TrimCount > 1 ? BrepTrimType.Mated : BrepTrimType.Boundary;
         public BrepVertex StartVertex => _reversed ? Edge.EndVertex : Edge.StartVertex;
         public BrepVertex EndVertex => _reversed ? Edge.StartVertex : Edge.EndVertex;
-        public override int Dimension => 2;
         public bool IsReversed() => _reversed;
         internal Curve Curve3d() { var c = Edge.EdgeCurve.DuplicateCurve(); if (_reversed) c.Reverse(); return c; }
         /// <summary>The trim parameter that corresponds to an edge parameter (trims share their edge's domain, reversed where the trim is).</summary>
@@ -301,7 +295,6 @@ namespace Rhino.Geometry
             b.AddFace((Surface)_srf.Duplicate(), _loops.Select(l => (IList<Curve>)l._trims.Select(t => t.Curve3d()).ToList()), OrientationIsReversed);
             return b;
         }
-        public Curve[] DuplicateEdgeCurves() => _loops.SelectMany(l => l._trims).Select(t => t.Curve3d()).ToArray();
         /// <summary>True when the face has only the outer loop and it runs along the surface's own boundary.</summary>
         internal bool IsUntrimmed()
         {

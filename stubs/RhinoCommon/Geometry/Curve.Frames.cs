@@ -66,7 +66,6 @@ namespace Rhino.Geometry
             (_userStrings ??= new Dictionary<string, string>())[key] = value;
             return true;
         }
-        public string GetUserString(string key) => _userStrings != null && _userStrings.TryGetValue(key, out var v) ? v : null;
     }
 
     public partial struct Interval

@@ -27,7 +27,6 @@ namespace Rhino.Geometry
             get => _domain;
             set { if (value.IsIncreasing) _domain = value; }
         }
-        public virtual int Dimension => 3;
         public int SpanCount => Spans;
         public Interval SpanDomain(int spanIndex) =>
             new Interval(_domain.ParameterAt(spanIndex / (double)Spans), _domain.ParameterAt((spanIndex + 1) / (double)Spans));
@@ -92,7 +91,6 @@ namespace Rhino.Geometry
             return true;
         }
         public bool NormalizedLengthParameter(double s, out double t) => LengthParameter(s * GetLength(), out t);
-        public Point3d PointAtLength(double length) => LengthParameter(length, out double t) ? PointAt(t) : Point3d.Unset;
         public Point3d PointAtNormalizedLength(double length) => NormalizedLengthParameter(length, out double t) ? PointAt(t) : Point3d.Unset;
         internal virtual double LengthToNormalized(double length)
         {
@@ -307,8 +305,6 @@ namespace Rhino.Geometry
             return pc;
         }
 
-        public static Curve CreateControlPointCurve(IEnumerable<Point3d> points, int degree) =>
-            degree == 1 ? new PolylineCurve(points) : null;
     }
 
     public partial class LineCurve : Curve
@@ -342,7 +338,6 @@ namespace Rhino.Geometry
         internal List<Point3d> Points;
         public int PointCount => Points.Count;
         public Point3d Point(int index) => Points[index];
-        public void SetPoint(int index, Point3d point) => Points[index] = point;
         public Polyline ToPolyline() => new Polyline(Points);
         internal override int Spans => Math.Max(1, Points.Count - 1);
         public override bool IsValid => Points.Count >= 2 && GetLength() > RhinoMath.ZeroTolerance && _domain.IsIncreasing;
@@ -411,7 +406,6 @@ namespace Rhino.Geometry
         public Arc Arc { get; set; }
         public double Radius => Arc.Radius;
         public double AngleRadians => Arc.Angle;
-        public bool IsCompleteCircle => Arc.IsCircle;
         internal override Point3d Evaluate(double s) => Arc.PointAt(Arc.AngleDomain.ParameterAt(s));
         internal override Vector3d Derivative(double s) => Arc.TangentAt(Arc.AngleDomain.ParameterAt(s)) * (Arc.Angle * Arc.Radius);
         internal override double LengthBetween(double a, double b) => Arc.Length * (b - a);

@@ -8,7 +8,6 @@ namespace Rhino.Geometry
     public abstract partial class GeometryBase : CommonObject
     {
         public virtual bool IsValid => true;
-        public bool IsDocumentControlled => false;
         public abstract ObjectType ObjectType { get; }
         public abstract BoundingBox GetBoundingBox(bool accurate);
         public BoundingBox GetBoundingBox(Transform xform)

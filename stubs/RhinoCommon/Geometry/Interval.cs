@@ -16,7 +16,6 @@ namespace Rhino.Geometry
         public double Length => T1 - T0;
         public bool IsValid => RhinoMath.IsValidDouble(T0) && RhinoMath.IsValidDouble(T1);
         public bool IsIncreasing => T0 < T1;
-        public bool IsDecreasing => T0 > T1;
         public static Interval Unset => new Interval(RhinoMath.UnsetValue, RhinoMath.UnsetValue);
         public double ParameterAt(double normalizedParameter) => T0 + normalizedParameter * (T1 - T0);
         public double NormalizedParameterAt(double intervalParameter) =>

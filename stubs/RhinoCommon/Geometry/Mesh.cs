@@ -70,7 +70,6 @@ namespace Rhino.Geometry
         }
         public override ObjectType ObjectType => ObjectType.Extrusion;
         public bool IsSolid => _capped;
-        public Line PathLine => new Line(_profile.PointAtStart, _path);
         internal override Point3d EvaluateNatural(double su, double sv) => _profile.Evaluate(su) + _path * sv;
         internal override bool TransformShape(Transform xform) { _profile.Transform(xform); _path = xform * _path; return true; }
         internal override Surface CopyShape() => new Extrusion { _profile = _profile.DuplicateCurve(), _path = _path, _capped = _capped };
@@ -198,7 +197,6 @@ namespace Rhino.Geometry.Collections
         public int Add(Point3d vertex) { Points.Add(vertex); return Points.Count - 1; }
         public void AddVertices(IEnumerable<Point3d> vertices) => Points.AddRange(vertices);
         public Point3d Point3dAt(int index) => Points[index];
-        public Point3d[] ToPoint3dArray() => Points.ToArray();
         public Point3f this[int index] => new Point3f((float)Points[index].X, (float)Points[index].Y, (float)Points[index].Z);
         public IEnumerator<Point3f> GetEnumerator() { for (int i = 0; i < Points.Count; i++) yield return this[i]; }
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -213,8 +211,6 @@ namespace Rhino.Geometry.Collections
         public int AddFace(MeshFace face) { _faces.Add(face); return _faces.Count - 1; }
         public int AddFace(int a, int b, int c) => AddFace(new MeshFace(a, b, c));
         public int AddFace(int a, int b, int c, int d) => AddFace(new MeshFace(a, b, c, d));
-        public int QuadCount => _faces.Count(f => f.IsQuad);
-        public int TriangleCount => _faces.Count(f => f.IsTriangle);
         public bool ConvertQuadsToTriangles()
         {
             var res = new List<MeshFace>();

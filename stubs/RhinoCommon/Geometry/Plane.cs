@@ -34,8 +34,6 @@ namespace Rhino.Geometry
         public Vector3d Normal => _z;
         public bool IsValid => _origin.IsValid && _x.IsValid && _z.IsValid && Math.Abs(_x.Length - 1) < 1e-6 && Math.Abs(_z.Length - 1) < 1e-6;
         public static Plane WorldXY => new Plane(Point3d.Origin, Vector3d.XAxis, Vector3d.YAxis);
-        public static Plane WorldYZ => new Plane(Point3d.Origin, Vector3d.YAxis, Vector3d.ZAxis);
-        public static Plane WorldZX => new Plane(Point3d.Origin, Vector3d.ZAxis, Vector3d.XAxis);
         public static Plane Unset => new Plane { _origin = Point3d.Unset, _x = Vector3d.Unset, _y = Vector3d.Unset, _z = Vector3d.Unset };
 
         public Point3d PointAt(double u, double v) => _origin + _x * u + _y * v;
@@ -48,13 +46,6 @@ namespace Rhino.Geometry
             s = d * _x; t = d * _y;
             return IsValid;
         }
-        public bool RemapToPlaneSpace(Point3d ptSample, out Point3d ptPlane)
-        {
-            var d = ptSample - _origin;
-            ptPlane = new Point3d(d * _x, d * _y, d * _z);
-            return true;
-        }
-        public double[] GetPlaneEquation() => new[] { _z.X, _z.Y, _z.Z, -(_z * (Vector3d)_origin) };
         public bool Translate(Vector3d delta) { _origin += delta; return true; }
         public bool Rotate(double angle, Vector3d axis) => Rotate(angle, axis, _origin);
         public bool Rotate(double angle, Vector3d axis, Point3d centerOfRotation) => Transform(Geometry.Transform.Rotation(angle, axis, centerOfRotation));
@@ -79,7 +70,6 @@ namespace Rhino.Geometry
         public Point3d From { get; set; }
         public Point3d To { get; set; }
         public Vector3d Direction => To - From;
-        public Vector3d UnitTangent => UnitOf(Direction);
         public double Length => From.DistanceTo(To);
         public bool IsValid => From.IsValid && To.IsValid && From != To;
         public static Line Unset => new Line(Point3d.Unset, Point3d.Unset);
@@ -118,7 +108,6 @@ namespace Rhino.Geometry
         public Point3d First => this[0];
         public Point3d Last => this[Count - 1];
         public Line SegmentAt(int index) => new Line(this[index], this[index + 1]);
-        public Line[] GetSegments() => Enumerable.Range(0, SegmentCount).Select(SegmentAt).ToArray();
         public Point3d PointAt(double t)
         {
             int i = (int)Math.Floor(t);
@@ -131,13 +120,6 @@ namespace Rhino.Geometry
         public PolylineCurve ToNurbsCurve() => new PolylineCurve(this);
         public BoundingBox BoundingBox => new BoundingBox(this);
         public bool Transform(Transform xform) { for (int i = 0; i < Count; i++) this[i] = xform * this[i]; return true; }
-        public int DeleteShortSegments(double tolerance)
-        {
-            int before = Count;
-            for (int i = Count - 1; i > 0; i--) if (this[i].DistanceTo(this[i - 1]) <= tolerance) RemoveAt(i);
-            return before - Count;
-        }
-        public int CollapseShortSegments(double tolerance) => DeleteShortSegments(tolerance);
     }
 
     public partial struct Circle
@@ -158,7 +140,6 @@ namespace Rhino.Geometry
         }
         public Plane Plane { get; set; }
         public double Radius { get; set; }
-        public double Diameter => 2 * Radius;
         public Point3d Center => Plane.Origin;
         public Vector3d Normal => Plane.ZAxis;
         public double Circumference => 2 * Math.PI * Radius;
@@ -218,16 +199,10 @@ namespace Rhino.Geometry
         public double Radius { get; set; }
         public Interval AngleDomain { get; set; }
         public double Angle => AngleDomain.Length;
-        public double AngleDegrees => RhinoMath.ToDegrees(Angle);
-        public double StartAngle => AngleDomain.T0;
-        public double EndAngle => AngleDomain.T1;
         public Point3d Center => Plane.Origin;
-        public double Diameter => 2 * Radius;
         public double Length => Radius * Math.Abs(Angle);
         public bool IsValid => Plane.IsValid && Radius > 0 && Angle > 0 && Angle <= 2 * Math.PI + 1e-12;
         public bool IsCircle => Math.Abs(Angle - 2 * Math.PI) <= RhinoMath.ZeroTolerance;
-        public Point3d StartPoint => PointAt(AngleDomain.T0);
-        public Point3d MidPoint => PointAt(AngleDomain.Mid);
         public Point3d EndPoint => PointAt(AngleDomain.T1);
         public Point3d PointAt(double t) => Plane.PointAt(Radius * Math.Cos(t), Radius * Math.Sin(t));
         public Vector3d TangentAt(double t) => Plane.XAxis * -Math.Sin(t) + Plane.YAxis * Math.Cos(t);

@@ -17,7 +17,6 @@ namespace Rhino.Geometry
         public bool IsValid => RhinoMath.IsValidDouble(X) && RhinoMath.IsValidDouble(Y) && RhinoMath.IsValidDouble(Z);
         public double this[int i] => i == 0 ? X : i == 1 ? Y : Z;
         public double DistanceTo(Point3d other) => (this - other).Length;
-        public double DistanceToSquared(Point3d other) => (this - other).SquareLength;
         public bool EpsilonEquals(Point3d other, double epsilon) =>
             Math.Abs(X - other.X) <= epsilon && Math.Abs(Y - other.Y) <= epsilon && Math.Abs(Z - other.Z) <= epsilon;
         public void Transform(Transform xform) => this = xform * this;
@@ -71,7 +70,6 @@ namespace Rhino.Geometry
         public double this[int i] => i == 0 ? X : i == 1 ? Y : Z;
         public double Length => Math.Sqrt(SquareLength);
         public double SquareLength => X * X + Y * Y + Z * Z;
-        public bool IsUnitVector => Math.Abs(Length - 1.0) <= RhinoMath.SqrtEpsilon;
         public bool IsTiny() => IsTiny(RhinoMath.ZeroTolerance);
         public bool IsTiny(double tolerance) => Math.Abs(X) <= tolerance && Math.Abs(Y) <= tolerance && Math.Abs(Z) <= tolerance;
         public bool Unitize()

@@ -13,7 +13,6 @@ namespace Rhino.Geometry
         }
         public static Transform Identity => new Transform(1.0);
         public static Transform ZeroTransformation => new Transform(0.0);
-        public bool IsIdentity => this == Identity;
         public bool IsValid => true;
 
         public double this[int row, int column]
@@ -71,16 +70,6 @@ namespace Rhino.Geometry
             }
             return Rotation(angle, axis, rotationCenter);
         }
-        public static Transform Mirror(Plane mirrorPlane)
-        {
-            var n = mirrorPlane.Normal; n.Unitize();
-            var r = Identity;
-            r.M00 = 1 - 2 * n.X * n.X; r.M01 = -2 * n.X * n.Y; r.M02 = -2 * n.X * n.Z;
-            r.M10 = -2 * n.Y * n.X; r.M11 = 1 - 2 * n.Y * n.Y; r.M12 = -2 * n.Y * n.Z;
-            r.M20 = -2 * n.Z * n.X; r.M21 = -2 * n.Z * n.Y; r.M22 = 1 - 2 * n.Z * n.Z;
-            var v = (Vector3d)mirrorPlane.Origin;
-            return Translation(v) * r * Translation(-v);
-        }
         /// <summary>Maps plane0's frame onto plane1's frame.</summary>
         public static Transform PlaneToPlane(Plane plane0, Plane plane1)
         {
@@ -98,28 +87,6 @@ namespace Rhino.Geometry
         }
         public static Transform ChangeBasis(Plane plane0, Plane plane1) => PlaneToPlane(plane1, Plane.WorldXY) * PlaneToPlane(Plane.WorldXY, plane0);
 
-        public bool TryGetInverse(out Transform inverse)
-        {
-            // Gauss-Jordan on the 4x4 matrix.
-            var a = new double[4, 8];
-            for (int r = 0; r < 4; r++)
-                for (int c = 0; c < 4; c++) { a[r, c] = this[r, c]; a[r, c + 4] = r == c ? 1 : 0; }
-            inverse = ZeroTransformation;
-            for (int c = 0; c < 4; c++)
-            {
-                int p = c;
-                for (int r = c + 1; r < 4; r++) if (Math.Abs(a[r, c]) > Math.Abs(a[p, c])) p = r;
-                if (Math.Abs(a[p, c]) < 1e-14) return false;
-                for (int k = 0; k < 8; k++) { var tmp = a[c, k]; a[c, k] = a[p, k]; a[p, k] = tmp; }
-                double d = a[c, c];
-                for (int k = 0; k < 8; k++) a[c, k] /= d;
-                for (int r = 0; r < 4; r++)
-                    if (r != c) { double f = a[r, c]; for (int k = 0; k < 8; k++) a[r, k] -= f * a[c, k]; }
-            }
-            for (int r = 0; r < 4; r++)
-                for (int c = 0; c < 4; c++) inverse[r, c] = a[r, c + 4];
-            return true;
-        }
 
         public static Transform operator *(Transform a, Transform b)
         {

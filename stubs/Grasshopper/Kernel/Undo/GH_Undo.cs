@@ -25,8 +25,6 @@ namespace Grasshopper.Kernel.Undo
         private readonly List<GH_UndoRecord> _undo = new List<GH_UndoRecord>(), _redo = new List<GH_UndoRecord>();
         internal GH_UndoServer(GH_Document doc) { _doc = doc; }
         public int UndoCount => _undo.Count;
-        public int RedoCount => _redo.Count;
-        public IEnumerable<string> UndoNames => _undo.Select(r => r.Name).Reverse();
         public void PushUndoRecord(GH_UndoRecord record) { _undo.Add(record); _redo.Clear(); }
         public void Clear() { _undo.Clear(); _redo.Clear(); }
         public void PerformUndo()
@@ -58,7 +56,6 @@ namespace Grasshopper.Kernel.Undo
             return r.Guid;
         }
         public Guid RecordAddObjectEvent(string name, IGH_DocumentObject obj) => RecordEvent(name, new[] { new Actions.GH_AddObjectAction(obj) });
-        public Guid RecordRemoveObjectEvent(string name, IGH_DocumentObject obj) => RecordEvent(name, new[] { new Actions.GH_RemoveObjectAction(obj) });
     }
 }
 
