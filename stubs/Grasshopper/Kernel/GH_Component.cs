@@ -53,7 +53,6 @@ namespace Grasshopper.Kernel
             return Output.Remove(param);
         }
         public void OnParametersChanged() { }
-        public IGH_Param Find(string name) => Input.Concat(Output).FirstOrDefault(p => p.Name == name || p.NickName == name);
     }
 
     public abstract class GH_Component : GH_ActiveObject, IGH_Component, IGH_PreviewObject
@@ -79,10 +78,7 @@ namespace Grasshopper.Kernel
         protected abstract void RegisterInputParams(GH_InputParamManager pManager);
         protected abstract void RegisterOutputParams(GH_OutputParamManager pManager);
         protected abstract void SolveInstance(IGH_DataAccess DA);
-        protected virtual void BeforeSolveInstance() { }
-        protected virtual void AfterSolveInstance() { }
 
-        protected static double DocumentTolerance() => RhinoDoc.ActiveDoc?.ModelAbsoluteTolerance ?? 0.001;
         protected static double DocumentAngleTolerance() => RhinoDoc.ActiveDoc?.ModelAngleToleranceRadians ?? RhinoMath.ToRadians(1.0);
 
         public override void AppendAdditionalMenuItems(ToolStripDropDown menu) => AppendAdditionalComponentMenuItems(menu);
@@ -114,7 +110,6 @@ namespace Grasshopper.Kernel
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, $"Input parameter {p.NickName} failed to collect data");
                     return;
                 }
-            BeforeSolveInstance();
             var matched = Params.Input.Where(p => p.Access != GH_ParamAccess.tree && !p.VolatileData.IsEmpty).ToList();
             var master = matched.OrderByDescending(p => p.VolatileData.PathCount).FirstOrDefault();
             int branches = master?.VolatileData.PathCount ?? 1;
@@ -135,7 +130,6 @@ namespace Grasshopper.Kernel
                     _iteration++;
                 }
             }
-            AfterSolveInstance();
         }
 
         /// <summary>A component with variable params keeps its outputs in the file.</summary>
