@@ -6,6 +6,9 @@ using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Types;
 
+// Text measuring in Mono's System.Drawing is not thread-safe, and menus and previews measure text: run tests one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Comma.Tests
 {
     /// <summary>Joins the plug-in as the host does: the component server loads Comma.gha, a document holds the
