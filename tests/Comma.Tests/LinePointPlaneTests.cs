@@ -28,6 +28,7 @@ namespace Comma.Tests
         [InlineData("YLine", "70 degrees", 0, 0.3420201433, 0.9396926208)]
         [InlineData("ZLine", "30°", 0, 0, 1)]
         [InlineData("DLine", "4/6", 0, 1, 0.6666666667)]
+        [InlineData("DLine", "30°", 0, 0.8660254038, 0.5)]
         public void Line_RunsAlongItsAxisWithTheSlope(string name, string slope, double x, double y, double z)
         {
             var c = Host.Component(name, out _).Set(0, new Point3d(1, 2, 3), Point3d.Origin);
