@@ -86,7 +86,10 @@ public class GH_ColorGroups : GH_AssemblyPriority
         foreach (ToolStripItem item in _toolbar.Items.Cast<ToolStripItem>()
                      .Where(i => i.Tag as string == ColorButtonTag || i.Tag as string == ColorSeparatorTag)
                      .ToList())
+        {
             _toolbar.Items.Remove(item);
+            item.Dispose();
+        }
 
         // Swatches show only while the manager is disabled; enabling it leaves the toolbar without
         // them.

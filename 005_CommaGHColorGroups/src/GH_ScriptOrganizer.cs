@@ -115,7 +115,10 @@ namespace Comma.GH.ColorGroups
                                   || i.Tag as string == OpacityControlTag
                                   || i.Tag as string == OpacitySeparatorTag)
                          .ToList())
+            {
                 _toolbar.Items.Remove(item);
+                item.Dispose();
+            }
 
             // The order here sets the left-to-right order of the color, wire and opacity sections
             // on the toolbar.

@@ -8,6 +8,7 @@ using Grasshopper.GUI.Canvas;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Types;
 using Rhino;
+using Rhino.Display;
 
 namespace GrasshopperHost
 {
@@ -23,6 +24,11 @@ namespace GrasshopperHost
             {
                 var info = Instances.ComponentServer.LoadAssembly(gha);
                 Console.WriteLine($"Loaded {Path.GetFileName(gha)}: {info?.Name}");
+            }
+            if (args.Length == 1 && args[0] == "--solve")
+            {
+                Console.Error.WriteLine("Usage: GrasshopperHost.exe [--solve \"<component name>\" Input=value ...]");
+                return 1;
             }
             return args.Length > 1 && args[0] == "--solve" ? Solve(args[1], args.Skip(2).ToArray()) : OpenEditor();
         }
@@ -42,6 +48,8 @@ namespace GrasshopperHost
             Instances.OnCanvasCreated(canvas);
             Application.Idle += (s, e) => RhinoApp.RaiseIdle();
             Application.Run(editor);
+            // Grasshopper writes its settings when it shuts down, so what Settings... confirmed survives a restart.
+            Instances.Settings.WritePersistentSettings();
             return 0;
         }
 
@@ -60,8 +68,10 @@ namespace GrasshopperHost
                 var param = component.Params.Input.FirstOrDefault(p => p.Name == group.Key || p.NickName == group.Key);
                 if (param == null) { Console.Error.WriteLine($"No input named \"{group.Key}\"."); return 1; }
                 // each value goes through the param's own goo and its text cast
-                var values = group.Select(kv => kv.Length > 1 ? kv[1] : "").Select(text =>
-                    param.Type.IsInterface ? GH_Convert.ToGoo(text) : Cast(param.Type, text)).ToArray();
+                var texts = group.Select(kv => kv.Length > 1 ? kv[1] : "").ToArray();
+                var values = texts.Select(text => Cast(param.Type, text)).ToArray();
+                var unread = texts.Where((text, i) => text != "" && values[i] == null).FirstOrDefault();
+                if (unread != null) { Console.Error.WriteLine($"Input \"{group.Key}\" cannot read \"{unread}\"."); return 1; }
                 param.GetType().GetMethod("SetPersistentData").Invoke(param, new object[] { values });
             }
             doc.NewSolution(true);
@@ -76,13 +86,20 @@ namespace GrasshopperHost
             }
             foreach (var level in new[] { GH_RuntimeMessageLevel.Error, GH_RuntimeMessageLevel.Warning, GH_RuntimeMessageLevel.Remark })
                 foreach (var message in component.RuntimeMessages(level)) Console.WriteLine($"{level}: {message}");
+            // Rhino's viewport asks the document to draw its previews after each solution.
+            var display = new DisplayPipeline();
+            doc.DrawViewportWires(display, new RhinoViewport());
+            foreach (var (call, drawn) in display.Drawn)
+                Console.WriteLine($"Preview: {call} " + string.Join(" ", drawn.Select(a => a is Array array ? string.Join(" ", array.Cast<object>()) : a)));
             return component.RuntimeMessageLevel == GH_RuntimeMessageLevel.Error ? 2 : 0;
         }
 
-        static object Cast(Type gooType, string text)
+        /// <summary>The goo the input reads from the text (an interface input tries a point, then the text's own goo), or null.</summary>
+        static IGH_Goo Cast(Type gooType, string text)
         {
-            var goo = (IGH_Goo)Activator.CreateInstance(gooType);
-            return goo.CastFrom(text) ? goo : (object)text;
+            var goo = gooType.IsInterface ? new GH_Point() : (IGH_Goo)Activator.CreateInstance(gooType);
+            if (goo.CastFrom(text) && gooType.IsInstanceOfType(goo)) return goo;
+            return gooType.IsInterface && text != "" && gooType.IsInstanceOfType(GH_Convert.ToGoo(text)) ? GH_Convert.ToGoo(text) : null;
         }
     }
 }
