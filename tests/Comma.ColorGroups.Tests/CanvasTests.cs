@@ -101,10 +101,12 @@ namespace Comma.ColorGroups.Tests
             var x = doc.Place(new Param_Number(), 0, 0, true);
             var y = doc.Place(new Pass(), 200, 0, true);
             doc.Place(new Param_Number(), 400, 0);
+            var opacity = _c.Tagged("CommaOpacityControl");
+            ToolStripItem[] swatches;
             ColorGroupsManager.Enabled = false;
             try
             {
-                var swatches = _c.Tagged("CommaColorButton");
+                swatches = _c.Tagged("CommaColorButton");
                 Assert.Equal(GlobalColorOperations.CurrentPrefixColors.Keys, swatches.Select(s => s.ToolTipText));
                 swatches.Single(s => s.ToolTipText == "o_outputs").PerformClick();
             }
@@ -113,6 +115,8 @@ namespace Comma.ColorGroups.Tests
             Assert.Equal((Outputs, "o_outputs"), (group.Colour, group.NickName));
             Assert.Equal(new IGH_DocumentObject[] { x, y }, group.Objects());
             Assert.Empty(_c.Tagged("CommaColorButton"));
+            // each rebuild disposes what it removes
+            Assert.All(swatches.Concat(opacity), i => Assert.True(i.IsDisposed));
         }
 
         [Fact]
