@@ -139,6 +139,10 @@ namespace Comma.Tests
         [InlineData(0, 0.0001, 3, "1", "Division length too small, operation aborted.")]
         [InlineData(0, 1000, -1, "1", "The division count must be at least 0.")]
         [InlineData(6, 1000, 3, "2*x 5", "Invalid spacing values. Use format: \"115 15*200 115\"")]
+        // the component's own failures end as the exception's message
+        [InlineData(0, 1000, 0, "1", "Value cannot be null.\nParameter name: collection")]
+        [InlineData(3, 4000, 3, "1", "Value cannot be null.\nParameter name: collection")]
+        [InlineData(5, 7500, 3, "1", "Index was outside the bounds of the array.")]
         public void DividePlus_RefusesBadInput(int mode, double length, int count, string spacings, string error)
         {
             var c = Host.Component("Divide Curve Plus", out _).Set(0, DivideItems()[1]).Set(1, mode).Set(2, length).Set(3, count).Set(5, spacings).Solve();

@@ -65,6 +65,10 @@ namespace Comma.Tests
                 Assert.Equal(new[] { "Branch 0, item 1 has no valid anchor point." }, c.Messages(GH_RuntimeMessageLevel.Warning));
 
             AssertClearedAndRemoved(c, doc);
+            if (name != "Point Order") return;
+            // a null point fails the solve with an error instead of ending the host
+            c.Set(0, new Point3d(0, 0, 0), null, new Point3d(2, 0, 0)).Solve();
+            Assert.Equal(new[] { "Object reference not set to an instance of an object" }, c.Messages(GH_RuntimeMessageLevel.Error));
         }
 
         [Fact]

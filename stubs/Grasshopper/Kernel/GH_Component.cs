@@ -126,7 +126,8 @@ namespace Grasshopper.Kernel
                 }
                 for (int i = 0; i < count; i++)
                 {
-                    SolveInstance(new GH_DataAccess(this, b, i, path, items.Count > 0 && count > 1, _iteration));
+                    try { SolveInstance(new GH_DataAccess(this, b, i, path, items.Count > 0 && count > 1, _iteration)); }
+                    catch (Exception e) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, e.Message); }
                     _iteration++;
                 }
             }
