@@ -62,7 +62,7 @@ namespace Comma.ColorGroups.Tests
                 Assert.Equal((References, addedName), (added.Colour, added.NickName));
                 Assert.Equal((Outputs, renamedName), (renamed.Colour, renamed.NickName));
                 doc.UndoServer.PerformUndo();
-                Assert.Equal(GlobalColorOperations.CurrentDefaultGroupColor, renamed.Colour);
+                Assert.Equal((GlobalColorOperations.CurrentDefaultGroupColor, "o_out", 1), (renamed.Colour, renamed.NickName, doc.UndoServer.UndoCount));
             }
             finally { ColorGroupsManager.RenameGroups = false; }
         }

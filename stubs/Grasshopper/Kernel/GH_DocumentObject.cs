@@ -151,7 +151,7 @@ namespace Grasshopper.Kernel
 
         /// <summary>A copy of what undo restores (stand-in only): the nickname and what the object adds.</summary>
         protected internal virtual object CaptureState() => _nickName;
-        protected internal virtual void RestoreState(object state) => NickName = (string)state;
+        protected internal virtual void RestoreState(object state) => _nickName = (string)state;
 
         /// <summary>Fills a context menu: the object's own additional items.</summary>
         public virtual bool AppendMenuItems(ToolStripDropDown menu) { AppendAdditionalMenuItems(menu); return true; }
