@@ -82,8 +82,10 @@ namespace Comma.Tests
         public void SortArea_MeasuresEachKind()
         {
             var c = Host.Component("Sort Area", out _).Set(0, new GH_Brep(Box(2)), new GH_Mesh(Quad(1)), new GH_Curve(new ArcCurve(new Circle(1))),
-                new GH_Surface(new PlaneSurface(Plane.WorldXY, new Interval(0, 2), new Interval(0, 3))), new GH_Curve(new LineCurve(Point3d.Origin, new Point3d(1, 0, 0)))).Solve();
-            Assert.Equal(new[] { 1, 2, 3, 0 }, c.Out<int>(1));
+                new GH_Surface(new PlaneSurface(Plane.WorldXY, new Interval(0, 2), new Interval(0, 3))), new GH_Curve(new LineCurve(Point3d.Origin, new Point3d(1, 0, 0))),
+                Extrusion.Create(new ArcCurve(new Circle(1)), 1, true)).Solve();
+            Assert.Equal(new[] { 1, 2, 3, 5, 0 }, c.Out<int>(1));
+            Assert.IsType<Extrusion>(c.Out(0)[3]);
             Assert.Contains("Item #4 has no computable area; skipped.", c.Messages(GH_RuntimeMessageLevel.Remark));
         }
 
@@ -91,8 +93,9 @@ namespace Comma.Tests
         public void SortVolume_MeasuresClosedShapesOnly()
         {
             var ext = Extrusion.Create(new ArcCurve(new Circle(1)), 1, true);
-            var c = Host.Component("Sort Volume", out _).Set(0, new GH_Brep(Box(2)), new GH_Brep(Box(1)), new GH_Brep(ext.ToBrep()), new GH_Mesh(Quad(1))).Solve();
+            var c = Host.Component("Sort Volume", out _).Set(0, new GH_Brep(Box(2)), new GH_Brep(Box(1)), ext, new GH_Mesh(Quad(1))).Solve();
             Assert.Equal(new[] { 1, 2, 0 }, c.Out<int>(1));
+            Assert.IsType<Extrusion>(c.Out(0)[1]);
             Assert.Contains("Item #3 has no computable volume; skipped.", c.Messages(GH_RuntimeMessageLevel.Warning));
         }
 
@@ -100,10 +103,11 @@ namespace Comma.Tests
         public void SortByType_BothModes_VariableOutputs_AndSavedMode()
         {
             var c = Host.Component("Sort By Type", out var doc).Set(0, new GH_Point(new Point3d(1, 2, 3)), new GH_Curve(new LineCurve(Point3d.Origin, new Point3d(1, 0, 0))),
-                new GH_Surface(new PlaneSurface(Plane.WorldXY, new Interval(0, 1), new Interval(0, 1))), new GH_Brep(Box(1)), new GH_Mesh(Quad(1)), null).Solve();
+                new GH_Surface(new PlaneSurface(Plane.WorldXY, new Interval(0, 1), new Interval(0, 1))), new GH_Brep(Box(1)), Extrusion.Create(new ArcCurve(new Circle(1)), 1, true), new GH_Mesh(Quad(1)), null).Solve();
             Assert.Equal("Simple", c.Message);
             Assert.Equal(new[] { "Points", "Curves", "Surfaces", "Breps", "Other", "Type" }, c.Params.Output.Select(p => p.Name));
-            Assert.Equal(new[] { "Point", "Curve", "Surface", "Brep", "Mesh", "null" }, c.Out<string>(5));
+            Assert.Equal(new[] { "Point", "Curve", "Surface", "Brep", "Extrusion", "Mesh", "null" }, c.Out<string>(5));
+            Assert.Equal(2, c.Out(3).Count);
             Assert.Equal(2, c.Out(4).Count);
 
             var menu = new ContextMenuStrip();
@@ -112,6 +116,7 @@ namespace Comma.Tests
             Assert.Equal("Full", c.Message);
             Assert.Equal(12, c.Params.Output.Count);
             Assert.Single(c.Out(c.Params.Output.FindIndex(p => p.Name == "Meshes")));
+            Assert.IsType<Extrusion>(Assert.Single(c.Out(c.Params.Output.FindIndex(p => p.Name == "Extrusions"))));
             Assert.Single(c.Out(c.Params.Output.FindIndex(p => p.Name == "Other")));
 
             var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".ghx");
