@@ -284,7 +284,6 @@ namespace Rhino.Geometry
         public BrepLoop OuterLoop => _loops.FirstOrDefault(l => l.LoopType == BrepLoopType.Outer);
         public Surface UnderlyingSurface() => _srf;
         internal override Point3d EvaluateNatural(double su, double sv) => _srf.EvaluateNormalized(su, sv);
-        public override Vector3d NormalAt(double u, double v) => OrientationIsReversed ? -base.NormalAt(u, v) : base.NormalAt(u, v);
         internal override bool TransformShape(Transform xform) => _srf.Transform(xform);
         internal override Surface CopyShape() => (Surface)_srf.Duplicate();
         public override bool IsValid => _srf.IsValid;

@@ -50,7 +50,7 @@ namespace Rhino.Geometry
                 {
                     var amp = AreaMassProperties.Compute(face);
                     if (amp == null) return null;
-                    var n = face.NormalAt(face.Domain(0).Mid, face.Domain(1).Mid);
+                    var n = face.NormalAt(face.Domain(0).Mid, face.Domain(1).Mid) * (face.OrientationIsReversed ? -1 : 1);
                     v += amp.Area * ((Vector3d)amp.Centroid * n) / 3.0;
                 }
                 else
