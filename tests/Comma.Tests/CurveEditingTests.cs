@@ -25,15 +25,16 @@ namespace Comma.Tests
         static bool Near(Point3d a, Point3d b) => a.DistanceTo(b) < 1e-4;
         static bool HasSegment(Curve c, Point3d a, Point3d b) => c.DuplicateSegments().Any(s => Near(s.PointAtStart, a) && Near(s.PointAtEnd, b));
         static object[] Goo(params object[] v) => v;
+        static PolylineCurve Square() => Poly(0, 0, 10, 0, 10, 10, 0, 10, 0, 0);
 
         [Fact]
         public void ChamferPlus_CutsEachCornerOnPolylinesAndLineArcCurves()
         {
             var arcCurve = LineArcLine();
             var c = Host.Component("Chamfer Curve Plus", out _)
-                .SetTree(0, Host.Tree(Goo(Poly(0, 0, 10, 0, 10, 10, 20, 10)), Goo(arcCurve)))
-                .SetTree(1, Host.Tree(Goo(1.0, 2.0, 7.0), Joints(arcCurve).Cast<object>().ToArray()))
-                .SetTree(2, Host.Tree(Goo(2.0, 1.0, 9.0), Goo(2.0))).Set(3, 3.0).Solve();
+                .SetTree(0, Host.Tree(Goo(Poly(0, 0, 10, 0, 10, 10, 20, 10)), Goo(arcCurve), Goo(Square())))
+                .SetTree(1, Host.Tree(Goo(1.0, 2.0, 7.0), Joints(arcCurve).Cast<object>().ToArray(), Goo(0.0)))
+                .SetTree(2, Host.Tree(Goo(2.0, 1.0, 9.0), Goo(2.0), Goo(2.0))).Set(3, 3.0).Solve();
             var outs = c.Out<Curve>(0);
             // the polyline: X (one per corner) back along the incoming segment, Y (one for all) on along the outgoing one
             Assert.True(HasSegment(outs[0], P(8, 0), P(10, 3)) && HasSegment(outs[0], P(10, 9), P(13, 10)));
@@ -41,8 +42,11 @@ namespace Comma.Tests
             // on the arc the distance is measured along it
             Assert.True(HasSegment(outs[1], P(10 - Math.Sqrt(2), Math.Sqrt(2)), P(10 + 10 * Math.Sin(0.3), 10 - 10 * Math.Cos(0.3))));
             Assert.True(HasSegment(outs[1], P(10 + 10 * Math.Cos(0.2), 10 - 10 * Math.Sin(0.2)), P(20 + 3 * Math.Sqrt(0.5), 10 + 3 * Math.Sqrt(0.5))));
-            Assert.Equal(new[] { 1.0, 2.0 }.Concat(Joints(arcCurve)).Select(t => Math.Round(t, 6)), c.Out<double>(1).Select(t => Math.Round(t, 6)));
+            Assert.Equal(new[] { 1.0, 2.0 }.Concat(Joints(arcCurve)).Append(0).Select(t => Math.Round(t, 6)), c.Out<double>(1).Select(t => Math.Round(t, 6)));
             Assert.Contains("Parameter 7 out of curve domain.", c.Messages(GH_RuntimeMessageLevel.Remark));
+            // at the seam of a closed curve
+            Assert.True(outs[2].IsClosed && HasSegment(outs[2], P(0, 2), P(3, 0)));
+            Assert.Equal(35 + Math.Sqrt(13), outs[2].GetLength(), 6);
         }
 
         [Fact]
@@ -50,9 +54,9 @@ namespace Comma.Tests
         {
             var arcCurve = LineArcLine();
             var c = Host.Component("Fillet Curve Plus", out _)
-                .SetTree(0, Host.Tree(Goo(Poly(0, 0, 10, 0, 10, 10, 20, 10)), Goo(arcCurve), Goo(Poly(0, 0, 10, 0, 10, 10))))
-                .SetTree(1, Host.Tree(Goo(1.0, 2.0), Joints(arcCurve).Cast<object>().ToArray(), Goo(1.0)))
-                .SetTree(2, Host.Tree(Goo(2.0, 1.0), Goo(1.0), Goo(1.0, 2.0))).Solve();
+                .SetTree(0, Host.Tree(Goo(Poly(0, 0, 10, 0, 10, 10, 20, 10)), Goo(arcCurve), Goo(Poly(0, 0, 10, 0, 10, 10)), Goo(Square())))
+                .SetTree(1, Host.Tree(Goo(1.0, 2.0), Joints(arcCurve).Cast<object>().ToArray(), Goo(1.0), Goo(0.0)))
+                .SetTree(2, Host.Tree(Goo(2.0, 1.0), Goo(1.0), Goo(1.0, 2.0), Goo(2.0))).Solve();
             var outs = c.Out<Curve>(0);
             var arcs = outs[0].DuplicateSegments().OfType<ArcCurve>().Select(a => a.Arc).ToList();
             Assert.Equal(new[] { 2.0, 1.0 }, arcs.Select(a => Math.Round(a.Radius, 9)));
@@ -66,6 +70,9 @@ namespace Comma.Tests
             // two radii for one parameter: the curve is passed through
             Assert.Equal(20, outs[2].GetLength(), 9);
             Assert.Contains("There should be an equal amount of parameters and radii, or a single radius.", c.Messages(GH_RuntimeMessageLevel.Error));
+            // at the seam of a closed curve
+            Assert.True(outs[3].IsClosed && outs[3].DuplicateSegments().OfType<ArcCurve>().Single().Arc.Center.DistanceTo(P(2, 2)) < 1e-4);
+            Assert.Equal(36 + Math.PI, outs[3].GetLength(), 6);
         }
 
         [Theory]

@@ -147,9 +147,11 @@ namespace Rhino.Geometry
                 if (d < best) { best = d; bs = ps[i]; }
             }
             double step = 1.0 / ps.Count;
+            bool closed = IsClosed;
             for (int k = 0; k < 60; k++)
             {
-                double a = Math.Max(0, bs - step), b = Math.Min(1, bs + step);
+                // a closed curve is searched across its seam
+                double a = closed ? (bs - step + 1) % 1 : Math.Max(0, bs - step), b = closed ? (bs + step) % 1 : Math.Min(1, bs + step);
                 double da = Evaluate(a).DistanceTo(testPoint), db = Evaluate(b).DistanceTo(testPoint);
                 if (da < best) { best = da; bs = a; } else if (db < best) { best = db; bs = b; } else step *= 0.5;
             }
