@@ -108,9 +108,9 @@ namespace Comma.Tests
         [InlineData(3, "Flexible middle", "0 1000 2000 3000 4500 5500 6500 7500", null)]
         [InlineData(4, "Flexible last", "0 1000 2000 3000 4000 5000 6000 7000 7500", null)]
         [InlineData(5, "Flexible first and last", "0 285.714 1285.714 2285.714 3285.714 4285.714 5285.714 6285.714 7500",
-            "0 0.393 1000.393 2000.393 3000.393 4000.393 5000.393 6000.393 7000.393 7500")]
+            "0 0.393 1000.393 2000.393 3000.393 4000.393 5000.393 6000.393 7000.393 7500", "0 500 1500 2500 3500 4500 5500 6000")]
         [InlineData(6, "Exact spacings", "0 500 2500 4500 6500 7000", null)]
-        public void DividePlus_EachDistribution(int mode, string badge, string polyline, string mixed)
+        public void DividePlus_EachDistribution(int mode, string badge, string polyline, string mixed, string line = null)
         {
             var items = DivideItems();
             var c = Host.Component("Divide Curve Plus", out _).Set(0, items).Set(1, mode).Set(3, 3).Set(5, "500 3*2000 500").Solve();
@@ -122,6 +122,10 @@ namespace Comma.Tests
             Assert.Equal(ts.Select((t, i) => (i < expected[0].Length ? items[0] : items[1]).PointAt(t)), c.Out<Point3d>(0), (a, b) => a.DistanceTo(b) < 1e-6);
             Assert.Equal(ts.Count, c.Out<Vector3d>(1).Count);
             Assert.Equal(badge, c.Message);
+            if (line == null) return;
+            // a line that the length divides exactly keeps its last division
+            var l = new LineCurve(P(0, 0), P(6000, 0));
+            Assert.Equal(Nums(line), Lengths(l, c.Set(0, l).Solve().Out<double>(2)), (a, b) => Math.Abs(a - b) < 1e-6);
         }
 
         [Theory]

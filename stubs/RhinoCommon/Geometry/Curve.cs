@@ -191,7 +191,7 @@ namespace Rhino.Geometry
             var ts = new List<double>();
             if (includeEnds) ts.Add(_domain.T0);
             for (double l = segmentLength; l < total - 1e-9; l += segmentLength) { LengthParameter(l, out double t); ts.Add(t); }
-            if (includeEnds && !IsClosed && total - (ts.Count - 1) * segmentLength <= 1e-9) ts.Add(_domain.T1);
+            if (includeEnds && !IsClosed && Math.Abs(total - ts.Count * segmentLength) <= 1e-9) ts.Add(_domain.T1);
             points = ts.Select(PointAt).ToArray();
             return ts.ToArray();
         }
