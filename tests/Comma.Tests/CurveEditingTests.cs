@@ -25,15 +25,16 @@ namespace Comma.Tests
         static bool Near(Point3d a, Point3d b) => a.DistanceTo(b) < 1e-4;
         static bool HasSegment(Curve c, Point3d a, Point3d b) => c.DuplicateSegments().Any(s => Near(s.PointAtStart, a) && Near(s.PointAtEnd, b));
         static object[] Goo(params object[] v) => v;
+        static PolylineCurve Square() => Poly(0, 0, 10, 0, 10, 10, 0, 10, 0, 0);
 
         [Fact]
         public void ChamferPlus_CutsEachCornerOnPolylinesAndLineArcCurves()
         {
             var arcCurve = LineArcLine();
             var c = Host.Component("Chamfer Curve Plus", out _)
-                .SetTree(0, Host.Tree(Goo(Poly(0, 0, 10, 0, 10, 10, 20, 10)), Goo(arcCurve)))
-                .SetTree(1, Host.Tree(Goo(1.0, 2.0, 7.0), Joints(arcCurve).Cast<object>().ToArray()))
-                .SetTree(2, Host.Tree(Goo(2.0, 1.0, 9.0), Goo(2.0))).Set(3, 3.0).Solve();
+                .SetTree(0, Host.Tree(Goo(Poly(0, 0, 10, 0, 10, 10, 20, 10)), Goo(arcCurve), Goo(Square())))
+                .SetTree(1, Host.Tree(Goo(1.0, 2.0, 7.0), Joints(arcCurve).Cast<object>().ToArray(), Goo(0.0)))
+                .SetTree(2, Host.Tree(Goo(2.0, 1.0, 9.0), Goo(2.0), Goo(2.0))).Set(3, 3.0).Solve();
             var outs = c.Out<Curve>(0);
             // the polyline: X (one per corner) back along the incoming segment, Y (one for all) on along the outgoing one
             Assert.True(HasSegment(outs[0], P(8, 0), P(10, 3)) && HasSegment(outs[0], P(10, 9), P(13, 10)));
@@ -41,8 +42,11 @@ namespace Comma.Tests
             // on the arc the distance is measured along it
             Assert.True(HasSegment(outs[1], P(10 - Math.Sqrt(2), Math.Sqrt(2)), P(10 + 10 * Math.Sin(0.3), 10 - 10 * Math.Cos(0.3))));
             Assert.True(HasSegment(outs[1], P(10 + 10 * Math.Cos(0.2), 10 - 10 * Math.Sin(0.2)), P(20 + 3 * Math.Sqrt(0.5), 10 + 3 * Math.Sqrt(0.5))));
-            Assert.Equal(new[] { 1.0, 2.0 }.Concat(Joints(arcCurve)).Select(t => Math.Round(t, 6)), c.Out<double>(1).Select(t => Math.Round(t, 6)));
+            Assert.Equal(new[] { 1.0, 2.0 }.Concat(Joints(arcCurve)).Append(0).Select(t => Math.Round(t, 6)), c.Out<double>(1).Select(t => Math.Round(t, 6)));
             Assert.Contains("Parameter 7 out of curve domain.", c.Messages(GH_RuntimeMessageLevel.Remark));
+            // at the seam of a closed curve
+            Assert.True(outs[2].IsClosed && HasSegment(outs[2], P(0, 2), P(3, 0)));
+            Assert.Equal(35 + Math.Sqrt(13), outs[2].GetLength(), 6);
         }
 
         [Fact]
@@ -50,9 +54,9 @@ namespace Comma.Tests
         {
             var arcCurve = LineArcLine();
             var c = Host.Component("Fillet Curve Plus", out _)
-                .SetTree(0, Host.Tree(Goo(Poly(0, 0, 10, 0, 10, 10, 20, 10)), Goo(arcCurve), Goo(Poly(0, 0, 10, 0, 10, 10))))
-                .SetTree(1, Host.Tree(Goo(1.0, 2.0), Joints(arcCurve).Cast<object>().ToArray(), Goo(1.0)))
-                .SetTree(2, Host.Tree(Goo(2.0, 1.0), Goo(1.0), Goo(1.0, 2.0))).Solve();
+                .SetTree(0, Host.Tree(Goo(Poly(0, 0, 10, 0, 10, 10, 20, 10)), Goo(arcCurve), Goo(Poly(0, 0, 10, 0, 10, 10)), Goo(Square())))
+                .SetTree(1, Host.Tree(Goo(1.0, 2.0), Joints(arcCurve).Cast<object>().ToArray(), Goo(1.0), Goo(0.0)))
+                .SetTree(2, Host.Tree(Goo(2.0, 1.0), Goo(1.0), Goo(1.0, 2.0), Goo(2.0))).Solve();
             var outs = c.Out<Curve>(0);
             var arcs = outs[0].DuplicateSegments().OfType<ArcCurve>().Select(a => a.Arc).ToList();
             Assert.Equal(new[] { 2.0, 1.0 }, arcs.Select(a => Math.Round(a.Radius, 9)));
@@ -66,6 +70,9 @@ namespace Comma.Tests
             // two radii for one parameter: the curve is passed through
             Assert.Equal(20, outs[2].GetLength(), 9);
             Assert.Contains("There should be an equal amount of parameters and radii, or a single radius.", c.Messages(GH_RuntimeMessageLevel.Error));
+            // at the seam of a closed curve
+            Assert.True(outs[3].IsClosed && outs[3].DuplicateSegments().OfType<ArcCurve>().Single().Arc.Center.DistanceTo(P(2, 2)) < 1e-4);
+            Assert.Equal(36 + Math.PI, outs[3].GetLength(), 6);
         }
 
         [Theory]
@@ -101,9 +108,9 @@ namespace Comma.Tests
         [InlineData(3, "Flexible middle", "0 1000 2000 3000 4500 5500 6500 7500", null)]
         [InlineData(4, "Flexible last", "0 1000 2000 3000 4000 5000 6000 7000 7500", null)]
         [InlineData(5, "Flexible first and last", "0 285.714 1285.714 2285.714 3285.714 4285.714 5285.714 6285.714 7500",
-            "0 0.393 1000.393 2000.393 3000.393 4000.393 5000.393 6000.393 7000.393 7500")]
+            "0 0.393 1000.393 2000.393 3000.393 4000.393 5000.393 6000.393 7000.393 7500", "0 500 1500 2500 3500 4500 5500 6000")]
         [InlineData(6, "Exact spacings", "0 500 2500 4500 6500 7000", null)]
-        public void DividePlus_EachDistribution(int mode, string badge, string polyline, string mixed)
+        public void DividePlus_EachDistribution(int mode, string badge, string polyline, string mixed, string line = null)
         {
             var items = DivideItems();
             var c = Host.Component("Divide Curve Plus", out _).Set(0, items).Set(1, mode).Set(3, 3).Set(5, "500 3*2000 500").Solve();
@@ -115,6 +122,10 @@ namespace Comma.Tests
             Assert.Equal(ts.Select((t, i) => (i < expected[0].Length ? items[0] : items[1]).PointAt(t)), c.Out<Point3d>(0), (a, b) => a.DistanceTo(b) < 1e-6);
             Assert.Equal(ts.Count, c.Out<Vector3d>(1).Count);
             Assert.Equal(badge, c.Message);
+            if (line == null) return;
+            // a line that the length divides exactly keeps its last division
+            var l = new LineCurve(P(0, 0), P(6000, 0));
+            Assert.Equal(Nums(line), Lengths(l, c.Set(0, l).Solve().Out<double>(2)), (a, b) => Math.Abs(a - b) < 1e-6);
         }
 
         [Theory]
