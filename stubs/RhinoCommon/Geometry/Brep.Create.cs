@@ -240,22 +240,7 @@ namespace Rhino.Geometry
             get
             {
                 if (!IsSolid) return BrepSolidOrientation.None;
-                double v = 0;
-                foreach (var f in _faces)
-                {
-                    var n = f.NormalAt(f.Domain(0).Mid, f.Domain(1).Mid) * (f.OrientationIsReversed ? -1 : 1);
-                    if (f.IsPlanar(1e-9))
-                    {
-                        var amp = AreaMassProperties.Compute(f);
-                        if (amp != null) v += ((Vector3d)amp.Centroid * n) * amp.Area / 3;
-                        continue;
-                    }
-                    var tris = AreaMassProperties.Grid(f, 48).ToList();
-                    var mid = tris[tris.Count / 2 + 48];
-                    double sign = Vector3d.CrossProduct(mid.Item2 - mid.Item1, mid.Item3 - mid.Item1) * n >= 0 ? 1 : -1;
-                    foreach (var (a, b, c) in tris)
-                        v += sign * (((Vector3d)a + (Vector3d)b + (Vector3d)c) / 3 * Vector3d.CrossProduct(b - a, c - a)) / 6;
-                }
+                double v = VolumeMassProperties.SignedVolume(this) ?? 0;
                 return v > 0 ? BrepSolidOrientation.Outward : v < 0 ? BrepSolidOrientation.Inward : BrepSolidOrientation.Unknown;
             }
         }

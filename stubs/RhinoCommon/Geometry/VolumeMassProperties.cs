@@ -42,6 +42,14 @@ namespace Rhino.Geometry
         public static VolumeMassProperties Compute(Brep brep)
         {
             if (brep == null || !brep.IsValid || !brep.IsSolid) return null;
+            var v = SignedVolume(brep);
+            return v == null ? null : new VolumeMassProperties { Volume = Math.Abs(v.Value) };
+        }
+
+        /// <summary>The flux sum with each face taken as its orientation says: positive when the faces point outward,
+        /// null when a planar face has no area.</summary>
+        internal static double? SignedVolume(Brep brep)
+        {
             double v = 0;
             foreach (var face in brep._faces)
             {
@@ -60,7 +68,7 @@ namespace Rhino.Geometry
                         v += sign * ((Vector3d)a * Vector3d.CrossProduct((Vector3d)b, (Vector3d)c)) / 6.0;
                 }
             }
-            return new VolumeMassProperties { Volume = Math.Abs(v) };
+            return v;
         }
     }
 }
