@@ -99,7 +99,8 @@ namespace GrasshopperHost
         {
             var goo = gooType.IsInterface ? new GH_Point() : (IGH_Goo)Activator.CreateInstance(gooType);
             if (goo.CastFrom(text) && gooType.IsInstanceOfType(goo)) return goo;
-            return gooType.IsInterface && text != "" && gooType.IsInstanceOfType(GH_Convert.ToGoo(text)) ? GH_Convert.ToGoo(text) : null;
+            var plain = gooType.IsInterface && text != "" ? GH_Convert.ToGoo(text) : null;
+            return gooType.IsInstanceOfType(plain) ? plain : null;
         }
     }
 }
