@@ -44,6 +44,9 @@ namespace Comma.Core
                     if (!anchor.IsValid)
                         anchor = curve.PointAt(curve.Domain.Mid);
                     return true;
+                // An extrusion is also a surface, so it is matched before the surface case.
+                case Extrusion extrusion when extrusion.IsValid:
+                    return TryAreaCentroid(extrusion, out anchor) || TryBBoxCenter(extrusion, out anchor);
                 case Surface surface when surface.IsValid:
                     anchor = surface.GetBoundingBox(true).Center;
                     return true;
@@ -51,8 +54,6 @@ namespace Comma.Core
                     // The area centroid is preferred, and the bounding-box centre is used when the
                     // mass properties fail or are invalid.
                     return TryAreaCentroid(brep, out anchor) || TryBBoxCenter(brep, out anchor);
-                case Extrusion extrusion when extrusion.IsValid:
-                    return TryAreaCentroid(extrusion, out anchor) || TryBBoxCenter(extrusion, out anchor);
                 case Mesh mesh when mesh.IsValid:
                     return TryAreaCentroid(mesh, out anchor) || TryBBoxCenter(mesh, out anchor);
             }

@@ -18,11 +18,11 @@ namespace Comma.Core
             if (string.IsNullOrWhiteSpace(slopeInput) || slopeInput.ToUpper() == "0")
                 return SlopeFormat.None;
 
-            if (slopeInput.Contains("%"))
+            // Text that does not read as a number, such as "abc%", falls through like a fraction
+            // that does not parse; numbers use the current culture's format.
+            if (slopeInput.Contains("%") && double.TryParse(slopeInput.Replace("%", "").Trim(), out value))
             {
-                // double.Parse throws on text it cannot read, such as "abc%", and it uses the
-                // current culture's number format.
-                value = double.Parse(slopeInput.Replace("%", "").Trim()) / 100.0;
+                value /= 100.0;
                 return SlopeFormat.Percentage;
             }
 
@@ -39,11 +39,11 @@ namespace Comma.Core
                 }
             }
 
-            // Only the lowercase word "degrees" or the degree sign is recognised; any other input
-            // gives None.
-            if (slopeInput.Contains("degrees") || slopeInput.Contains("°"))
+            // Only the lowercase word "degrees" or the degree sign is recognised; any other input,
+            // or an angle that does not read as a number, gives None.
+            if ((slopeInput.Contains("degrees") || slopeInput.Contains("°"))
+                && double.TryParse(slopeInput.Replace("degrees", "").Replace("°", "").Trim(), out value))
             {
-                value = double.Parse(slopeInput.Replace("degrees", "").Replace("°", "").Trim());
                 return SlopeFormat.Angle;
             }
 
@@ -62,7 +62,8 @@ namespace Comma.Core
 
                 case SlopeFormat.Angle:
                     // The angle is doubled before rotating, so 45 degrees turns the direction by
-                    // 90 degrees.
+                    // 90 degrees; ApplySlopeToDirection adds the result to the unit direction,
+                    // which bisects the two, so the line rises by the angle asked for.
                     double angle = RhinoMath.ToRadians(value) * 2.0;
                     Vector3d rotationAxis = Vector3d.CrossProduct(direction, vertical);
                     // When direction and vertical are parallel there is no rotation axis, so

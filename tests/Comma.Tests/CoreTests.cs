@@ -19,6 +19,8 @@ namespace Comma.Tests
         [InlineData("", 0, 0, 0)]
         [InlineData("0", 0, 0, 0)]
         [InlineData("steep", 0, 0, 0)]
+        [InlineData("abc%", 0, 0, 0)]
+        [InlineData("abc°", 0, 0, 0)]
         public void SlopeUtil_ParseSlope_ReadsEachFormat(string text, double x, double y, double z)
         {
             var v = SlopeUtil.ParseSlope(text, Up, East);
@@ -33,7 +35,6 @@ namespace Comma.Tests
             Assert.Equal(0, SlopeUtil.ToAngleRadians("0"));
             Assert.Equal(new Vector3d(1, 0, 0.05), SlopeUtil.ApplySlopeToDirection(East, SlopeUtil.ParseSlope("5%", Up, East)));
             Assert.Equal(East, SlopeUtil.ApplySlopeToDirection(East, Vector3d.Zero));
-            Assert.Throws<FormatException>(() => SlopeUtil.ParseSlope("abc%", Up, East));
         }
 
         [Fact]

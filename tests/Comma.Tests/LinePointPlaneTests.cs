@@ -41,10 +41,10 @@ namespace Comma.Tests
             Near(new Point3d(1, 2, 3) + dir * 1000, lines[0].To);
             Near((Point3d)(dir * 1000), lines[1].To);
             if (!slope.EndsWith("%")) return;
-            // a slope that does not parse fails each iteration with an error; the solution goes on
+            // a slope that does not read as a number is no slope, as with a fraction that does not parse
             c.Set(In(c, "S"), "abc%").Solve();
-            Assert.Empty(c.Out(0));
-            Assert.Equal(new[] { "Input string was not in a correct format.", "Input string was not in a correct format." }, c.Messages(GH_RuntimeMessageLevel.Error));
+            Near(new Point3d(1001, 2, 3), c.Out<Line>(0)[0].To);
+            Assert.Empty(c.Messages(GH_RuntimeMessageLevel.Error));
         }
 
         [Fact]
