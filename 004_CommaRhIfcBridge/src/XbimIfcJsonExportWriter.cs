@@ -269,7 +269,8 @@ namespace Comma.Rh.IfcBridge
                             // The elevation is looked up in a fixed order. First comes the
                             // building-specific key "IFC.Storey.<building>.<storey>.Elevation",
                             // then the global "IFC.Storey.<storey>.Elevation", then the lowest
-                            // mesh Z of the item that first creates the storey, and finally 0.0.
+                            // mesh Z of the item that first creates the storey (the origin Z of an
+                            // instance, which has no vertices of its own), and finally 0.0.
                             // Values that fail to parse invariantly fall through to the next
                             // source.
                             if (data.DocUserStrings.TryGetValue("IFC.Storey." + bldgNm + "." + stName + ".Elevation", out string ev) &&
@@ -302,6 +303,8 @@ namespace Comma.Rh.IfcBridge
                                 // used.
                                 if (minZ < double.PositiveInfinity) return minZ;
                             }
+                            if (elevFromItem?.Verts == null && elevFromItem?.PlacementOrigin != null && elevFromItem.PlacementOrigin.Count >= 3)
+                                return hasWorldAnchor ? (az + elevFromItem.PlacementOrigin[2]) : elevFromItem.PlacementOrigin[2];
                             return 0.0;
                         };
 
@@ -531,13 +534,14 @@ namespace Comma.Rh.IfcBridge
                                     // The matrix is read row-major. Each column becomes an axis,
                                     // and t[3], t[7] and t[11] are the translation. For example, a
                                     // pure move by (5, 2, 0) gives Axis1 (1,0,0), Axis2 (0,1,0),
-                                    // Axis3 (0,0,1) and LocalOrigin (5,2,0). Scale is fixed at 1,
-                                    // so any scaling is carried only by the axis vectors.
+                                    // Axis3 (0,0,1) and LocalOrigin (5,2,0). IFC reads the axes as
+                                    // directions only, so the scale is the length of the first
+                                    // column: a uniform scale by 2 gives Scale 2.
                                     op.Axis1 = XbimDir(model, t[0], t[4], t[8]);
                                     op.Axis2 = XbimDir(model, t[1], t[5], t[9]);
                                     op.Axis3 = XbimDir(model, t[2], t[6], t[10]);
                                     op.LocalOrigin = XbimPt(model, t[3], t[7], t[11]);
-                                    op.Scale = 1.0;
+                                    op.Scale = Math.Sqrt(t[0] * t[0] + t[4] * t[4] + t[8] * t[8]);
                                 });
                             });
 

@@ -241,7 +241,7 @@ namespace Comma.IfcBridge.Tests
                 Instances = new object[]
                 {
                     new { DefId = "post", Name = "P1", LayerPath = "P::S::B::L", Type = "IfcColumn",
-                        Transform = new double[] { 0, -1, 0, 5, 1, 0, 0, 2, 0, 0, 1, 0.5, 0, 0, 0, 1 } },
+                        Transform = new double[] { 0, -2, 0, 5, 2, 0, 0, 2, 0, 0, 2, 0.5, 0, 0, 0, 1 } },
                     new { DefId = "post", Name = "P2", LayerPath = "P::S::B::L" },
                     new { DefId = "missing", Name = "P3", LayerPath = "P::S::B::L" }
                 }
@@ -258,8 +258,8 @@ namespace Comma.IfcBridge.Tests
             var mapped = IfcFile.Args(f[shape[3].Trim('(', ')')]);
             Assert.Equal(f.Ref(f.One("IFCREPRESENTATIONMAP")), mapped[0]);
             var op = IfcFile.Args(f[mapped[1]]);
-            Assert.Equal(new[] { "(0.,1.,0.)", "(-1.,0.,0.)", "(5.,2.,0.5)", "1.", "(0.,0.,1.)" },
-                op.Select(r => r == "1." ? r : IfcFile.Args(f[r])[0]));
+            Assert.Equal(new[] { "(0.,2.,0.)", "(-2.,0.,0.)", "(5.,2.,0.5)", "2.", "(0.,0.,2.)" },
+                op.Select(r => r == "2." ? r : IfcFile.Args(f[r])[0]));
             var op2 = IfcFile.Args(f[IfcFile.Args(f[IfcFile.Args(f[IfcFile.Args(f[IfcFile.Args(
                 f.Named("IFCBUILDINGELEMENTPROXY", "P2"))[6]])[2].Trim('(', ')')])[3].Trim('(', ')')])[1]]);
             Assert.Equal("(0.,0.,0.)", IfcFile.Args(f[op2[2]])[0]);
