@@ -66,9 +66,10 @@ namespace Comma.Tests
 
             AssertClearedAndRemoved(c, doc);
             if (name != "Point Order") return;
-            // a null point fails the solve with an error instead of ending the host
+            // a null point is skipped, as the other order components skip an item they cannot read
             c.Set(0, new Point3d(0, 0, 0), null, new Point3d(2, 0, 0)).Solve();
-            Assert.Equal(new[] { "Object reference not set to an instance of an object" }, c.Messages(GH_RuntimeMessageLevel.Error));
+            Assert.Empty(c.Messages(GH_RuntimeMessageLevel.Error));
+            Assert.Equal(new[] { new Point3d(0, 0, 0), new Point3d(2, 0, 0) }, Calls(Draw(c.OnPingDocument()), "DrawDot").Select(x => (Point3d)x.Args[0]));
         }
 
         [Fact]

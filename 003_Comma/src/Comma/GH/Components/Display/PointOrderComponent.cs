@@ -12,7 +12,7 @@ namespace Comma.GH.Components.Display
 {
     /// <summary>
     /// Same preview as the geometry order component, except that the input is points, so no anchor
-    /// lookup is needed and no item is skipped.
+    /// lookup is needed and only null items are skipped.
     /// </summary>
     public class PointOrderComponent : GH_Component
     {
@@ -83,14 +83,15 @@ namespace Comma.GH.Components.Display
             for (int bi = 0; bi < tree.Branches.Count; bi++)
             {
                 var branch = tree.Branches[bi];
-                // Null or empty branches are left out. Every other branch keeps all of its points,
-                // so dot i is always item i of that branch.
+                // Null or empty branches are left out. Null items are skipped, so dot numbers count
+                // only the points that were kept and can differ from the item indices.
                 if (branch == null || branch.Count == 0) continue;
 
                 var pts = new List<Point3d>(branch.Count);
 
                 foreach (var goo in branch)
                 {
+                    if (goo == null) continue;
                     var pt = goo.Value;
                     pts.Add(pt);
                     // The clipping box grows to hold each point, so every drawn dot stays inside
