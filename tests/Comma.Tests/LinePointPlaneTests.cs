@@ -139,6 +139,9 @@ namespace Comma.Tests
             Near(new Point3d(11, 7, 0), (Point3d)c.Out(0)[3]);
             c.Set(1, new LineCurve(Point3d.Origin, Point3d.Origin)).Solve();
             Assert.Contains("Curve is null or invalid.", c.Messages(GH_RuntimeMessageLevel.Error));
+            // segment lengths 1 and 3 on parameter spans of 1: the order follows the length along the curve
+            c.Set(0, new Point3d(1, 0, 0), new Point3d(0.9, 0, 0)).Set(1, new PolylineCurve(new[] { new Point3d(0, 0, 0), new Point3d(1, 0, 0), new Point3d(1, 3, 0) })).Solve();
+            Assert.Equal(new[] { 1, 0 }, c.Out<int>(1));
         }
 
         [Fact]

@@ -155,6 +155,7 @@ namespace Comma.GH.Components.Points
             // This handles curves where the curve parameter falls as the length fraction rises.
             bool increasing = t1 > t0;
             double lo = 0.0, hi = 1.0;
+            bool lookupFailed = false;
 
             // Bisection on the length fraction. Forty halvings shrink the bracket to about 9e-13
             // (2^-40).
@@ -162,9 +163,12 @@ namespace Comma.GH.Components.Points
             {
                 double mid = 0.5 * (lo + hi);
                 if (!c.NormalizedLengthParameter(mid, out var tm))
+                {
+                    lookupFailed = true;
                     break;
+                }
 
-                // Only a parameter within 1e-12 of the target returns the bisection result.
+                // A parameter within 1e-12 of the target ends the bisection early.
                 if (Math.Abs(tm - tTarget) <= 1e-12)
                     return Clamp01(mid);
 
@@ -172,8 +176,11 @@ namespace Comma.GH.Components.Points
                 if (goRight) lo = mid; else hi = mid;
             }
 
-            // Reached after a failed lookup or 40 iterations without a hit. Example: domain [0,
-            // 10] and t = 2.5 give 0.25.
+            // After 40 iterations without a hit, the bracket's middle is the length fraction.
+            if (!lookupFailed)
+                return Clamp01(0.5 * (lo + hi));
+
+            // Reached after a failed lookup. Example: domain [0, 10] and t = 2.5 give 0.25.
             double fallback = (tTarget - dom.T0) / (dom.T1 - dom.T0);
             return Clamp01(fallback);
         }
