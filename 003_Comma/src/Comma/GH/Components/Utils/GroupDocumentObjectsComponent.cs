@@ -172,13 +172,14 @@ namespace Comma.GH.Components.Utils
                     {
                         try
                         {
+                            object added;
                             if (addToGroupMethod.GetParameters()[0].ParameterType == typeof(int))
-                                addToGroupMethod.Invoke(groupsTable, new object[] { groupIndex, id });
+                                added = addToGroupMethod.Invoke(groupsTable, new object[] { groupIndex, id });
                             else
-                                addToGroupMethod.Invoke(groupsTable, new object[] { id, groupIndex });
-                            // Set after any single successful call, so Succeeded is true even when
-                            // some objects failed to join.
-                            requiredRedraw = true;
+                                added = addToGroupMethod.Invoke(groupsTable, new object[] { id, groupIndex });
+                            // Set after any single call that Rhino accepted, so Succeeded is true even
+                            // when some objects failed to join.
+                            if (added is true) requiredRedraw = true;
                         }
                         catch { /* ignore per-object errors */ }
                     }
