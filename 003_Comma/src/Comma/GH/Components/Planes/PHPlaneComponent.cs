@@ -75,7 +75,13 @@ namespace Comma.GH.Components.Planes
             var points = new Point3d[] { };
 
             // With end points included, points[i] is the plan point at divPars[i].
-            var divPars = flatCurve.DivideByCount(divisions, true, out points);
+            var divPars = flatCurve?.DivideByCount(divisions, true, out points);
+            // A vertical curve has no plan extent, so projection or division gives nothing.
+            if (divPars == null)
+            {
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Curve cannot be divided in plan.");
+                return;
+            }
 
             for (int i = 0; i < divPars.Length; i++)
             {
