@@ -170,6 +170,7 @@ namespace Rhino.Geometry
             points = null;
             if (segmentCount < 1) return null;
             double total = GetLength();
+            if (total <= 0) return null;
             var ts = new List<double>();
             bool closed = IsClosed;
             for (int i = 0; i <= segmentCount; i++)
