@@ -56,6 +56,13 @@ public class GH_ColorGroups : GH_AssemblyPriority
     private static void AppendCanvasColorButtons(GH_Canvas canvas)
     {
         Instances.CanvasCreated -= AppendCanvasColorButtons;
+        // The canvas is created while its editor is still being built, so the buttons wait for the
+        // first idle tick that finds the editor.
+        if (Instances.DocumentEditor is null)
+        {
+            RhinoApp.Idle += AppendCanvasColorButtonsOnIdle;
+            return;
+        }
 
         // The canvas toolbar is not public, so it is read through a private field; if the field is
         // missing or not a ToolStrip, no buttons are added.
@@ -74,6 +81,15 @@ public class GH_ColorGroups : GH_AssemblyPriority
         ColorGroups.ColorGroupsManager.EnabledChanged += RebuildColorButtons;
         ColorGroups.GlobalColorOperations.ColorsChanged += RebuildColorButtons;
         RebuildColorButtons();
+    }
+
+    private static void AppendCanvasColorButtonsOnIdle(object? sender, EventArgs e)
+    {
+        if (Instances.DocumentEditor is null)
+            return;
+
+        RhinoApp.Idle -= AppendCanvasColorButtonsOnIdle;
+        AppendCanvasColorButtons(Instances.ActiveCanvas);
     }
 
     private static void RebuildColorButtons()

@@ -82,6 +82,13 @@ namespace Comma.GH.ColorGroups
             // Unsubscribes at once so later canvases do not add the buttons or the event handlers
             // a second time.
             Instances.CanvasCreated -= AppendCanvasColorButtons;
+            // The canvas is created while its editor is still being built, so the buttons wait
+            // for the first idle tick that finds the editor.
+            if (Instances.DocumentEditor == null)
+            {
+                Rhino.RhinoApp.Idle += AppendCanvasColorButtonsOnIdle;
+                return;
+            }
 
             // The canvas toolbar is a private field, found by name through reflection; if it is
             // absent the buttons are quietly skipped.
@@ -97,6 +104,13 @@ namespace Comma.GH.ColorGroups
             GlobalColorOperations.ColorsChanged    += RebuildToolbarSections;
             FixWiresManager.EnabledChanged         += RebuildToolbarSections;
             RebuildToolbarSections();
+        }
+
+        private static void AppendCanvasColorButtonsOnIdle(object sender, EventArgs e)
+        {
+            if (Instances.DocumentEditor == null) return;
+            Rhino.RhinoApp.Idle -= AppendCanvasColorButtonsOnIdle;
+            AppendCanvasColorButtons(Instances.ActiveCanvas);
         }
 
         /// <summary>

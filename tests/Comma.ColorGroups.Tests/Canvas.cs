@@ -11,7 +11,7 @@ using Grasshopper.Kernel.Special;
 
 namespace Comma.ColorGroups.Tests
 {
-    /// <summary>Starts as the host does: stored settings, the component server loads the plug-in (both loaders run),
+    /// <summary>Starts as Grasshopper does: stored settings, the component server loads the plug-in (both loaders run),
     /// the editor opens with its canvas, a new document, an idle tick.</summary>
     /// <summary>One editor for every test class: the plug-in is loaded once, and the classes run one after another.</summary>
     [Xunit.CollectionDefinition("Canvas")]
@@ -36,8 +36,9 @@ namespace Comma.ColorGroups.Tests
             Instances.ComponentServer.LoadAssembly(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Comma.GH.ColorGroups.gha"));
             Editor = new GH_DocumentEditor();
             Editor.Canvas.Document = new GH_Document();
-            Instances.DocumentEditor = Editor;
+            // Grasshopper raises CanvasCreated while its editor is still being built, before it is the current editor.
             Instances.OnCanvasCreated(Editor.Canvas);
+            Instances.DocumentEditor = Editor;
             Rhino.RhinoApp.RaiseIdle();
         }
 
