@@ -179,7 +179,7 @@ namespace Comma.ColorGroups.Tests
             Assert.Equal(2, pass.Params.Input.Sum(p => p.SourceCount));
             Assert.Equal(9.0, loose.PersistentData.AllData(true).Single().Value);
 
-            pass.Attributes.Selected = true;
+            doc.Group("outer", doc.Group("inner", pass)).Attributes.Selected = true; // a group in a group
             _c.Click("Internalise Selected Inputs");
             var a = (Param_Number)pass.Params.Input[0];
             var b = (Param_Number)pass.Params.Input[1];

@@ -31,11 +31,11 @@ namespace Comma.GH.ColorGroups.ColorGroups
             // Expand groups and find all directly selected objects
             foreach (var obj in selectedObjects)
             {
-                // A selected group is swapped for its members, so the group object itself is never
-                // processed.
+                // A selected group is swapped for its members, those of nested groups included, so
+                // the group object itself is never processed.
                 if (obj is GH_Group group)
                 {
-                    foreach (var containedObj in group.Objects())
+                    foreach (var containedObj in group.ObjectsRecursive())
                     {
                         processedObjects.Add(containedObj);
                     }
