@@ -71,6 +71,8 @@ namespace Comma.GH.ColorGroups.ColorGroups
             }
             set 
             { 
+                // Loads first, so the save has the prefix colours and a later load keeps this value.
+                if (_currentPrefixColors == null) LoadSettings();
                 _currentCanvasColor = value;
                 // Every assignment writes the whole settings file, prefix colours included.
                 SaveSettings();
@@ -86,6 +88,7 @@ namespace Comma.GH.ColorGroups.ColorGroups
             }
             set 
             { 
+                if (_currentPrefixColors == null) LoadSettings();
                 _currentPanelColor = value;
                 SaveSettings();
             }
@@ -100,6 +103,7 @@ namespace Comma.GH.ColorGroups.ColorGroups
             }
             set
             {
+                if (_currentPrefixColors == null) LoadSettings();
                 _currentDefaultGroupColor = value;
                 SaveSettings();
             }
