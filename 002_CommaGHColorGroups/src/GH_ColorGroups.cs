@@ -104,6 +104,7 @@ public class GH_ColorGroups : GH_AssemblyPriority
                      .ToList())
         {
             _toolbar.Items.Remove(item);
+            item.Image?.Dispose();
             item.Dispose();
         }
 
