@@ -131,8 +131,11 @@ namespace Comma.GH.ColorGroups
                          .ToList())
             {
                 _toolbar.Items.Remove(item);
+                item.Image?.Dispose();
                 item.Dispose();
             }
+            // The tooltip would otherwise keep the removed opacity boxes alive.
+            _opacityToolTip.RemoveAll();
 
             // The order here sets the left-to-right order of the color, wire and opacity sections
             // on the toolbar.
