@@ -129,7 +129,7 @@ namespace Comma.GH.ColorGroups.ColorGroups
                 // Record which groups contain this scribble BEFORE removing it
                 var containingGroups = doc.Objects
                     .OfType<GH_Group>()
-                    .Where(g => g.ObjectsRecursive()
+                    .Where(g => g.Objects()
                         .Any(o => o.InstanceGuid == scribble.InstanceGuid))
                     .ToList();
 
