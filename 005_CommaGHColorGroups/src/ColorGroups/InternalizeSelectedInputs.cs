@@ -42,9 +42,9 @@ namespace Comma.GH.ColorGroups.ColorGroups
             foreach (var goo in referencedGoo)
             {
                 // The geometry is loaded before the ID is cleared; clearing first would leave
-                // nothing to load from.
-                goo.LoadGeometry(rhinoDoc);
-                goo.ReferenceID = System.Guid.Empty;
+                // nothing to load from, so a reference whose object is gone is kept.
+                if (goo.LoadGeometry(rhinoDoc))
+                    goo.ReferenceID = System.Guid.Empty;
             }
 
             // Do NOT call ClearData or SetDataTree — the structure already contains
