@@ -48,7 +48,7 @@ namespace Comma.GH.ColorGroups.ColorGroups
             }
 
             // Do NOT call ClearData or SetDataTree — the structure already contains
-            // the correct goo objects, just now internalised with ReferenceID = Guid.Empty.
+            // the correct goo objects, the loaded ones now internalised with ReferenceID = Guid.Empty.
             param.ExpireSolution(false);
 
             return true;
