@@ -133,7 +133,7 @@ namespace Comma.ColorGroups.Tests
             var list = doc.Place(new GH_ValueList(), 100, 500);
             list.ListItems.Add(new GH_ValueListItem("one", "1"));
             list.SelectItem(0);
-            var group = doc.Group("inputs", slider, panel, toggle, list);
+            var group = doc.Group("outer", doc.Group("inputs", slider, panel, toggle, list)); // a group in a group
             doc.NewSolution(false);
 
             _c.Click("Clear Selected Inputs"); // nothing selected

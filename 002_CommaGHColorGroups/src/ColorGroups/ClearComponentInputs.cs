@@ -33,11 +33,10 @@ public partial class ClearComponentInputs
         HashSet<IGH_DocumentObject> expanded = new HashSet<IGH_DocumentObject>();
         foreach (IGH_DocumentObject obj in selected)
         {
-            // Groups are expanded one level; nested groups add neither their members nor any
-            // inputs.
+            // Groups are expanded with the members of their nested groups.
             if (obj is GH_Group grp)
             {
-                foreach (IGH_DocumentObject member in grp.Objects())
+                foreach (IGH_DocumentObject member in grp.ObjectsRecursive())
                     expanded.Add(member);
             }
             else
