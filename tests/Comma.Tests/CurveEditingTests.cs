@@ -107,8 +107,7 @@ namespace Comma.Tests
         [InlineData(2, "Flexible first", "0 500 1500 2500 3500 4500 5500 6500 7500", null)]
         [InlineData(3, "Flexible middle", "0 1000 2000 3000 4500 5500 6500 7500", null)]
         [InlineData(4, "Flexible last", "0 1000 2000 3000 4000 5000 6000 7000 7500", null)]
-        [InlineData(5, "Flexible first and last", "0 285.714 1285.714 2285.714 3285.714 4285.714 5285.714 6285.714 7500",
-            "0 0.393 1000.393 2000.393 3000.393 4000.393 5000.393 6000.393 7000.393 7500", "0 500 1500 2500 3500 4500 5500 6000")]
+        [InlineData(5, "Flexible first and last", "0 250 1250 2250 3250 4250 5250 6250 7250 7500", null, "0 500 1500 2500 3500 4500 5500 6000")]
         [InlineData(6, "Exact spacings", "0 500 2500 4500 6500 7000", null)]
         public void DividePlus_EachDistribution(int mode, string badge, string polyline, string mixed, string line = null)
         {
@@ -148,12 +147,12 @@ namespace Comma.Tests
 
         [Theory]
         [InlineData(0, 0.0001, 3, "1", "Division length too small, operation aborted.")]
-        [InlineData(0, 1000, -1, "1", "The division count must be at least 0.")]
+        [InlineData(0, 1000, -1, "1", "The division count must be at least 1.")]
+        [InlineData(0, 1000, 0, "1", "The division count must be at least 1.")]
         [InlineData(6, 1000, 3, "2*x 5", "Invalid spacing values. Use format: \"115 15*200 115\"")]
-        // the component's own failures end as the exception's message
-        [InlineData(0, 1000, 0, "1", "Value cannot be null.\nParameter name: collection")]
-        [InlineData(3, 4000, 3, "1", "Value cannot be null.\nParameter name: collection")]
-        [InlineData(5, 7500, 3, "1", "Index was outside the bounds of the array.")]
+        [InlineData(3, 4000, 3, "1", "Curve is too short to divide by this length.")]
+        [InlineData(5, 7500, 3, "1", "Curve is too short to divide by this length.")]
+        [InlineData(5, 8000, 3, "1", "Curve is too short to divide by this length.")]
         public void DividePlus_RefusesBadInput(int mode, double length, int count, string spacings, string error)
         {
             var c = Host.Component("Divide Curve Plus", out _).Set(0, DivideItems()[1]).Set(1, mode).Set(2, length).Set(3, count).Set(5, spacings).Solve();

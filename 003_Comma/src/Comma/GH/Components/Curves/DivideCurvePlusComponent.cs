@@ -132,9 +132,9 @@ namespace Comma.GH.Components.Curves
                 return;
             }
 
-            if (count < 0)
+            if (count < 1)
             {
-                AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "The division count must be at least 0.");
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "The division count must be at least 1.");
                 return;
             }
 
@@ -211,6 +211,12 @@ namespace Comma.GH.Components.Curves
                     // meet at the split.
                     firstHalf.DivideByLength(length, true, false, out Point3d[] firstPts);
                     secondHalf.DivideByLength(length, true, true, out Point3d[] secondPts);
+                    // A half shorter than the length cannot be divided.
+                    if (firstPts == null || secondPts == null)
+                    {
+                        AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Curve is too short to divide by this length.");
+                        return;
+                    }
 
                     List<Point3d> combined = new List<Point3d>();
                     combined.AddRange(firstPts);
@@ -261,13 +267,19 @@ namespace Comma.GH.Components.Curves
 
                     Point3d[] flexLastParams2s;
                     double[] flexLastParams2 = crv.DivideByLength(length, false, false, out flexLastParams2s);
-                    // The last value returned by DivideByLength is a curve parameter, not a
-                    // length, so the trim bounds below mix parameter values.
-                    double prevLength = flexLastParams2[flexLastParams2.Length - 1];
-                    // Half of the gap between the last division and the domain end is cut from
-                    // each side, so the leftover is split between the first and last segments.
-                    double startLength = crv.Domain.T0 + ((crv.Domain.T1 - prevLength) * 0.5);
-                    double endLength = crv.Domain.T1 - ((crv.Domain.T1 - prevLength) * 0.5);
+                    // A curve no longer than the length has no division inside it.
+                    if (flexLastParams2 == null || flexLastParams2.Length == 0)
+                    {
+                        AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Curve is too short to divide by this length.");
+                        return;
+                    }
+                    // The last value returned by DivideByLength is a curve parameter, so the
+                    // length up to it is measured.
+                    double prevLength = crv.GetLength(new Interval(crv.Domain.T0, flexLastParams2[flexLastParams2.Length - 1]));
+                    // Half of the length left after the last division is cut from each side, so
+                    // the leftover is split between the first and last segments.
+                    crv.LengthParameter((crvLength - prevLength) * 0.5, out double startLength);
+                    crv.LengthParameter(crvLength - ((crvLength - prevLength) * 0.5), out double endLength);
                     Curve trimmedCurve = crv.Trim(startLength, endLength);
 
                     if (trimmedCurve == null)
