@@ -73,6 +73,11 @@ namespace Comma.Tests
             // at the seam of a closed curve
             Assert.True(outs[3].IsClosed && outs[3].DuplicateSegments().OfType<ArcCurve>().Single().Arc.Center.DistanceTo(P(2, 2)) < 1e-4);
             Assert.Equal(36 + Math.PI, outs[3].GetLength(), 6);
+            // a fillet too large for its corner is left out, and the overlap check still drops the later of the others
+            var f = Host.Component("Fillet Curve Plus", out _).Set(0, Poly(0, 0, 10, 0, 10, 4, 20, 4, 20, 14)).Set(1, 1.0, 2.0, 3.0).Set(2, 20.0, 3.0, 8.0).Solve();
+            Assert.Equal(new[] { 2.0 }, f.Out<double>(1));
+            Assert.Equal(new[] { "Fillet failed at parameter 1.", "Overlapping fillet at parameter 3 was removed." }, f.Messages(GH_RuntimeMessageLevel.Remark));
+            Assert.True(Near(Assert.Single(f.Out<Curve>(0)[0].DuplicateSegments().OfType<ArcCurve>()).Arc.Center, P(13, 1)));
         }
 
         [Theory]

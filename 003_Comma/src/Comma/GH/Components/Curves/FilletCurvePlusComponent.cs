@@ -117,6 +117,8 @@ namespace Comma.GH.Components.Curves
             List<double> cuttingPts = new List<double>();
             List<Arc> fillets = new List<Arc>();
             List<double> remapT = new List<double>();
+            // The input parameters of the fillets made, so that they stay aligned with fillets.
+            List<double> filletT = new List<double>();
 
             for (int i = 0; i < curvePts.Count; i++)
             {
@@ -131,7 +133,6 @@ namespace Comma.GH.Components.Curves
                 // wins.
                 int index = dList.IndexOf(dList.Min());
                 Point3d ptA = pts[index];
-                remapT.Add(segPts[index]);
 
                 Curve A, B;
                 // The start and end points share the corner between the last and first segment, so
@@ -169,6 +170,8 @@ namespace Comma.GH.Components.Curves
 
                     Vector3d tangent = crv.TangentAt(tPt1);
                     fillets.Add(new Arc(pt1, tangent, pt2));
+                    remapT.Add(segPts[index]);
+                    filletT.Add(t);
                 }
                 else
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Remark, $"Fillet failed at parameter {t}.");
@@ -209,7 +212,7 @@ namespace Comma.GH.Components.Curves
                 if (tPrev > tCurr)
                 {
                     int n = start / 2;
-                    double overlapParam = n < tSorted.Count ? tSorted[n] : double.NaN;
+                    double overlapParam = n < filletT.Count ? filletT[n] : double.NaN;
 
                     // Removing twice at one index drops the whole pair, because the second entry
                     // shifts down.
@@ -222,10 +225,10 @@ namespace Comma.GH.Components.Curves
                     if (n < remapT.Count)
                         remapT.RemoveAt(n);
 
-                    if (n < tSorted.Count)
+                    if (n < filletT.Count)
                     {
                         AddRuntimeMessage(GH_RuntimeMessageLevel.Remark, $"Overlapping fillet at parameter {overlapParam} was removed.");
-                        tSorted.RemoveAt(n);
+                        filletT.RemoveAt(n);
                     }
 
                     // Stepping back two re-checks the earlier fillet against its new neighbour, but
