@@ -136,7 +136,12 @@ namespace Comma.GH.Components.Curves
 
                 Curve A, B;
                 // The start and end points share the corner between the last and first segment, so
-                // a fillet there spans the seam.
+                // a fillet there spans the seam. An open curve has no corner there.
+                if (!crv.IsClosed && (index == 0 || index == pts.Count - 1))
+                {
+                    AddRuntimeMessage(GH_RuntimeMessageLevel.Remark, $"Fillet failed at parameter {t}.");
+                    continue;
+                }
                 if (index == 0 || index == pts.Count - 1)
                 {
                     A = segments[segments.Length - 1];
