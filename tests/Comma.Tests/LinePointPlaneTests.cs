@@ -88,12 +88,17 @@ namespace Comma.Tests
         {
             var arc = new ArcCurve(new Arc(new Point3d(0, 0, 0), new Point3d(5, 5, 0), new Point3d(10, 0, 0)));
             var circle = new ArcCurve(new Circle(new Plane(new Point3d(1, 2, 3), Vector3d.XAxis), 4));
-            var a = Host.Component("Try Get Arc", out _).Set(0, arc, circle).Solve();
+            var bent = new PolylineCurve(new[] { new Point3d(0, 0, 0), new Point3d(5, 5, 0), new Point3d(10, 0, 0) });
+            var a = Host.Component("Try Get Arc", out _).Set(0, arc, circle, bent).Solve();
+            // a curve that is not the shape gives nothing, with a warning
+            Assert.Equal(2, a.Out(0).Count);
+            Assert.Contains("No arc found within the tolerance.", a.Messages(GH_RuntimeMessageLevel.Warning));
             Assert.Equal(5, a.Out<Arc>(0)[0].Radius, 6);
             Near(new Point3d(5, 0, 0), a.Out<Arc>(0)[0].Center);
             Assert.Contains("The provied curve is a closed curve. Use 'Try Get Circle' component instead", a.Messages(GH_RuntimeMessageLevel.Warning));
             var c = Host.Component("Try Get Circle", out _).Set(0, circle, arc).Solve();
-            Assert.Equal(4, c.Out<Circle>(0)[0].Radius, 6);
+            Assert.Equal(4, Assert.Single(c.Out<Circle>(0)).Radius, 6);
+            Assert.Contains("No circle found within the tolerance.", c.Messages(GH_RuntimeMessageLevel.Warning));
             Near(new Point3d(1, 2, 3), c.Out<Circle>(0)[0].Center);
             Assert.Contains("The provied curve is a open curve. Use 'Try Get Arc' component instead", c.Messages(GH_RuntimeMessageLevel.Warning));
         }

@@ -39,8 +39,12 @@ namespace Comma.GH.Components.Curves
             if (!curve.IsValid || curve is null) return;
             if (curve.IsClosed)
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "The provied curve is a closed curve. Use 'Try Get Circle' component instead");
-            // The result of TryGetArc is ignored, so the output is set even when no arc was found.
-            curve.TryGetArc(out var arc, tolerance);
+            // When no arc is found the output stays empty.
+            if (!curve.TryGetArc(out var arc, tolerance))
+            {
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "No arc found within the tolerance.");
+                return;
+            }
             DA.SetData(0, arc);
         }
 

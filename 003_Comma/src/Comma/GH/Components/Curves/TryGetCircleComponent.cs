@@ -39,9 +39,12 @@ namespace Comma.GH.Components.Curves
             // An open curve is still tested, with only a warning raised.
             if (!curve.IsClosed)
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "The provied curve is a open curve. Use 'Try Get Arc' component instead");
-            // The result of TryGetCircle is ignored, so the output is set even when no circle was
-            // found.
-            curve.TryGetCircle(out var arc, tolerance);
+            // When no circle is found the output stays empty.
+            if (!curve.TryGetCircle(out var arc, tolerance))
+            {
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "No circle found within the tolerance.");
+                return;
+            }
             DA.SetData(0, arc);
         }
 
