@@ -73,6 +73,11 @@ namespace Comma.Tests
             // at the seam of a closed curve
             Assert.True(outs[3].IsClosed && outs[3].DuplicateSegments().OfType<ArcCurve>().Single().Arc.Center.DistanceTo(P(2, 2)) < 1e-4);
             Assert.Equal(36 + Math.PI, outs[3].GetLength(), 6);
+            // a fillet too large for its corner is left out, and the overlap check still drops the later of the others
+            var f = Host.Component("Fillet Curve Plus", out _).Set(0, Poly(0, 0, 10, 0, 10, 4, 20, 4, 20, 14)).Set(1, 1.0, 2.0, 3.0).Set(2, 20.0, 3.0, 8.0).Solve();
+            Assert.Equal(new[] { 2.0 }, f.Out<double>(1));
+            Assert.Equal(new[] { "Fillet failed at parameter 1.", "Overlapping fillet at parameter 3 was removed." }, f.Messages(GH_RuntimeMessageLevel.Remark));
+            Assert.True(Near(Assert.Single(f.Out<Curve>(0)[0].DuplicateSegments().OfType<ArcCurve>()).Arc.Center, P(13, 1)));
         }
 
         [Theory]
@@ -107,8 +112,7 @@ namespace Comma.Tests
         [InlineData(2, "Flexible first", "0 500 1500 2500 3500 4500 5500 6500 7500", null)]
         [InlineData(3, "Flexible middle", "0 1000 2000 3000 4500 5500 6500 7500", null)]
         [InlineData(4, "Flexible last", "0 1000 2000 3000 4000 5000 6000 7000 7500", null)]
-        [InlineData(5, "Flexible first and last", "0 285.714 1285.714 2285.714 3285.714 4285.714 5285.714 6285.714 7500",
-            "0 0.393 1000.393 2000.393 3000.393 4000.393 5000.393 6000.393 7000.393 7500", "0 500 1500 2500 3500 4500 5500 6000")]
+        [InlineData(5, "Flexible first and last", "0 250 1250 2250 3250 4250 5250 6250 7250 7500", null, "0 500 1500 2500 3500 4500 5500 6000")]
         [InlineData(6, "Exact spacings", "0 500 2500 4500 6500 7000", null)]
         public void DividePlus_EachDistribution(int mode, string badge, string polyline, string mixed, string line = null)
         {
@@ -148,12 +152,12 @@ namespace Comma.Tests
 
         [Theory]
         [InlineData(0, 0.0001, 3, "1", "Division length too small, operation aborted.")]
-        [InlineData(0, 1000, -1, "1", "The division count must be at least 0.")]
+        [InlineData(0, 1000, -1, "1", "The division count must be at least 1.")]
+        [InlineData(0, 1000, 0, "1", "The division count must be at least 1.")]
         [InlineData(6, 1000, 3, "2*x 5", "Invalid spacing values. Use format: \"115 15*200 115\"")]
-        // the component's own failures end as the exception's message
-        [InlineData(0, 1000, 0, "1", "Value cannot be null.\nParameter name: collection")]
-        [InlineData(3, 4000, 3, "1", "Value cannot be null.\nParameter name: collection")]
-        [InlineData(5, 7500, 3, "1", "Index was outside the bounds of the array.")]
+        [InlineData(3, 4000, 3, "1", "Curve is too short to divide by this length.")]
+        [InlineData(5, 7500, 3, "1", "Curve is too short to divide by this length.")]
+        [InlineData(5, 8000, 3, "1", "Curve is too short to divide by this length.")]
         public void DividePlus_RefusesBadInput(int mode, double length, int count, string spacings, string error)
         {
             var c = Host.Component("Divide Curve Plus", out _).Set(0, DivideItems()[1]).Set(1, mode).Set(2, length).Set(3, count).Set(5, spacings).Solve();
