@@ -85,10 +85,11 @@ namespace Comma.Tests
         [InlineData("Fillet Curve Plus", "fillet")]
         public void ChamferAndFilletPlus_OverlapDropsOnlyTheLaterCut(string name, string word)
         {
-            // corners at t 1, 2, 3 with 4 between the first two: cuts of 3 overlap there only (Chamfer's Y copies X)
-            var c = Host.Component(name, out _).Set(0, Poly(0, 0, 10, 0, 10, 4, 20, 4, 20, 14)).Set(1, 1.0, 2.0, 3.0).Set(2, 3.0).Solve();
+            // corners at t 1, 2, 3 with 4 between the first two: cuts of 3 overlap there only (Chamfer's Y copies X);
+            // t 0, the open curve's start, has no corner, and its failed cut leaves the others' parameters in place
+            var c = Host.Component(name, out _).Set(0, Poly(0, 0, 10, 0, 10, 4, 20, 4, 20, 14)).Set(1, 0.0, 1.0, 2.0, 3.0).Set(2, 3.0).Solve();
             Assert.Equal(new[] { 1.0, 3.0 }, c.Out<double>(1));
-            Assert.Equal(new[] { $"Overlapping {word} at parameter 2 was removed." }, c.Messages(GH_RuntimeMessageLevel.Remark));
+            Assert.Equal(new[] { $"{name.Split(' ')[0]} failed at parameter 0.", $"Overlapping {word} at parameter 2 was removed." }, c.Messages(GH_RuntimeMessageLevel.Remark));
             var crv = c.Out<Curve>(0)[0];
             crv.ClosestPoint(P(10, 4), out double t);
             Assert.True(Near(crv.PointAt(t), P(10, 4)));

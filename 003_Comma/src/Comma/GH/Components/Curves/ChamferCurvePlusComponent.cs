@@ -144,6 +144,8 @@ namespace Comma.GH.Components.Curves
 			var chamferTs = new List<double>();
 			var chamferCrvs = new List<Curve>();
 			var nearestNodeTs = new List<double>();
+			// The input parameters of the chamfers made, so that they stay aligned with chamferCrvs.
+			var chamferInputTs = new List<double>();
 
 			for (int j = 0; j < pts.Count; j++)
 			{
@@ -159,7 +161,6 @@ namespace Comma.GH.Components.Curves
 				// chamfers at that joint.
 				var minIndex = lengths.IndexOf(lengths.Min());
 				var chamferPt = nodes[minIndex];
-				nearestNodeTs.Add(nodeTs[minIndex]);
 
 				Curve crvA;
 				Curve crvB;
@@ -233,6 +234,8 @@ namespace Comma.GH.Components.Curves
 				chamferTs.Add(chamferTA);
 				chamferTs.Add(chamferTB);
 				chamferCrvs.Add(new LineCurve(chamferPtA, chamferPtB));
+				nearestNodeTs.Add(nodeTs[minIndex]);
+				chamferInputTs.Add(inputT);
 			}
 
 			var invalidOrder = false;
@@ -274,10 +277,10 @@ namespace Comma.GH.Components.Curves
 					continue;
 				}
 
-				// Each pair index corresponds to one entry in the line and node lists, as long as
-				// no earlier chamfer was skipped with continue.
+				// Each pair index corresponds to one entry in the line, node and input lists, which
+				// hold only the chamfers made.
 				var cIndex = scanIndex / 2;
-				var nearestInputT = cIndex < validInputTs.Count ? validInputTs[cIndex] : double.NaN;
+				var nearestInputT = cIndex < chamferInputTs.Count ? chamferInputTs[cIndex] : double.NaN;
 
 				chamferTs.RemoveAt(currentIndex);
 				chamferTs.RemoveAt(currentIndex);
@@ -288,10 +291,10 @@ namespace Comma.GH.Components.Curves
 				if (cIndex < nearestNodeTs.Count)
 					nearestNodeTs.RemoveAt(cIndex);
 
-				if (cIndex < validInputTs.Count)
+				if (cIndex < chamferInputTs.Count)
 				{
 					AddRuntimeMessage(GH_RuntimeMessageLevel.Remark, "Overlapping chamfer at parameter " + nearestInputT.ToString() + " was removed.");
-					validInputTs.RemoveAt(cIndex);
+					chamferInputTs.RemoveAt(cIndex);
 				}
 
 				// Stepping back one pair rechecks the new neighbour after a removal, but never before
