@@ -174,14 +174,14 @@ namespace Comma.Tests
             Assert.True(shape.Select());
             var fb = (FacetedBrepWithNormals)shape.ShapeFacetedBrep;
             Assert.Equal(new[] { 10, 48, 48, 2 }, new[] { fb.OuterLoops.Length, fb.Vertices.Count, fb.Normals.Count, fb.InnerLoops.Count });
-            // outward normals: the flux of the position through the faces is 3 x the volume, (100 - 9) x 5
+            // outward normals, loops wound around them: the flux of the position through the faces is 3 x the volume, (100 - 9) x 5
             double flux = 0;
             for (int f = 0; f < fb.OuterLoops.Length; f++)
             {
                 var n = V(fb.Normals[fb.OuterLoops[f][0]]);
                 var loops = new[] { fb.OuterLoops[f] }.Concat(fb.InnerLoops.TryGetValue(f, out var holes) ? holes : new int[0][]);
                 double area = loops.Sum(l => l.Select((v, i) => Vector3d.CrossProduct(V(fb.Vertices[v]), V(fb.Vertices[l[(i + 1) % l.Length]])) * n).Sum()) / 2;
-                flux += Math.Abs(area) * (V(fb.Vertices[fb.OuterLoops[f][0]]) * n);
+                flux += area * (V(fb.Vertices[fb.OuterLoops[f][0]]) * n);
             }
             Assert.Equal(3 * 91 * 5, flux, 6);
             // the reference line along +Y is turned onto +X: the box's 20 along Y now runs along X

@@ -353,9 +353,9 @@ namespace Comma.GH.Components.Tekla
           if (sortedIndices.Count < 3) continue;
 
           // The loop order comes from the curve parameter, so its winding can be either way. It is
-          // flipped when its Newell normal points more than 90 degrees away from the untouched
-          // surface normal.
-          if (Vector3d.VectorAngle(CalculatePolygonNormal(sortedIndices, vertices), srfNormal) > Math.PI / 2)
+          // flipped when its Newell normal points more than 90 degrees away from the face's outward
+          // normal, so it winds the same way as the vertex normals.
+          if (Vector3d.VectorAngle(CalculatePolygonNormal(sortedIndices, vertices), faceNormal) > Math.PI / 2)
             sortedIndices.Reverse();
 
           if (loop.LoopType == BrepLoopType.Outer)
