@@ -33,6 +33,16 @@ namespace Comma.Tests
                 parts.AddRange(Brep.CreatePlanarBreps(new[] { Up(outer, z), inner == null ? null : Up(inner, z) }, 0.001));
             return Brep.JoinBreps(parts, 0.001).Single();
         }
+        /// <summary>A three-quarter disc, 5 high; its curved face is an extrusion on the arc's own domain, 0 to 3π/2.</summary>
+        static Brep Pie()
+        {
+            var arc = new ArcCurve(new Arc(new Circle(10), 1.5 * Math.PI));
+            var sides = new PolylineCurve(new[] { arc.PointAtEnd, Point3d.Origin, arc.PointAtStart });
+            var cap = new PolyCurve(); cap.Append(arc); cap.Append(sides);
+            var parts = new List<Brep> { Brep.CreateFromSurface(Extrusion.Create(arc, 5, false)), Loft(sides, Up(sides, 5)) };
+            parts.AddRange(Brep.CreatePlanarBreps(new[] { cap, Up(cap, 5) }, 0.001));
+            return Brep.JoinBreps(parts, 0.001).Single();
+        }
         static Brep Twisted() => Brep.CreateFromLoft(new Curve[] { new ArcCurve(new Arc(new Point3d(0, 0, 0), new Point3d(50, 20, 0), new Point3d(100, 0, 0))),
             new LineCurve(new Point3d(0, 0, 50), new Point3d(100, 0, 80)) }, Point3d.Unset, Point3d.Unset, LoftType.Normal, false)[0];
 
@@ -49,18 +59,25 @@ namespace Comma.Tests
         [Fact]
         public void BrepTopology_LoopsPerFace_HolesOnTheCaps()
         {
-            var c = Host.Component("Brep Topology", out _).Set(0, Loft(Sq(0, 10), Sq(0, 10, 5)), Prism(Sq(0, 10), Sq(3, 6), 5), Prism(Sq(0, 10), null, 5)).Solve();
+            var c = Host.Component("Brep Topology", out _).Set(0, Loft(Sq(0, 10), Sq(0, 10, 5)), Prism(Sq(0, 10), Sq(3, 6), 5), Pie(), Prism(Sq(0, 10), null, 5)).Solve();
             Assert.Contains("Brep is not solid.", c.Messages(GH_RuntimeMessageLevel.Error));
-            Assert.Equal(8 + 16 + 8, c.Out(0).Count);
-            Assert.Equal(16, c.OutTree(1).PathCount);
+            Assert.Equal(8 + 16 + 6 + 8, c.Out(0).Count);
+            Assert.Equal(16 + 5, c.OutTree(1).PathCount);
             Assert.Equal(8, c.OutTree(2).DataCount);
             Assert.Equal(2, c.Out<bool>(3).Count(h => h));
             Assert.Equal("Solid planar brep", c.Message);
-            // the top cap's outer loop winds counter-clockwise seen from above (its normal)
-            var v = c.Out<Point3d>(0).Skip(8).ToList();
+            // outer loops wind counter-clockwise seen from outside: the top cap from above, the reversed bottom
+            // cap from below, the pie's curved face from (-1, 1, 0)
+            var v = c.Out<Point3d>(0);
             var t = c.OutTree(1);
-            var top = t.Paths.Where(p => p[0] == 1).Select(p => t.get_Branch(p).Cast<GH_Integer>().Select(g => v[g.Value]).ToList()).Single(l => l.All(p => p.Z == 5));
-            Assert.True(Vector3d.CrossProduct(top[1] - top[0], top[2] - top[1]).Z > 0);
+            Vector3d Turn(int iter, int skip, Func<Point3d, bool> on)
+            {
+                var l = t.Paths.Where(p => p[0] == iter).Select(p => t.get_Branch(p).Cast<GH_Integer>().Select(g => v[skip + g.Value]).ToList()).Single(x => x.All(on));
+                return Vector3d.CrossProduct(l[1] - l[0], l[2] - l[1]);
+            }
+            Assert.True(Turn(1, 8, p => p.Z == 5).Z > 0);
+            Assert.True(Turn(1, 8, p => p.Z == 0).Z < 0);
+            Assert.True(Turn(2, 24, p => p.DistanceTo(Point3d.Origin) > 9) * new Vector3d(-1, 1, 0) > 0);
         }
 
         [Theory]

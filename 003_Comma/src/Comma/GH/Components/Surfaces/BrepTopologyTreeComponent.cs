@@ -100,11 +100,13 @@ namespace Comma.GH.Components.Surfaces
                     if (indices.Count < 3) continue;
 
                     // The loop normal is taken from the ordered vertices so the winding can be
-                    // compared with the surface normal below.
+                    // compared with the face normal below.
                     Vector3d loopNormal = CalculatePolygonNormal(indices, vertices);
 
-                    // Face Normal
-                    Vector3d faceNormal = face.NormalAt(0.5, 0.5);
+                    // Face Normal, at the middle of the face's domain; the surface normal is turned
+                    // round on a reversed face, so it points to the face's outer side.
+                    Vector3d faceNormal = face.NormalAt(face.Domain(0).Mid, face.Domain(1).Mid);
+                    if (face.OrientationIsReversed) faceNormal.Reverse();
 
                     // Inward
                     if (Vector3d.VectorAngle(loopNormal, faceNormal) > Math.PI / 2)
