@@ -18,6 +18,9 @@ namespace Rhino.Geometry
             var cs = curves?.Where(c => c != null).ToList();
             if (cs == null || cs.Count < 2 || closed || start.IsValid || end.IsValid || (cs.Count > 2 && loftType != LoftType.Straight)
                 || cs.Any(c => !c.IsValid || c.IsClosed != cs[0].IsClosed)) return new Brep[0];
+            // sections lying on each other leave no surface between them: the loft fails
+            for (int i = 0; i + 1 < cs.Count; i++)
+                if (cs[i].SampleParameters().All(t => cs[i].Evaluate(t).DistanceTo(cs[i + 1].Evaluate(t)) <= 1e-9)) return new Brep[0];
             var brep = new Brep();
             for (int i = 0; i + 1 < cs.Count; i++) brep.AddRuledFace(new NurbsSurface(cs[i], cs[i + 1]), 1e-6);
             return new[] { brep };
