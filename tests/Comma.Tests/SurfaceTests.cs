@@ -87,12 +87,16 @@ namespace Comma.Tests
         [InlineData(7, -5, 5)]
         public void ExtrudeBothSides_EachType(int type, double z0, double z1)
         {
-            // the circle has no direction: its own normal (+Z, counter-clockwise) is taken
-            var c = Host.Component("Extrude Both Sides", out _).Set(0, Sq(0, 10), Circle(5)).Set(1, Vector3d.ZAxis * 3, Vector3d.Zero).Set(2, 10.0).Set(3, type).Solve();
+            // the circle has no direction: its own normal (+Z, counter-clockwise) is taken; a straight line has none,
+            // and a zero length gives nothing
+            var c = Host.Component("Extrude Both Sides", out _).Set(0, Sq(0, 10), Circle(5), new LineCurve(Point3d.Origin, new Point3d(10, 0, 0)), Sq(0, 10))
+                .Set(1, Vector3d.ZAxis * 3, Vector3d.Zero).Set(2, 10.0, 10.0, 10.0, 0.0).Set(3, type).Solve();
             var b = c.Out<Brep>(0);
-            Assert.Equal(new[] { 4, 1 }, b.Select(x => x.Faces.Count));
-            Assert.All(b, x => { var bb = x.GetBoundingBox(true); Assert.Equal(z0, bb.Min.Z, 6); Assert.Equal(z1, bb.Max.Z, 6); });
+            Assert.Equal(new[] { 4, 1 }, b.Take(2).Select(x => x.Faces.Count));
+            Assert.All(b.Take(2), x => { var bb = x.GetBoundingBox(true); Assert.Equal(z0, bb.Min.Z, 6); Assert.Equal(z1, bb.Max.Z, 6); });
             Assert.True(b[1].Faces[0].IsCylinder(0.001));
+            Assert.Equal(new Brep[] { null, null }, b.Skip(2));
+            Assert.Equal(2, c.Messages(GH_RuntimeMessageLevel.Error).Count(m => m == "Extrusion vector is zero: set a length, and a direction for a straight curve."));
         }
 
         [Fact]

@@ -75,6 +75,13 @@ namespace Comma.GH.Components.Surfaces
                 Point3d centerPoint = Point3d.Unset;
                 _ = DivideCurve(Crv, 100, out centerPoint, out Dir);
             }
+            // A straight curve has no normal, and a zero length leaves the two curves on each other,
+            // so there is nothing to loft.
+            if (Dir.IsTiny() || Len == 0)
+            {
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Extrusion vector is zero: set a length, and a direction for a straight curve.");
+                return null;
+            }
             Dir.Unitize();
             // Direction is unitized first, so Len is always the full offset distance whatever the
             // vector's input length.
