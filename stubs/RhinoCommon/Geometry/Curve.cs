@@ -208,7 +208,8 @@ namespace Rhino.Geometry
         public bool TryGetPlane(out Plane plane) => TryGetPlane(out plane, RhinoMath.ZeroTolerance);
         public virtual bool TryGetPlane(out Plane plane, double tolerance)
         {
-            plane = Plane.Unset;
+            // as in the kernel, a curve or surface that is not planar leaves world XY here
+            plane = Plane.WorldXY;
             var pts = SampleParameters().Select(Evaluate).ToList();
             var o = pts[0];
             Vector3d n = Vector3d.Zero;

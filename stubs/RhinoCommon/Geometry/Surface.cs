@@ -97,7 +97,8 @@ namespace Rhino.Geometry
         public bool TryGetPlane(out Plane plane) => TryGetPlane(out plane, RhinoMath.ZeroTolerance);
         public virtual bool TryGetPlane(out Plane plane, double tolerance)
         {
-            plane = Plane.Unset;
+            // as in the kernel, a curve or surface that is not planar leaves world XY here
+            plane = Plane.WorldXY;
             double um = _domU.Mid, vm = _domV.Mid;
             if (!FrameAt(um, vm, out var frame)) return false;
             if (Samples(16).Any(p => Math.Abs(frame.DistanceTo(p)) > Math.Max(tolerance, 1e-9))) return false;
