@@ -53,6 +53,7 @@ namespace Comma.Tests
             var c = Host.Component("Is Planar", out _).Set(0, Circle(5), plate, Loft(Circle(5), Up(Circle(5), 10)), Prism(Sq(0, 10), null, 5)).Solve();
             Assert.Equal(new[] { true, true, false }, c.Out<bool>(0));
             Assert.Equal(1, Math.Abs(c.Out<Plane>(1)[1].ZAxis.Z), 9);
+            Assert.False(c.Out<Plane>(1)[2].IsValid);
             Assert.Contains("Input must be a curve or a surface.", c.Messages(GH_RuntimeMessageLevel.Error));
         }
 

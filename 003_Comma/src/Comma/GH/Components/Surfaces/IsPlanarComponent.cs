@@ -55,8 +55,8 @@ namespace Comma.GH.Components.Surfaces
                 surface = brep.Faces[0];
 
             bool planar;
-            // Stays Unset unless TryGetPlane succeeds, so the Plane output carries Unset for
-            // non-planar input.
+            // TryGetPlane writes a plane even when it fails, so the Plane output is set to Unset for
+            // non-planar input below.
             Plane plane = Plane.Unset;
 
             // Curves are tested first; an input that is neither curve nor surface reaches the
@@ -78,7 +78,7 @@ namespace Comma.GH.Components.Surfaces
             }
 
             DA.SetData(0, planar);
-            DA.SetData(1, plane);
+            DA.SetData(1, planar ? plane : Plane.Unset);
         }
     }
 }
