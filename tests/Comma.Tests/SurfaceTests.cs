@@ -171,7 +171,10 @@ namespace Comma.Tests
         [Fact]
         public void SimplifyBrepByChord_ExactCylinderAndHoledBlock_SharedFreeForm()
         {
-            var c = Host.Component("Simplify Brep By Chord", out _).Set(0, Prism(Circle(100), null, 50), Prism(Sq(0, 10), Sq(3, 6), 5), Twisted()).Set(1, -1.0).Solve();
+            // a cylinder standing on a cone's small circle: the shared rail takes the cone's 28 steps on both
+            var cone = new List<Brep> { Loft(Circle(100), Up(Circle(100), 50)), Loft(Up(Circle(100), 50), Up(Circle(150), 80)) };
+            cone.AddRange(Brep.CreatePlanarBreps(new[] { Circle(100), Up(Circle(150), 80) }, 0.001));
+            var c = Host.Component("Simplify Brep By Chord", out _).Set(0, Prism(Circle(100), null, 50), Prism(Sq(0, 10), Sq(3, 6), 5), Twisted(), Brep.JoinBreps(cone, 0.001).Single()).Set(1, -1.0).Solve();
             var s = c.Out<Brep>(0);
             var log = c.Out<string>(1);
             // 2*acos(1 - 1/100) per step: a full circle in 23 quads, and the two caps
@@ -179,6 +182,7 @@ namespace Comma.Tests
             Assert.All(s.Take(2), b => Assert.True(b.IsSolid && b.SolidOrientation == BrepSolidOrientation.Outward));
             Assert.True(s[2].Faces.Count > 20 && s[2].Faces.All(f => f.IsPlanar(0.01)));
             Assert.Contains("[0] Simplified (25 facets, chord tol 1mm).", log);
+            Assert.Contains("[3] Simplified (58 facets, chord tol 1mm).", log);
             Assert.Contains("[2] face #0 -> shared-boundary tessellation (doubly-curved or free-form surface).", log);
             var twisted = Twisted().Faces[0];
             Assert.All(s[2].Vertices, v => { twisted.ClosestPoint(v.Location, out double u, out double w); Assert.True(twisted.PointAt(u, w).DistanceTo(v.Location) < 0.02); });

@@ -214,6 +214,19 @@ namespace Comma.GH.Components.Surfaces
                 return sharedResult;
             }
 
+            // A later strip can raise a rail it shares with an earlier strip, leaving the earlier
+            // strip's two rails unequal, so every strip's rails are matched again until none changes.
+            for (bool raised = true; raised; )
+            {
+                raised = false;
+                foreach (var rails in exactTasks.Where(t => !t.Planar).Select(t => t.Outer.Where(r => r.IsArc).ToList()))
+                {
+                    int sharedSegments = Math.Max(edgeSegments[rails[0].EdgeIndex], edgeSegments[rails[1].EdgeIndex]);
+                    foreach (var rail in rails)
+                        if (edgeSegments[rail.EdgeIndex] < sharedSegments) { edgeSegments[rail.EdgeIndex] = sharedSegments; raised = true; }
+                }
+            }
+
             // 3. Sample every supported edge once: lines keep their two end points, arcs are divided by their segment count.
             //    Shared by both the planar face class and the curved strip class below.
             var edgePoints = new Dictionary<int, Point3d[]>();
@@ -293,7 +306,8 @@ namespace Comma.GH.Components.Surfaces
                 // Both rails must use the same count, because BuildRuledStrip pairs point k on one
                 // rail with point k on the other. Taking the larger count keeps the coarser rail
                 // within tolerance as well. This overwrites the shared edgeSegments entry, so step
-                // 3 later divides these edges with the raised count.
+                // 3 later divides these edges with the raised count; a later strip can raise a rail
+                // it shares with this one, so the rails are matched again after step 2.
                 int sharedSegments = Math.Max(edgeSegments[arcTrims[0].EdgeIndex], edgeSegments[arcTrims[1].EdgeIndex]);
                 edgeSegments[arcTrims[0].EdgeIndex] = sharedSegments;
                 edgeSegments[arcTrims[1].EdgeIndex] = sharedSegments;
