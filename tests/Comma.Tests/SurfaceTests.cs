@@ -33,6 +33,16 @@ namespace Comma.Tests
                 parts.AddRange(Brep.CreatePlanarBreps(new[] { Up(outer, z), inner == null ? null : Up(inner, z) }, 0.001));
             return Brep.JoinBreps(parts, 0.001).Single();
         }
+        /// <summary>A three-quarter disc, 5 high; its curved face is an extrusion on the arc's own domain, 0 to 3π/2.</summary>
+        static Brep Pie()
+        {
+            var arc = new ArcCurve(new Arc(new Circle(10), 1.5 * Math.PI));
+            var sides = new PolylineCurve(new[] { arc.PointAtEnd, Point3d.Origin, arc.PointAtStart });
+            var cap = new PolyCurve(); cap.Append(arc); cap.Append(sides);
+            var parts = new List<Brep> { Brep.CreateFromSurface(Extrusion.Create(arc, 5, false)), Loft(sides, Up(sides, 5)) };
+            parts.AddRange(Brep.CreatePlanarBreps(new[] { cap, Up(cap, 5) }, 0.001));
+            return Brep.JoinBreps(parts, 0.001).Single();
+        }
         static Brep Twisted() => Brep.CreateFromLoft(new Curve[] { new ArcCurve(new Arc(new Point3d(0, 0, 0), new Point3d(50, 20, 0), new Point3d(100, 0, 0))),
             new LineCurve(new Point3d(0, 0, 50), new Point3d(100, 0, 80)) }, Point3d.Unset, Point3d.Unset, LoftType.Normal, false)[0];
 
@@ -43,24 +53,32 @@ namespace Comma.Tests
             var c = Host.Component("Is Planar", out _).Set(0, Circle(5), plate, Loft(Circle(5), Up(Circle(5), 10)), Prism(Sq(0, 10), null, 5)).Solve();
             Assert.Equal(new[] { true, true, false }, c.Out<bool>(0));
             Assert.Equal(1, Math.Abs(c.Out<Plane>(1)[1].ZAxis.Z), 9);
+            Assert.False(c.Out<Plane>(1)[2].IsValid);
             Assert.Contains("Input must be a curve or a surface.", c.Messages(GH_RuntimeMessageLevel.Error));
         }
 
         [Fact]
         public void BrepTopology_LoopsPerFace_HolesOnTheCaps()
         {
-            var c = Host.Component("Brep Topology", out _).Set(0, Loft(Sq(0, 10), Sq(0, 10, 5)), Prism(Sq(0, 10), Sq(3, 6), 5), Prism(Sq(0, 10), null, 5)).Solve();
+            var c = Host.Component("Brep Topology", out _).Set(0, Loft(Sq(0, 10), Sq(0, 10, 5)), Prism(Sq(0, 10), Sq(3, 6), 5), Pie(), Prism(Sq(0, 10), null, 5)).Solve();
             Assert.Contains("Brep is not solid.", c.Messages(GH_RuntimeMessageLevel.Error));
-            Assert.Equal(8 + 16 + 8, c.Out(0).Count);
-            Assert.Equal(16, c.OutTree(1).PathCount);
+            Assert.Equal(8 + 16 + 6 + 8, c.Out(0).Count);
+            Assert.Equal(16 + 5, c.OutTree(1).PathCount);
             Assert.Equal(8, c.OutTree(2).DataCount);
             Assert.Equal(2, c.Out<bool>(3).Count(h => h));
             Assert.Equal("Solid planar brep", c.Message);
-            // the top cap's outer loop winds counter-clockwise seen from above (its normal)
-            var v = c.Out<Point3d>(0).Skip(8).ToList();
+            // outer loops wind counter-clockwise seen from outside: the top cap from above, the reversed bottom
+            // cap from below, the pie's curved face from (-1, 1, 0)
+            var v = c.Out<Point3d>(0);
             var t = c.OutTree(1);
-            var top = t.Paths.Where(p => p[0] == 1).Select(p => t.get_Branch(p).Cast<GH_Integer>().Select(g => v[g.Value]).ToList()).Single(l => l.All(p => p.Z == 5));
-            Assert.True(Vector3d.CrossProduct(top[1] - top[0], top[2] - top[1]).Z > 0);
+            Vector3d Turn(int iter, int skip, Func<Point3d, bool> on)
+            {
+                var l = t.Paths.Where(p => p[0] == iter).Select(p => t.get_Branch(p).Cast<GH_Integer>().Select(g => v[skip + g.Value]).ToList()).Single(x => x.All(on));
+                return Vector3d.CrossProduct(l[1] - l[0], l[2] - l[1]);
+            }
+            Assert.True(Turn(1, 8, p => p.Z == 5).Z > 0);
+            Assert.True(Turn(1, 8, p => p.Z == 0).Z < 0);
+            Assert.True(Turn(2, 24, p => p.DistanceTo(Point3d.Origin) > 9) * new Vector3d(-1, 1, 0) > 0);
         }
 
         [Theory]
@@ -70,12 +88,16 @@ namespace Comma.Tests
         [InlineData(7, -5, 5)]
         public void ExtrudeBothSides_EachType(int type, double z0, double z1)
         {
-            // the circle has no direction: its own normal (+Z, counter-clockwise) is taken
-            var c = Host.Component("Extrude Both Sides", out _).Set(0, Sq(0, 10), Circle(5)).Set(1, Vector3d.ZAxis * 3, Vector3d.Zero).Set(2, 10.0).Set(3, type).Solve();
+            // the circle has no direction: its own normal (+Z, counter-clockwise) is taken; a straight line has none,
+            // and a zero length gives nothing
+            var c = Host.Component("Extrude Both Sides", out _).Set(0, Sq(0, 10), Circle(5), new LineCurve(Point3d.Origin, new Point3d(10, 0, 0)), Sq(0, 10))
+                .Set(1, Vector3d.ZAxis * 3, Vector3d.Zero).Set(2, 10.0, 10.0, 10.0, 0.0).Set(3, type).Solve();
             var b = c.Out<Brep>(0);
-            Assert.Equal(new[] { 4, 1 }, b.Select(x => x.Faces.Count));
-            Assert.All(b, x => { var bb = x.GetBoundingBox(true); Assert.Equal(z0, bb.Min.Z, 6); Assert.Equal(z1, bb.Max.Z, 6); });
+            Assert.Equal(new[] { 4, 1 }, b.Take(2).Select(x => x.Faces.Count));
+            Assert.All(b.Take(2), x => { var bb = x.GetBoundingBox(true); Assert.Equal(z0, bb.Min.Z, 6); Assert.Equal(z1, bb.Max.Z, 6); });
             Assert.True(b[1].Faces[0].IsCylinder(0.001));
+            Assert.Equal(new Brep[] { null, null }, b.Skip(2));
+            Assert.Equal(2, c.Messages(GH_RuntimeMessageLevel.Error).Count(m => m == "Extrusion vector is zero: set a length, and a direction for a straight curve."));
         }
 
         [Fact]
@@ -149,7 +171,10 @@ namespace Comma.Tests
         [Fact]
         public void SimplifyBrepByChord_ExactCylinderAndHoledBlock_SharedFreeForm()
         {
-            var c = Host.Component("Simplify Brep By Chord", out _).Set(0, Prism(Circle(100), null, 50), Prism(Sq(0, 10), Sq(3, 6), 5), Twisted()).Set(1, -1.0).Solve();
+            // a cylinder standing on a cone's small circle: the shared rail takes the cone's 28 steps on both
+            var cone = new List<Brep> { Loft(Circle(100), Up(Circle(100), 50)), Loft(Up(Circle(100), 50), Up(Circle(150), 80)) };
+            cone.AddRange(Brep.CreatePlanarBreps(new[] { Circle(100), Up(Circle(150), 80) }, 0.001));
+            var c = Host.Component("Simplify Brep By Chord", out _).Set(0, Prism(Circle(100), null, 50), Prism(Sq(0, 10), Sq(3, 6), 5), Twisted(), Brep.JoinBreps(cone, 0.001).Single()).Set(1, -1.0).Solve();
             var s = c.Out<Brep>(0);
             var log = c.Out<string>(1);
             // 2*acos(1 - 1/100) per step: a full circle in 23 quads, and the two caps
@@ -157,6 +182,7 @@ namespace Comma.Tests
             Assert.All(s.Take(2), b => Assert.True(b.IsSolid && b.SolidOrientation == BrepSolidOrientation.Outward));
             Assert.True(s[2].Faces.Count > 20 && s[2].Faces.All(f => f.IsPlanar(0.01)));
             Assert.Contains("[0] Simplified (25 facets, chord tol 1mm).", log);
+            Assert.Contains("[3] Simplified (58 facets, chord tol 1mm).", log);
             Assert.Contains("[2] face #0 -> shared-boundary tessellation (doubly-curved or free-form surface).", log);
             var twisted = Twisted().Faces[0];
             Assert.All(s[2].Vertices, v => { twisted.ClosestPoint(v.Location, out double u, out double w); Assert.True(twisted.PointAt(u, w).DistanceTo(v.Location) < 0.02); });
@@ -174,14 +200,14 @@ namespace Comma.Tests
             Assert.True(shape.Select());
             var fb = (FacetedBrepWithNormals)shape.ShapeFacetedBrep;
             Assert.Equal(new[] { 10, 48, 48, 2 }, new[] { fb.OuterLoops.Length, fb.Vertices.Count, fb.Normals.Count, fb.InnerLoops.Count });
-            // outward normals: the flux of the position through the faces is 3 x the volume, (100 - 9) x 5
+            // outward normals, loops wound around them: the flux of the position through the faces is 3 x the volume, (100 - 9) x 5
             double flux = 0;
             for (int f = 0; f < fb.OuterLoops.Length; f++)
             {
                 var n = V(fb.Normals[fb.OuterLoops[f][0]]);
                 var loops = new[] { fb.OuterLoops[f] }.Concat(fb.InnerLoops.TryGetValue(f, out var holes) ? holes : new int[0][]);
                 double area = loops.Sum(l => l.Select((v, i) => Vector3d.CrossProduct(V(fb.Vertices[v]), V(fb.Vertices[l[(i + 1) % l.Length]])) * n).Sum()) / 2;
-                flux += Math.Abs(area) * (V(fb.Vertices[fb.OuterLoops[f][0]]) * n);
+                flux += area * (V(fb.Vertices[fb.OuterLoops[f][0]]) * n);
             }
             Assert.Equal(3 * 91 * 5, flux, 6);
             // the reference line along +Y is turned onto +X: the box's 20 along Y now runs along X
