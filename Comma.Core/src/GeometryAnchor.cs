@@ -5,7 +5,7 @@ using Rhino.Runtime;
 namespace Comma.Core
 {
     /// <summary>
-    /// Scalar anchor extraction from IGH_GeometricGoo wrappers.
+    /// Anchor point extraction from IGH_GeometricGoo wrappers.
     /// </summary>
     public static class GeometryAnchor
     {

@@ -6,7 +6,7 @@ namespace Comma.Core
     public static class SharedResources
     {
         /// <summary>
-        /// Each read goes through the resource manager; the shown code keeps no cached copy.
+        /// Each read goes through the resource manager; no copy is cached.
         /// </summary>
         public static Bitmap Logo24x24 => Resources.Comma_Logo_24x24;
     }

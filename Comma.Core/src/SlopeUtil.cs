@@ -15,7 +15,7 @@ namespace Comma.Core
         {
             value = 0.0;
             // Blank input or "0" means no slope, and callers then get Vector3d.Zero or 0 radians.
-            if (string.IsNullOrWhiteSpace(slopeInput) || slopeInput.ToUpper() == "0")
+            if (string.IsNullOrWhiteSpace(slopeInput) || slopeInput == "0")
                 return SlopeFormat.None;
 
             // Text that does not read as a number, such as "abc%", falls through like a fraction
