@@ -1,9 +1,3 @@
-using Newtonsoft.Json;
-using Xbim.Common;
-using Xbim.Ifc4x3.MeasureResource;
-using Xbim.Ifc4x3.ProductExtension;
-using Xbim.Ifc4x3.PropertyResource;
-
 namespace Comma.Rh.IfcBridge
 {
     /// <summary>

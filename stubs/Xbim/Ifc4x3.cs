@@ -13,16 +13,6 @@ namespace Xbim.Ifc4x3.GeometricConstraintResource
     [StepEntity(2)] public class IfcLocalPlacement : Ifc4.GeometricConstraintResource.IfcLocalPlacement { }
 }
 
-namespace Xbim.Ifc4x3.MeasureResource
-{
-    [StepEntity(4, 1)] public class IfcSIUnit : Ifc4.MeasureResource.IfcSIUnit { }
-}
-
-namespace Xbim.Ifc4x3.PropertyResource
-{
-    [StepEntity(4)] public class IfcPropertySingleValue : Ifc4.PropertyResource.IfcPropertySingleValue { }
-}
-
 namespace Xbim.Ifc4x3.ProductExtension
 {
     public enum IfcElementCompositionEnum { ELEMENT }
