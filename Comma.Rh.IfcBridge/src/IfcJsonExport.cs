@@ -3,8 +3,7 @@ using System;
 namespace Comma.Rh.IfcBridge
 {
     /// <summary>
-    /// Static entry point that hides the writer type; each call builds a fresh writer, so no state
-    /// carries between exports.
+    /// Static entry point; each call builds a fresh writer, so no state carries between exports.
     /// </summary>
     public static class IfcJsonExport
     {

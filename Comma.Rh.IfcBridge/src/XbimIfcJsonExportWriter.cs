@@ -447,7 +447,7 @@ namespace Comma.Rh.IfcBridge
                             IfcShapeRepresentation shape;
                             if (useIfc4Points)
                             {
-                                IfcTriangulatedFaceSet mesh = XbimFacetedBrep(model, item.Verts, item.Faces);
+                                IfcTriangulatedFaceSet mesh = XbimTriangulatedFaceSet(model, item.Verts, item.Faces);
                                 // A null mesh means every triangle had an out-of-range index.
                                 if (mesh == null) { failed++; continue; }
                                 shape = XbimBodyShape(model, subCtx, mesh);
@@ -495,7 +495,7 @@ namespace Comma.Rh.IfcBridge
                             IfcShapeRepresentation defShape;
                             if (useIfc4Points)
                             {
-                                IfcTriangulatedFaceSet defMesh = XbimFacetedBrep(model, def.Verts, def.Faces);
+                                IfcTriangulatedFaceSet defMesh = XbimTriangulatedFaceSet(model, def.Verts, def.Faces);
                                 if (defMesh == null) continue;
                                 defShape = XbimBodyShape(model, subCtx, defMesh);
                             }
@@ -579,9 +579,7 @@ namespace Comma.Rh.IfcBridge
                         // This must run after both product loops, since those loops are what
                         // populate sites, buildings and storeys.
                         createSpatialHierarchy();
-                        bool useBridgeSpatialNote =
-                            useBridgeSpatial && sites.Count > 0 && log != null;
-                        if (useBridgeSpatialNote)
+                        if (useBridgeSpatial && sites.Count > 0 && log != null)
                             log("[Xbim] Spatial hierarchy: IfcSite → IfcBridge → IfcBridgePart (per layer path).");
 
                         // Assign products into their Storeys
@@ -786,7 +784,7 @@ namespace Comma.Rh.IfcBridge
         /// <summary>
         /// Mesh → IfcTriangulatedFaceSet (IFC 4.0 allows IfcCartesianPointList3D as source).
         /// </summary>
-        private static IfcTriangulatedFaceSet XbimFacetedBrep(IfcStore m, List<double> verts, List<int> faces)
+        private static IfcTriangulatedFaceSet XbimTriangulatedFaceSet(IfcStore m, List<double> verts, List<int> faces)
         {
             if (verts == null || faces == null || verts.Count < 9 || faces.Count < 3) return null;
 
