@@ -1,5 +1,6 @@
 using Comma.GH.Components.Properties;
 using Grasshopper.Kernel;
+using Rhino;
 using Rhino.Geometry;
 using System;
 using System.Collections.Generic;
@@ -48,15 +49,11 @@ namespace Comma.GH.Components.Points
             P.XAxis.Unitize();
             P.YAxis.Unitize();
 
-            const double eps = 2.3283064365386963E-10;
-
             List<int> relationships = new List<int>(PointList.Count);
             List<int> QuadrantI = new List<int>();
             List<int> QuadrantII = new List<int>();
             List<int> QuadrantIII = new List<int>();
             List<int> QuadrantIV = new List<int>();
-
-            var origin = P.Origin;
 
             for (int i = 0; i < PointList.Count; i++)
             {
@@ -66,7 +63,7 @@ namespace Comma.GH.Components.Points
 
                 int quadrant = 0;
 
-                if (Math.Abs(coordX) > eps && Math.Abs(coordY) > eps)
+                if (Math.Abs(coordX) > RhinoMath.ZeroTolerance && Math.Abs(coordY) > RhinoMath.ZeroTolerance)
                 {
                     if (coordX > 0 && coordY > 0)
                     {
