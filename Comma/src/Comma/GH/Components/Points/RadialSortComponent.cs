@@ -37,14 +37,11 @@ namespace Comma.GH.Components.Points
             if (!DA.GetData(1, ref P)) return;
 
             List<double> AngleList = new List<double>();
-            List<int> IndexList = new List<int>();
 
             for (int i = 0; i < PointList.Count; i++)
             {
-                Point3d Closet = P.ClosestPoint(PointList[i]);
                 double angle = Vector3d.VectorAngle(PointList[i] - P.Origin, P.XAxis, P);
                 AngleList.Add(angle);
-                IndexList.Add(i);
             }
 
             var SortedList = AngleList
