@@ -39,8 +39,8 @@ namespace Comma.GH.Components.Points
             if (!DA.GetData(1, ref P)) return;
             foreach (Point3d pt in PointList)
             {
-                Point3d ClosetPt = P.ClosestPoint(pt);
-                Vector3d vector = pt - ClosetPt;
+                Point3d ClosestPt = P.ClosestPoint(pt);
+                Vector3d vector = pt - ClosestPt;
                 vector.Unitize();
                 Vector3d PlaneNormal = P.ZAxis;
                 double Result = vector * PlaneNormal;
