@@ -53,13 +53,13 @@ namespace Comma.GH.Components.Points
 
             // The domain is read once and passed into the conversion, which clamps each parameter
             // to it and uses it for the fallback ratio.
-            var critesIntervalY0Y1 = curve.Domain;
+            var domain = curve.Domain;
 
             // Index/score buffers with capacity hints
             var outputIndices = new RhinoList<int>(geos.Count);
             // Only the first goodCount slots get filled. Slot k pairs with outputIndices[k], so
             // both must always grow together.
-            var outputParsToNormalisedLength = new double[geos.Count];
+            var scores = new double[geos.Count];
 
             int goodCount = 0;
             Point3d anchor = default;
@@ -85,10 +85,10 @@ namespace Comma.GH.Components.Points
 
                 // The score is a fraction of curve length in [0, 1], so items are ordered by
                 // distance along the curve.
-                double score = ParameterToNormalized(curve, t, critesIntervalY0Y1);
+                double score = ParameterToNormalized(curve, t, domain);
 
                 outputIndices.Add(i);
-                outputParsToNormalisedLength[goodCount++] = score;
+                scores[goodCount++] = score;
             }
 
             // When nothing survives, both outputs are set to empty lists rather than left unset.
@@ -100,11 +100,11 @@ namespace Comma.GH.Components.Points
             }
 
             // Trim scores so we don't over-allocate if some items were skipped
-            if (goodCount < outputParsToNormalisedLength.Length)
-                Array.Resize(ref outputParsToNormalisedLength, goodCount);
+            if (goodCount < scores.Length)
+                Array.Resize(ref scores, goodCount);
 
             // Sort indices by score
-            outputIndices.Sort(outputParsToNormalisedLength);
+            outputIndices.Sort(scores);
 
             // Output structures
             var outGeos = new List<IGH_GeometricGoo>(goodCount);
