@@ -81,7 +81,7 @@ namespace Comma.GH.Components.Datas
                             break;
                         case Extrusion ext:
                             if (ext.IsValid)
-                                amp = AreaMassProperties.Compute(ext as Surface);
+                                amp = AreaMassProperties.Compute(ext);
                             break;
                         case Curve curve:
                             if (curve.IsValid)
