@@ -146,12 +146,12 @@ namespace Comma.GH.Components.Datas
             indices.Sort(lengths);
 
             // Apply the final index order to construct sorted curve list
-            List<Curve> yC = new List<Curve>(count);
+            List<Curve> sortedCurves = new List<Curve>(count);
             foreach (int i in indices)
-                yC.Add(curves[i]);
+                sortedCurves.Add(curves[i]);
 
             // Set outputs
-            DA.SetDataList(0, yC);
+            DA.SetDataList(0, sortedCurves);
             // Indices are positions in the original input, e.g. lengths 4, 1, 3 give indices 1, 2,
             // 0.
             DA.SetDataList(1, indices);

@@ -203,12 +203,12 @@ namespace Comma.GH.Components.Datas
             indices.Sort(volumes);
 
             // Rebuild sorted item list using final permutation indices
-            var yG = new List<IGH_GeometricGoo>(count);
+            var sortedItems = new List<IGH_GeometricGoo>(count);
             foreach (int i in indices)
-                yG.Add(items[i]);
+                sortedItems.Add(items[i]);
 
             // Set outputs
-            DA.SetDataList(0, yG);
+            DA.SetDataList(0, sortedItems);
             // Indices refer to positions in the original input, including skipped items, not to
             // the filtered list.
             DA.SetDataList(1, indices);
