@@ -63,18 +63,18 @@ namespace Comma.GH.Components.Datas
 
             // Wrapping -1 gives the last index, so for a list of 5 the indices are 0 and 4.
             int firstIndex  = GetWrappedIndex(listCount, 0);
-            int secondIndex = GetWrappedIndex(listCount, -1);
+            int lastIndex   = GetWrappedIndex(listCount, -1);
 
             // With a single item, both indices are 0, so that item appears twice in the culled
             // output and the remainder is empty.
             var culledList = new List<object>();
             culledList.Add(inputList[firstIndex]);
-            culledList.Add(inputList[secondIndex]);
+            culledList.Add(inputList[lastIndex]);
 
             var remainingList = new List<object>();
             for (int i = 0; i < listCount; i++)
             {
-                if (i == firstIndex || i == secondIndex)
+                if (i == firstIndex || i == lastIndex)
                     continue;
 
                 remainingList.Add(inputList[i]);
