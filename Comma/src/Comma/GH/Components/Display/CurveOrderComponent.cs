@@ -48,7 +48,7 @@ namespace Comma.GH.Components.Display
 
             if (!DA.GetData(1, ref col)) return;
 
-            Color text = ContrastBW(col);
+            Color textColor = ContrastBW(col);
 
             for (int b = 0; b < tree.Branches.Count; b++)
             {
@@ -80,7 +80,7 @@ namespace Comma.GH.Components.Display
                 {
                     Points = pts,
                     Color = col,
-                    TextColor = text
+                    TextColor = textColor
                 });
             }
         }
