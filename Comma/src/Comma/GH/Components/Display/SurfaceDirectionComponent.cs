@@ -54,29 +54,29 @@ namespace Comma.GH.Components.Display
                 _clipBox = BoundingBox.Empty;
             }
 
-            Surface _surface = null;
-            bool _showUV = false;
+            Surface surface = null;
+            bool showUV = false;
 
-            if (!DA.GetData("Surface", ref _surface))
+            if (!DA.GetData("Surface", ref surface))
                 return;
 
-            if (!DA.GetData("Show UV", ref _showUV))
+            if (!DA.GetData("Show UV", ref showUV))
                 return;
 
             // The domains are remapped to [0,1] so that 0.5, 0.5 is always the parametric
             // midpoint, whatever the original domains were.
-            _surface.SetDomain(0, new Interval(0.0, 1.0));
-            _surface.SetDomain(1, new Interval(0.0, 1.0));
+            surface.SetDomain(0, new Interval(0.0, 1.0));
+            surface.SetDomain(1, new Interval(0.0, 1.0));
 
-            if (_surface != null
-                && _surface.Evaluate(
+            if (surface != null
+                && surface.Evaluate(
                     u: 0.5,
                     v: 0.5,
                     numberOfDerivatives: 1,
                     point: out Point3d pt,
                     derivatives: out var derivatives))
             {
-                Vector3d normal = _surface.NormalAt(0.5, 0.5);
+                Vector3d normal = surface.NormalAt(0.5, 0.5);
                 // Evaluate returns the first derivatives with their own lengths, so they are
                 // unitized here to give direction only.
                 derivatives[0].Unitize();
@@ -84,20 +84,20 @@ namespace Comma.GH.Components.Display
 
                 // The diagonal of the bounding box is stored so the arrow length can be capped to
                 // the size of the surface.
-                double diagonal = _surface.GetBoundingBox(false).Diagonal.Length;
+                double diagonal = surface.GetBoundingBox(false).Diagonal.Length;
 
                 _surfaces.Add(new DisplaySurfaceDirection
                 {
-                    surface = _surface,
+                    surface = surface,
                     point = pt,
                     normal = normal,
                     uVector = derivatives[0],
                     vVector = derivatives[1],
-                    showUV = _showUV,
+                    showUV = showUV,
                     surfaceDiagonal = diagonal
                 });
 
-                _clipBox.Union(_surface.GetBoundingBox(false));
+                _clipBox.Union(surface.GetBoundingBox(false));
             }
         }
 
