@@ -136,13 +136,13 @@ namespace Comma.GH.Components.Rebar
                             return;
                         }
 
-                        Curve passC = splitters[i]?.Value;
-                        if (passC == null || !passC.IsValid) { log.Add(path + " splitter " + i + ": invalid curve; ignored."); continue; }
+                        Curve splitter = splitters[i]?.Value;
+                        if (splitter == null || !splitter.IsValid) { log.Add(path + " splitter " + i + ": invalid curve; ignored."); continue; }
                         // The plane passes through the splitter's mid-domain point and contains
                         // its tangent and world Z. It is therefore vertical, and a tangent
                         // parallel to Z gives an invalid plane.
-                        double tPlane = passC.Domain.Mid;
-                        Plane plane = new Plane(passC.PointAt(tPlane), passC.TangentAt(tPlane), Vector3d.ZAxis);
+                        double tPlane = splitter.Domain.Mid;
+                        Plane plane = new Plane(splitter.PointAt(tPlane), splitter.TangentAt(tPlane), Vector3d.ZAxis);
                         if (!plane.IsValid) { log.Add(path + " splitter " + i + ": cannot construct vertical plane; ignored."); continue; }
 
                         joints.Add(new Joint
@@ -212,15 +212,15 @@ namespace Comma.GH.Components.Rebar
                     bool failed = false;
                     foreach (Cut cut in distinct)
                     {
-                        double start1, end1, start2, end2;
+                        double evenEnd, oddEnd, evenNextStart, oddNextStart;
                         ComputeBoundaries(cut.Joint.Lap, cut.Joint.Stagger,
                             cut.Position, cut.Joint.LapLength, cut.Joint.StaggerOffset,
-                            out start1, out end1, out start2, out end2);
+                            out evenEnd, out oddEnd, out evenNextStart, out oddNextStart);
                         // Bars alternate by index. Odd bars use the shifted pair (a2, b2) and even
                         // bars use (a1, b1). With StaggerMode.None both pairs match, so every bar
                         // is cut alike.
-                        double segEnd = (b % 2 == 1) ? end1 : start1;
-                        double nextStart = (b % 2 == 1) ? end2 : start2;
+                        double segEnd = (b % 2 == 1) ? oddEnd : evenEnd;
+                        double nextStart = (b % 2 == 1) ? oddNextStart : evenNextStart;
                         // This rejects a segment that would be empty or pass the bar end, and a
                         // next start that lies before the current one, as happens when overlapping
                         // joints interleave. Any failure drops the whole bar.
