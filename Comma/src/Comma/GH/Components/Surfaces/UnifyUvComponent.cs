@@ -61,10 +61,10 @@ namespace Comma.GH.Components.Surfaces
             {
                 Interval guideDomU = guide.Domain(0);
                 Interval guideDomV = guide.Domain(1);
-                double quX = 0.5 * (guideDomU.T0 + guideDomU.T1);
-                double quY = 0.5 * (guideDomV.T0 + guideDomV.T1);
+                double guideU = 0.5 * (guideDomU.T0 + guideDomU.T1);
+                double guideV = 0.5 * (guideDomV.T0 + guideDomV.T1);
                 Plane gf;
-                if (guide.FrameAt(quX, quY, out gf))
+                if (guide.FrameAt(guideU, guideV, out gf))
                 {
                     guideX = gf.XAxis;
                     guideY = gf.YAxis;
@@ -132,26 +132,26 @@ namespace Comma.GH.Components.Surfaces
                 }
 
                 // Ensure we can transpose and reverse — use NurbsSurface operations
-                var working2 = working as NurbsSurface;
-                bool converted = working2 != null;
-                if (working2 == null)
+                var nurbs = working as NurbsSurface;
+                bool converted = nurbs != null;
+                if (nurbs == null)
                 {
                     try
                     {
-                        working2 = working.ToNurbsSurface();
-                        converted = working2 != null;
+                        nurbs = working.ToNurbsSurface();
+                        converted = nurbs != null;
                         if (converted)
                         {
                             // The original duplicate is disposed only after conversion succeeds;
                             // if conversion throws, working is kept as it is.
                             working?.Dispose();
-                            working = working2;
+                            working = nurbs;
                         }
                     }
                     catch (Exception ex)
                     {
                         this.AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "NURBS conversion failed: " + ex.Message);
-                        working2 = null;
+                        nurbs = null;
                         converted = false;
                     }
                 }
@@ -169,8 +169,6 @@ namespace Comma.GH.Components.Surfaces
                 if (gotFrame && guideX.IsValid && guideY.IsValid)
                 {
                     // Determine best transformation
-                    Vector3d gX = wf.XAxis; gX.Unitize();
-                    Vector3d gY = wf.YAxis; gY.Unitize();
                     // The normal is taken from the guide frame, not from the working surface, so
                     // the third score term rewards candidates whose normal points the same way as
                     // the guide's.
@@ -187,8 +185,8 @@ namespace Comma.GH.Components.Surfaces
                     for (int comb = 0; comb < maxTry; comb++)
                     {
                         bool tr = (comb & 4) != 0; // transpose bit
-                        bool qV = (comb & 2) != 0; // reverse V (index 1)
-                        bool qU = (comb & 1) != 0; // reverse U (index 0)
+                        bool reverseV = (comb & 2) != 0; // reverse V (index 1)
+                        bool reverseU = (comb & 1) != 0; // reverse U (index 0)
 
                         // Each combination starts from a fresh duplicate, so a failed or rejected
                         // candidate never changes working.
@@ -202,7 +200,7 @@ namespace Comma.GH.Components.Surfaces
                             {
                                 try
                                 {
-                                    var transposed = ((Surface)cns).Transpose();
+                                    var transposed = cns.Transpose();
                                     if (transposed != null)
                                     {
                                         candidate?.Dispose();
@@ -221,7 +219,7 @@ namespace Comma.GH.Components.Surfaces
                                     if (tmp != null)
                                     {
                                         candidate?.Dispose();
-                                        var t = ((Surface)tmp).Transpose();
+                                        var t = tmp.Transpose();
                                         // The converted tmp is left undisposed on both branches;
                                         // only candidate is released before the continue.
                                         if (t != null) candidate = t; else { candidate?.Dispose(); continue; }
@@ -235,13 +233,13 @@ namespace Comma.GH.Components.Surfaces
                         // apply reversals
                         try
                         {
-                            if (qU)
+                            if (reverseU)
                             {
                                 var r = candidate.Reverse(0);
                                 if (r != null) { candidate?.Dispose(); candidate = r; }
                                 else { candidate?.Dispose(); continue; }
                             }
-                            if (qV)
+                            if (reverseV)
                             {
                                 var r2 = candidate.Reverse(1);
                                 if (r2 != null) { candidate?.Dispose(); candidate = r2; }
@@ -280,8 +278,8 @@ namespace Comma.GH.Components.Surfaces
                         if (score > bestScore)
                         {
                             bestScore = score;
-                            bestReverseU = qU;
-                            bestReverseV = qV;
+                            bestReverseU = reverseU;
+                            bestReverseV = reverseV;
                             bestTranspose = tr;
                         }
 
@@ -294,11 +292,11 @@ namespace Comma.GH.Components.Surfaces
                         // The chosen steps are replayed in the same order as in the trial loop,
                         // transpose first and then reversals, so the final surface matches the
                         // candidate that scored best.
-                        if (bestTranspose && working2 != null)
+                        if (bestTranspose && nurbs != null)
                         {
-                            // The transpose starts from working2, the converted or original NURBS
+                            // The transpose starts from nurbs, the converted or original NURBS
                             // copy, so it is applied before any reversal changes working.
-                            var ts = ((Surface)working2).Transpose();
+                            var ts = nurbs.Transpose();
                             if (ts != null) { working?.Dispose(); working = ts; }
                         }
 
