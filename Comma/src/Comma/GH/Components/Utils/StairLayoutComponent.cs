@@ -257,14 +257,14 @@ namespace Comma.GH.Components.Utils
             }
 
             // Compose frame: X = XY direction, Z = global Z (vertical), Y = Z × X
-            var zUp = Vector3d.CrossProduct(Vector3d.ZAxis, dir);
-            if (!zUp.Unitize() || zUp.Length < 1e-9)
+            var yAxis = Vector3d.CrossProduct(Vector3d.ZAxis, dir);
+            if (!yAxis.Unitize() || yAxis.Length < 1e-9)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Failed to establish a valid orientation frame.");
                 return;
             }
 
-            var plane = new Plane(p0, dir, zUp);
+            var plane = new Plane(p0, dir, yAxis);
 
             // -------- Angular riser setup (degrees from vertical) --------
             double angleRad = RhinoMath.ToRadians(angleDeg);
@@ -280,7 +280,7 @@ namespace Comma.GH.Components.Utils
             // -------- Compute N, risePerStep (dz_step), runPerStep (R_step) --------
             int N;
             double dzStep;         // signed vertical per step
-            double Rc, Ltg, begin; // horizontal run, left landing length, and begin X
+            double Rc, Ltg; // horizontal run and left landing length
 
             switch (_mode)
             {
@@ -480,15 +480,15 @@ namespace Comma.GH.Components.Utils
             DA.SetData(3, N);
 
             // Comfort info (uses Run per step and rise per step)
-            var totalRun = (2.0 * slopeMag + Rc) * scale;
+            var comfortSum = (2.0 * slopeMag + Rc) * scale;
 
-            var isComfort = totalRun >= 600.0 && totalRun <= 640.0;
+            var isComfort = comfortSum >= 600.0 && comfortSum <= 640.0;
             DA.SetData(4, isComfort);
             if (!isComfort)
             {
                 AddRuntimeMessage(
                     GH_RuntimeMessageLevel.Remark,
-                    $"2h + b = {totalRun:0.#} mm (outside 600–640 mm)."
+                    $"2h + b = {comfortSum:0.#} mm (outside 600–640 mm)."
                 );
             }
         }
