@@ -333,8 +333,7 @@ namespace Comma.GH.Components.Tekla
 
         Rhino.Geometry.Interval uDomain = face.Domain(0);
         Rhino.Geometry.Interval vDomain = face.Domain(1);
-        Vector3d srfNormal = face.NormalAt(uDomain.Mid, vDomain.Mid);
-        Vector3d faceNormal = srfNormal;
+        Vector3d faceNormal = face.NormalAt(uDomain.Mid, vDomain.Mid);
         // A reversed face has its surface normal pointing inward, so the stored face normal is
         // flipped to match the face's real outward side.
         if (face.OrientationIsReversed) faceNormal.Reverse();
@@ -414,12 +413,12 @@ namespace Comma.GH.Components.Tekla
     private Vector3d CalculatePolygonNormal(List<int> indices, Point3d[] vertices)
     {
       Vector3d polyNormal = Vector3d.Zero;
-      for (int a = indices.Count, i = 0; i < a; i++)
+      for (int count = indices.Count, i = 0; i < count; i++)
       {
         Point3d v = vertices[indices[i]];
         // The modulo wraps the last vertex back to the first, closing the polygon for the Newell
         // sum.
-        Point3d vNext = vertices[indices[(i + 1) % a]];
+        Point3d vNext = vertices[indices[(i + 1) % count]];
         polyNormal.X += (v.Y - vNext.Y) * (v.Z + vNext.Z);
         polyNormal.Y += (v.Z - vNext.Z) * (v.X + vNext.X);
         polyNormal.Z += (v.X - vNext.X) * (v.Y + vNext.Y);
