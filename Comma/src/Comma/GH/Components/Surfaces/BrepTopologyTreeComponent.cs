@@ -90,9 +90,9 @@ namespace Comma.GH.Components.Surfaces
 
                 bool hasHole = false;
 
-                for (int a = 0; a < face.Loops.Count; a++)
+                for (int loopIndex = 0; loopIndex < face.Loops.Count; loopIndex++)
                 {
-                    var loop = face.Loops[a];
+                    var loop = face.Loops[loopIndex];
                     Curve loopCurve = loop.To3dCurve();
                     if (loopCurve == null) continue;
 
@@ -120,7 +120,7 @@ namespace Comma.GH.Components.Surfaces
                         indices.Reverse();
                     }
 
-                    GH_Path outputPath = new GH_Path(iter, faceIndex, a) ;
+                    GH_Path outputPath = new GH_Path(iter, faceIndex, loopIndex) ;
 
                     List<GH_Integer> ghList = indices.Select(i => new GH_Integer(i)).ToList();
 
