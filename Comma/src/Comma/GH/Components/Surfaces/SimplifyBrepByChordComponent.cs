@@ -233,8 +233,8 @@ namespace Comma.GH.Components.Surfaces
             foreach (var edge in brep.Edges)
             {
                 int eIdx = edge.EdgeIndex;
-                bool needResolved;
-                if (!edgeSupported.TryGetValue(eIdx, out needResolved) || !needResolved) continue;
+                bool supported;
+                if (!edgeSupported.TryGetValue(eIdx, out supported) || !supported) continue;
                 if (!edgeIsArc[eIdx])
                 {
                     edgePoints[eIdx] = new[] { edge.PointAtStart, edge.PointAtEnd };
