@@ -59,8 +59,7 @@ namespace Comma.GH.Components.Surfaces
                     {
                         if (loop.LoopType == BrepLoopType.Inner)
                         {
-                            int loopIdx = loop.LoopIndex;
-                            innerLoopIndexes.Add(new ComponentIndex(ComponentIndexType.BrepLoop, loopIdx));
+                            innerLoopIndexes.Add(new ComponentIndex(ComponentIndexType.BrepLoop, loop.LoopIndex));
                         }
                     }
                 }
