@@ -113,12 +113,12 @@ namespace Comma.GH.Components.Utils
                 if (groups == null) throw new Exception("Document groups table unavailable.");
 
                 // Try Add(string) -> int
-                var methods = groups.GetType().GetMethod("Add", new Type[] { typeof(string) }) ?? groups.GetType().GetMethod("AddGroup", new Type[] { typeof(string) });
-                if (methods != null)
+                var addMethod = groups.GetType().GetMethod("Add", new Type[] { typeof(string) }) ?? groups.GetType().GetMethod("AddGroup", new Type[] { typeof(string) });
+                if (addMethod != null)
                 {
                     // A blank or whitespace name is passed as an empty string; a null name is
                     // never sent to this first Add call.
-                    var res = methods.Invoke(groups, new object[] { string.IsNullOrWhiteSpace(groupName) ? string.Empty : groupName });
+                    var res = addMethod.Invoke(groups, new object[] { string.IsNullOrWhiteSpace(groupName) ? string.Empty : groupName });
                     if (res is int idx) groupIndex = idx;
                 }
 
