@@ -418,12 +418,12 @@ namespace Comma.GH.Components.Utils
             // tan(angle) times the step height.
             var riserHorizStep = -Math.Tan(angleRad) * slopeMag;
 
-            var risersXZ = new List<Point2d>();
+            var profileXZ = new List<Point2d>();
             var treadsLines = new List<Line>();
             var risersLines = new List<Line>();
 
             double xL = 0.0, zL = 0.0;
-            risersXZ.Add(new Point2d(xL, zL));
+            profileXZ.Add(new Point2d(xL, zL));
             // With a landing it goes after step ceil(N/2); 7 steps put it after step 4.
             var splitIndex = (Ltg > 1e-9) ? (int)Math.Ceiling(N / 2.0) : N;
 
@@ -436,12 +436,12 @@ namespace Comma.GH.Components.Utils
                 // Riser end (tilted)
                 var xTop = xL + riserHorizStep;
                 var zTop = zL + dzStep;
-                risersXZ.Add(new Point2d(xTop, zTop));
+                profileXZ.Add(new Point2d(xTop, zTop));
                 risersLines.Add(LineFromXZ(plane, new Point2d(xBot, zBot), new Point2d(xTop, zTop)));
 
                 // Tread top
                 var xTread = xTop + Rc;
-                risersXZ.Add(new Point2d(xTread, zTop));
+                profileXZ.Add(new Point2d(xTread, zTop));
                 treadsLines.Add(LineFromXZ(plane, new Point2d(xTop, zTop), new Point2d(xTread, zTop)));
 
                 // advance for next step
@@ -452,13 +452,13 @@ namespace Comma.GH.Components.Utils
                 if (Ltg > 1e-9 && i == splitIndex - 1)
                 {
                     xL += Ltg;
-                    risersXZ.Add(new Point2d(xL, zL));
+                    profileXZ.Add(new Point2d(xL, zL));
                 }
             }
 
             // -------- Local → global polyline and curve --------
-            var ptsW = new List<Point3d>(risersXZ.Count);
-            foreach (var s in risersXZ)
+            var ptsW = new List<Point3d>(profileXZ.Count);
+            foreach (var s in profileXZ)
             {
                 // Global = Origin + x*X + z*Z  where our "XZ" are plane coords (x in plane.XAxis, z in plane.ZAxis)
                 ptsW.Add(plane.Origin + plane.XAxis * s.X + plane.ZAxis * s.Y);
