@@ -257,14 +257,14 @@ namespace Comma.GH.Components.Utils
             }
 
             // Compose frame: X = XY direction, Z = global Z (vertical), Y = Z × X
-            var zUp = Vector3d.CrossProduct(Vector3d.ZAxis, dir);
-            if (!zUp.Unitize() || zUp.Length < 1e-9)
+            var yAxis = Vector3d.CrossProduct(Vector3d.ZAxis, dir);
+            if (!yAxis.Unitize() || yAxis.Length < 1e-9)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Failed to establish a valid orientation frame.");
                 return;
             }
 
-            var plane = new Plane(p0, dir, zUp);
+            var plane = new Plane(p0, dir, yAxis);
 
             // -------- Angular riser setup (degrees from vertical) --------
             double angleRad = RhinoMath.ToRadians(angleDeg);
@@ -280,7 +280,7 @@ namespace Comma.GH.Components.Utils
             // -------- Compute N, risePerStep (dz_step), runPerStep (R_step) --------
             int N;
             double dzStep;         // signed vertical per step
-            double Rc, Ltg, begin; // horizontal run, left landing length, and begin X
+            double Rc, Ltg; // horizontal run and left landing length
 
             switch (_mode)
             {
@@ -418,12 +418,12 @@ namespace Comma.GH.Components.Utils
             // tan(angle) times the step height.
             var riserHorizStep = -Math.Tan(angleRad) * slopeMag;
 
-            var risersXZ = new List<Point2d>();
+            var profileXZ = new List<Point2d>();
             var treadsLines = new List<Line>();
             var risersLines = new List<Line>();
 
             double xL = 0.0, zL = 0.0;
-            risersXZ.Add(new Point2d(xL, zL));
+            profileXZ.Add(new Point2d(xL, zL));
             // With a landing it goes after step ceil(N/2); 7 steps put it after step 4.
             var splitIndex = (Ltg > 1e-9) ? (int)Math.Ceiling(N / 2.0) : N;
 
@@ -436,12 +436,12 @@ namespace Comma.GH.Components.Utils
                 // Riser end (tilted)
                 var xTop = xL + riserHorizStep;
                 var zTop = zL + dzStep;
-                risersXZ.Add(new Point2d(xTop, zTop));
+                profileXZ.Add(new Point2d(xTop, zTop));
                 risersLines.Add(LineFromXZ(plane, new Point2d(xBot, zBot), new Point2d(xTop, zTop)));
 
                 // Tread top
                 var xTread = xTop + Rc;
-                risersXZ.Add(new Point2d(xTread, zTop));
+                profileXZ.Add(new Point2d(xTread, zTop));
                 treadsLines.Add(LineFromXZ(plane, new Point2d(xTop, zTop), new Point2d(xTread, zTop)));
 
                 // advance for next step
@@ -452,13 +452,13 @@ namespace Comma.GH.Components.Utils
                 if (Ltg > 1e-9 && i == splitIndex - 1)
                 {
                     xL += Ltg;
-                    risersXZ.Add(new Point2d(xL, zL));
+                    profileXZ.Add(new Point2d(xL, zL));
                 }
             }
 
             // -------- Local → global polyline and curve --------
-            var ptsW = new List<Point3d>(risersXZ.Count);
-            foreach (var s in risersXZ)
+            var ptsW = new List<Point3d>(profileXZ.Count);
+            foreach (var s in profileXZ)
             {
                 // Global = Origin + x*X + z*Z  where our "XZ" are plane coords (x in plane.XAxis, z in plane.ZAxis)
                 ptsW.Add(plane.Origin + plane.XAxis * s.X + plane.ZAxis * s.Y);
@@ -480,15 +480,15 @@ namespace Comma.GH.Components.Utils
             DA.SetData(3, N);
 
             // Comfort info (uses Run per step and rise per step)
-            var totalRun = (2.0 * slopeMag + Rc) * scale;
+            var comfortSum = (2.0 * slopeMag + Rc) * scale;
 
-            var isComfort = totalRun >= 600.0 && totalRun <= 640.0;
+            var isComfort = comfortSum >= 600.0 && comfortSum <= 640.0;
             DA.SetData(4, isComfort);
             if (!isComfort)
             {
                 AddRuntimeMessage(
                     GH_RuntimeMessageLevel.Remark,
-                    $"2h + b = {totalRun:0.#} mm (outside 600–640 mm)."
+                    $"2h + b = {comfortSum:0.#} mm (outside 600–640 mm)."
                 );
             }
         }
