@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using Comma.Core;
 using Grasshopper.Kernel;
 using Rhino.Geometry;
 
@@ -55,10 +56,9 @@ namespace Dalmetra.GH.Components.Utils
                 return;
             }
 
-            const double phi = 1.61803398874989484820458683436563;
             // Example: a length of 10 gives a longer part of about 6.18 and a shorter part of
             // about 3.82.
-            double longer = totalLen / phi; // length of the longer part (a = b·φ)
+            double longer = totalLen / CommaConstant.PHI; // length of the longer part (a = b·φ)
             // LengthParameter always measures from the curve start. To put the long part at the
             // end, the short length (about 3.82 of 10) is measured instead.
             double targetLen = fromEnd ? (totalLen - longer) : longer;

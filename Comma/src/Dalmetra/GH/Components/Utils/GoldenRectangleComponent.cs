@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using Comma.Core;
 using Grasshopper.Kernel;
 using Rhino.Geometry;
 
@@ -48,10 +49,9 @@ namespace Dalmetra.GH.Components.Utils
                 return;
             }
 
-            const double phi = 1.61803398874989484820458683436563; // golden ratio
             // Example: the default interval from -1000 to 1000 has length 2000, which gives a
             // height of about 1236.07.
-            double height = length / phi;
+            double height = length / CommaConstant.PHI;
 
             // Y interval centered at 0 for a nice rectangle on the plane
             Rhino.Geometry.Interval yInt = new Rhino.Geometry.Interval(-0.5 * height, 0.5 * height);

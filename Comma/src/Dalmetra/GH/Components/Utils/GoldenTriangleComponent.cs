@@ -2,6 +2,7 @@ using System;
 using Grasshopper.Kernel;
 using Rhino.Geometry;
 using GH_IO.Serialization;
+using Comma.Core;
 
 namespace Dalmetra.GH.Components.Utils
 {
@@ -89,10 +90,9 @@ namespace Dalmetra.GH.Components.Utils
 
             // Golden-isoceles triangle where base = b, equal sides = a = φ·b (b/φ for the gnomon)
             // Height = sqrt(a^2 - (b/2)^2)
-            const double phi = 1.61803398874989484820458683436563; // golden ratio
-            // This equals phi minus 1, which is also 1 divided by phi.
-            const double rPhiInv = 0.6180339887498948482045868343656;
-            double ff = (_mode == TriMode.GoldenTriangle) ? phi : rPhiInv;
+            // Phi minus 1 is also 1 divided by phi.
+            const double rPhiInv = CommaConstant.PHI - 1;
+            double ff = (_mode == TriMode.GoldenTriangle) ? CommaConstant.PHI : rPhiInv;
             double a = ff * b;
             double w = 0.5 * b;
             // Example with base 2000: golden mode gives legs of about 3236.07 and a height of
