@@ -83,10 +83,6 @@ namespace Dalmetra.GH.Components.Utils
             // again.
             c2?.SetUserString("GoldenPart", fromEnd ? "long" : "short");
 
-            // Reporting sanity (optional): compute lengths of parts
-            double len1 = c1?.GetLength() ?? 0.0;
-            double len2 = c2?.GetLength() ?? 0.0;
-
             // Outputs
             DA.SetData(0, P);
             DA.SetData(1, t);
