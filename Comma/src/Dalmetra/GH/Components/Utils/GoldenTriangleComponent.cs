@@ -92,25 +92,25 @@ namespace Dalmetra.GH.Components.Utils
             // Height = sqrt(a^2 - (b/2)^2)
             // Phi minus 1 is also 1 divided by phi.
             const double rPhiInv = CommaConstant.PHI - 1;
-            double ff = (_mode == TriMode.GoldenTriangle) ? CommaConstant.PHI : rPhiInv;
-            double a = ff * b;
+            double legRatio = (_mode == TriMode.GoldenTriangle) ? CommaConstant.PHI : rPhiInv;
+            double a = legRatio * b;
             double w = 0.5 * b;
             // Example with base 2000: golden mode gives legs of about 3236.07 and a height of
             // about 3077.68. Gnomon mode gives legs of about 1236.07 and a height of about 726.5.
-            double h = a * a - w * w;
-            if (h <= 0)
+            double heightSquared = a * a - w * w;
+            if (heightSquared <= 0)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Invalid geometry.");
                 return;
             }
-            double h2 = Math.Sqrt(h);
+            double height = Math.Sqrt(heightSquared);
 
             // Base endpoints spanning xInterval along the plane
             Point3d p0 = plane.Origin + plane.XAxis * xInt.T0;
             Point3d p1 = plane.Origin + plane.XAxis * xInt.T1;
 
             // Apex sits mid-way, offset by height along plane Y
-            Point3d apex = (p0 + p1) * 0.5 + plane.YAxis * h2;
+            Point3d apex = (p0 + p1) * 0.5 + plane.YAxis * height;
 
             // CCW polyline: p0 → p1 → apex → p0
             Polyline triangle = new Polyline(new[] { p0, p1, apex, p0 });
