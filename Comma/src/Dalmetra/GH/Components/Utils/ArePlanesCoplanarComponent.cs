@@ -93,12 +93,12 @@ namespace Dalmetra.GH.Components.Utils
                 return;
             }
 
-            // Distance from any point on A to plane B (using A.Origin)
+            // Distance from B's origin to plane A
             // (This is the canonical coplanarity test.)
-            double distanceToB = Math.Abs(planeA.DistanceTo(planeB.Origin));
+            double distanceToA = Math.Abs(planeA.DistanceTo(planeB.Origin));
             // This checks one point only: B's origin against plane A, using the signed distance's
             // magnitude. It is reliable only because the normals already passed the angle test.
-            if (distanceToB > absTol)
+            if (distanceToA > absTol)
             {
                 DA.SetData(0, 0);
                 return;
