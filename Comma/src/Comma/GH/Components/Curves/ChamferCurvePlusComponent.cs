@@ -72,21 +72,19 @@ namespace Comma.GH.Components.Curves
 				return;
 			}
 
-			var invalidCrv = crv;
-
 			// A single X value applies to every parameter. Otherwise the counts must match, e.g. 3
 			// parameters need 1 or 3 distances.
 			if (xs.Count != 1 && xs.Count != ts.Count)
 			{
 				AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "There should be an equal amount of parameters and X distances, or a single X distance.");
-				DA.SetData(0, invalidCrv);
+				DA.SetData(0, crv);
 				return;
 			}
 
 			if (ys.Count != 1 && ys.Count != ts.Count)
 			{
 				AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "There should be an equal amount of parameters and Y distances, or a single Y distance.");
-				DA.SetData(0, invalidCrv);
+				DA.SetData(0, crv);
 				return;
 			}
 
@@ -94,7 +92,7 @@ namespace Comma.GH.Components.Curves
 			if (segments == null || segments.Length == 0)
 			{
 				AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Curve could not be segmented.");
-				DA.SetData(0, invalidCrv);
+				DA.SetData(0, crv);
 				return;
 			}
 
@@ -339,7 +337,7 @@ namespace Comma.GH.Components.Curves
 
 			if (outputCurves.Count == 0)
 			{
-				DA.SetData(0, invalidCrv);
+				DA.SetData(0, crv);
 				DA.SetDataList(1, nearestNodeTs);
 				return;
 			}
@@ -354,7 +352,7 @@ namespace Comma.GH.Components.Curves
 			if (joinedCrvs.Length != 1)
 			{
 				AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Chamfers failed to join cleanly.");
-				DA.SetData(0, invalidCrv);
+				DA.SetData(0, crv);
 				DA.SetDataList(1, nearestNodeTs);
 				return;
 			}

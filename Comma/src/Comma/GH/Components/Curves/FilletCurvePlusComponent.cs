@@ -40,21 +40,19 @@ namespace Comma.GH.Components.Curves
         /// </summary>
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            Curve curve = null;
+            Curve crv = null;
             List<double> tList = new List<double>();
             List<double> rList = new List<double>();
 
-            if (!DA.GetData(0, ref curve)) { return; }
+            if (!DA.GetData(0, ref crv)) { return; }
             if (!DA.GetDataList(1, tList)) { return; }
             if (!DA.GetDataList(2, rList)) { return; }
 
-            if (curve == null)
+            if (crv == null)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Invalid curve.");
                 return;
             }
-
-            Curve crv = curve;
 
             // A single radius is reused for every parameter. Otherwise radii pair with parameters
             // by index.
