@@ -40,12 +40,12 @@ namespace Comma.GH.Components.Curves
             if (!curve.IsClosed)
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "The provied curve is a open curve. Use 'Try Get Arc' component instead");
             // When no circle is found the output stays empty.
-            if (!curve.TryGetCircle(out var arc, tolerance))
+            if (!curve.TryGetCircle(out var circle, tolerance))
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "No circle found within the tolerance.");
                 return;
             }
-            DA.SetData(0, arc);
+            DA.SetData(0, circle);
         }
 
         protected override Bitmap Icon => Resources.Comma_Curve_TryGetCircle;
