@@ -153,13 +153,13 @@ namespace Comma.GH.Components.Curves
                 case FlexibleType.EqualByLength:
                     // The 1e-6 offset keeps a length that is an exact multiple from flooring one
                     // short, e.g. 10000 / 1000 computed as 9.9999999 still gives 10 segments.
-                    int xcount = (int)Math.Floor(crvLength / length + 1e-6);
+                    int segmentCount = (int)Math.Floor(crvLength / length + 1e-6);
                     // A curve shorter than the target length still gets one segment, giving only
                     // its two end points.
-                    if (xcount < 1)
-                        xcount = 1;
-                    pars.AddRange(crv.DivideByCount(xcount, true, out Point3d[] xcountPoints));
-                    pts.AddRange(xcountPoints);
+                    if (segmentCount < 1)
+                        segmentCount = 1;
+                    pars.AddRange(crv.DivideByCount(segmentCount, true, out Point3d[] byLengthPoints));
+                    pts.AddRange(byLengthPoints);
                     break;
 
                 case FlexibleType.FlexibleFirst:
@@ -180,7 +180,7 @@ namespace Comma.GH.Components.Curves
                     break;
 
                 case FlexibleType.FlexibleMiddle:
-                    if (!crv.NormalizedLengthParameter(1.0, out double nlparam))
+                    if (!crv.NormalizedLengthParameter(1.0, out _))
                     {
                         AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Failed to compute the normalized length parameter for the end.");
                         return;
@@ -259,28 +259,28 @@ namespace Comma.GH.Components.Curves
                     break;
 
                 case FlexibleType.FlexibleFirstAndLast:
-                    if (!crv.NormalizedLengthParameter(1.0, out double nlparam1))
+                    if (!crv.NormalizedLengthParameter(1.0, out _))
                     {
                         AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Failed to compute the normalized length parameter for the end.");
                         return;
                     }
 
-                    Point3d[] flexLastParams2s;
-                    double[] flexLastParams2 = crv.DivideByLength(length, false, false, out flexLastParams2s);
+                    Point3d[] flexBothPts;
+                    double[] flexBothParams = crv.DivideByLength(length, false, false, out flexBothPts);
                     // A curve no longer than the length has no division inside it.
-                    if (flexLastParams2 == null || flexLastParams2.Length == 0)
+                    if (flexBothParams == null || flexBothParams.Length == 0)
                     {
                         AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Curve is too short to divide by this length.");
                         return;
                     }
                     // The last value returned by DivideByLength is a curve parameter, so the
                     // length up to it is measured.
-                    double prevLength = crv.GetLength(new Interval(crv.Domain.T0, flexLastParams2[flexLastParams2.Length - 1]));
+                    double prevLength = crv.GetLength(new Interval(crv.Domain.T0, flexBothParams[flexBothParams.Length - 1]));
                     // Half of the length left after the last division is cut from each side, so
                     // the leftover is split between the first and last segments.
-                    crv.LengthParameter((crvLength - prevLength) * 0.5, out double startLength);
-                    crv.LengthParameter(crvLength - ((crvLength - prevLength) * 0.5), out double endLength);
-                    Curve trimmedCurve = crv.Trim(startLength, endLength);
+                    crv.LengthParameter((crvLength - prevLength) * 0.5, out double startParam);
+                    crv.LengthParameter(crvLength - ((crvLength - prevLength) * 0.5), out double endParam);
+                    Curve trimmedCurve = crv.Trim(startParam, endParam);
 
                     if (trimmedCurve == null)
                     {
