@@ -2,6 +2,7 @@ using System;
 using Grasshopper.Kernel;
 using Rhino.Geometry;
 using GH_IO.Serialization;
+using Comma.Core;
 
 namespace Dalmetra.GH.Components.Utils
 {
@@ -89,28 +90,27 @@ namespace Dalmetra.GH.Components.Utils
 
             // Golden-isoceles triangle where base = b, equal sides = a = φ·b (b/φ for the gnomon)
             // Height = sqrt(a^2 - (b/2)^2)
-            const double phi = 1.61803398874989484820458683436563; // golden ratio
-            // This equals phi minus 1, which is also 1 divided by phi.
-            const double rPhiInv = 0.6180339887498948482045868343656;
-            double ff = (_mode == TriMode.GoldenTriangle) ? phi : rPhiInv;
-            double a = ff * b;
+            // Phi minus 1 is also 1 divided by phi.
+            const double rPhiInv = CommaConstant.PHI - 1;
+            double legRatio = (_mode == TriMode.GoldenTriangle) ? CommaConstant.PHI : rPhiInv;
+            double a = legRatio * b;
             double w = 0.5 * b;
             // Example with base 2000: golden mode gives legs of about 3236.07 and a height of
             // about 3077.68. Gnomon mode gives legs of about 1236.07 and a height of about 726.5.
-            double h = a * a - w * w;
-            if (h <= 0)
+            double heightSquared = a * a - w * w;
+            if (heightSquared <= 0)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Invalid geometry.");
                 return;
             }
-            double h2 = Math.Sqrt(h);
+            double height = Math.Sqrt(heightSquared);
 
             // Base endpoints spanning xInterval along the plane
             Point3d p0 = plane.Origin + plane.XAxis * xInt.T0;
             Point3d p1 = plane.Origin + plane.XAxis * xInt.T1;
 
             // Apex sits mid-way, offset by height along plane Y
-            Point3d apex = (p0 + p1) * 0.5 + plane.YAxis * h2;
+            Point3d apex = (p0 + p1) * 0.5 + plane.YAxis * height;
 
             // CCW polyline: p0 → p1 → apex → p0
             Polyline triangle = new Polyline(new[] { p0, p1, apex, p0 });
