@@ -1,67 +1,96 @@
-using Grasshopper;
-using Grasshopper.Kernel;
-using Grasshopper.Kernel.Special;
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
+using Grasshopper;
+using Grasshopper.GUI.Canvas;
+using Grasshopper.Kernel;
+using Grasshopper.Kernel.Special;
 
-namespace Comma.GH.ColorGroups.ColorGroups
+namespace Comma.GH.ColorGroups.ColorGroups;
+
+/// <summary>
+/// Clears stored values and/or removes incoming wires on the selected items, with groups treated as
+/// their members.
+/// </summary>
+public partial class ClearComponentInputs
 {
-    public partial class ClearComponentInputs
+    public void ClearSelectedInputs(bool clearPersistentData, bool disconnectWires)
     {
-        /// <summary>
-        /// Returns true only if a value was actually cleared, so no-op calls do not force a
-        /// recompute.
-        /// </summary>
-        private bool ClearPersistentDataForParam(IGH_Param param)
+        if (!clearPersistentData && !disconnectWires)
+            return;
+
+        GH_Document? document = Instances.ActiveCanvas?.Document;
+        if (document is null)
+            return;
+
+        List<IGH_DocumentObject> selected = document.SelectedObjects();
+        if (!selected.Any())
+            return;
+
+        HashSet<IGH_Param> targetedInputs = new HashSet<IGH_Param>();
+        HashSet<IGH_DocumentObject> expanded = new HashSet<IGH_DocumentObject>();
+        foreach (IGH_DocumentObject obj in selected)
         {
-            // Generic persistent data, found by reflection
-            var paramType = param.GetType();
-            // PersistentData is generic per param type, so it is reached by reflection rather than
-            // through one shared interface.
-            var pdCountProp = paramType.GetProperty("PersistentDataCount");
-            if (pdCountProp != null && (int)pdCountProp.GetValue(param) > 0)
+            // Groups are expanded with the members of their nested groups.
+            if (obj is GH_Group grp)
             {
-                var pdProp = paramType.GetProperty("PersistentData");
-                var pdIList = pdProp?.GetValue(param);
-                var clearMethod = pdIList?.GetType().GetMethod("Clear");
-                if (clearMethod != null)
-                {
-                    param.RecordUndoEvent("Clear Values");
-                    clearMethod.Invoke(pdIList, null);
-                    param.ExpireSolution(true);
-                    param.ExpirePreview(true);
-                    return true;
-                }
+                foreach (IGH_DocumentObject member in grp.ObjectsRecursive())
+                    expanded.Add(member);
             }
-
-            // Special params that keep their values elsewhere
-            switch (param)
+            else
             {
-                // Only sliders not already at their minimum count as a change, so repeated clears
-                // report nothing.
-                case GH_NumberSlider slider when slider.Slider.Value != slider.Slider.Minimum:
-                    slider.Slider.Value = slider.Slider.Minimum;
-                    slider.ExpireSolution(true);
-                    return true;
-
-                case GH_Panel panel when !string.IsNullOrEmpty(panel.UserText):
-                    panel.UserText = string.Empty;
-                    panel.ExpireSolution(true);
-                    return true;
-
-                case GH_BooleanToggle toggle when toggle.Value:
-                    toggle.Value = false;
-                    toggle.ExpireSolution(true);
-                    return true;
-
-                case GH_ValueList valueList when valueList.FirstSelectedItem != null:
-                    // An index of -1 is passed to clear the list's selection.
-                    valueList.SelectItem(-1);
-                    valueList.ExpireSolution(true);
-                    return true;
+                expanded.Add(obj);
             }
-            return false;
         }
+
+        foreach (IGH_DocumentObject obj in expanded)
+        {
+            // For components only input parameters are targeted; outputs are left untouched.
+            if (obj is IGH_Component component)
+            {
+                targetedInputs.UnionWith(component.Params.Input);
+            }
+            else if (obj is IGH_Param param)
+            {
+                targetedInputs.Add(param);
+            }
+        }
+
+        if (!targetedInputs.Any())
+            return;
+
+        bool changed = false;
+        // A HashSet stops a parameter selected both directly and through a group from being
+        // handled twice.
+        foreach (IGH_Param param in targetedInputs)
+        {
+            if (clearPersistentData && ClearPersistentDataForParam(param))
+                changed = true;
+            if (disconnectWires && DisconnectWiresForParam(param))
+                changed = true;
+        }
+
+        // The solution is re-run and the canvas redrawn only if something actually changed.
+        if (changed)
+        {
+            document.NewSolution(false);
+            Instances.ActiveCanvas.Refresh();
+        }
+    }
+
+    private bool DisconnectWiresForParam(IGH_Param param)
+    {
+        // Parameters with no sources report no change, so they do not trigger a new solution.
+        if (param.SourceCount > 0)
+        {
+            param.RecordUndoEvent("Disconnect Wires");
+            param.RemoveAllSources();
+            param.ExpireSolution(true);
+            return true;
+        }
+
+        return false;
     }
 }
