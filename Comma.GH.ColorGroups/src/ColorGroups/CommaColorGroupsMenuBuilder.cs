@@ -30,7 +30,7 @@ public class CommaColorGroupsMenuBuilder
     private static ToolStripMenuItem? _fixWiresFaintItem;
     private static ToolStripMenuItem? _fixWiresHiddenItem;
     private static bool _shortcutsRegistered = false;
-    public static void Build(ToolStripMenuItem EditTab)
+    public static void Build(ToolStripMenuItem commaMenu)
     {
         // Touch Enabled so each manager is initialised
         _ = ColorGroupsManager.Enabled;
@@ -75,10 +75,10 @@ public class CommaColorGroupsMenuBuilder
         }
         colorGroupRoot.DropDownItems.Add(_resetColorGroupItem);
 
-        EditTab.DropDownItems.Add(colorGroupRoot);
+        commaMenu.DropDownItems.Add(colorGroupRoot);
 
         // -------------------------------------------------------------
-        // Fix Params sub-menu (force NameFixed on all params)
+        // Fix Params sub-menu (force name display on all params)
         // -------------------------------------------------------------
         var fixParamsRoot = new ToolStripMenuItem("Fix Params")
         {
@@ -110,7 +110,7 @@ public class CommaColorGroupsMenuBuilder
         }
         fixParamsRoot.DropDownItems.Add(_resetParamsItem);
 
-        EditTab.DropDownItems.Add(fixParamsRoot);
+        commaMenu.DropDownItems.Add(fixParamsRoot);
 
         // -------------------------------------------------------------
         // Fix Wire sub-menu (faint cross-group wires)
@@ -164,7 +164,7 @@ public class CommaColorGroupsMenuBuilder
         }
         fixWireRoot.DropDownItems.Add(_fixWiresHiddenItem);
 
-        EditTab.DropDownItems.Add(fixWireRoot);
+        commaMenu.DropDownItems.Add(fixWireRoot);
 
         // -------------------------------------------------------------
         // Settings dialog
@@ -179,7 +179,7 @@ public class CommaColorGroupsMenuBuilder
             var dialog = new ColorGroupDialog();
             dialog.ShowModal(Rhino.UI.RhinoEtoApp.MainWindow);
         };
-        EditTab.DropDownItems.Add(settingsItem);
+        commaMenu.DropDownItems.Add(settingsItem);
 
         // -------------------------------------------------------------
         // Scribble sub-menu (label groups, size +/-)
@@ -214,9 +214,9 @@ public class CommaColorGroupsMenuBuilder
         }
         scribbleRoot.DropDownItems.Add(_scribbleSizeDownItem);
 
-        EditTab.DropDownItems.Add(scribbleRoot);
+        commaMenu.DropDownItems.Add(scribbleRoot);
 
-        EditTab.DropDownItems.Add(new ToolStripSeparator());
+        commaMenu.DropDownItems.Add(new ToolStripSeparator());
 
         // -------------------------------------------------------------
         // Clear Selected Inputs
@@ -236,7 +236,7 @@ public class CommaColorGroupsMenuBuilder
                     clearPersistentData : true);
             };
         }
-        EditTab.DropDownItems.Add(_clearInputsItem);
+        commaMenu.DropDownItems.Add(_clearInputsItem);
 
         // -------------------------------------------------------------
         // Internalise Selected Inputs
@@ -253,7 +253,7 @@ public class CommaColorGroupsMenuBuilder
                 action.Run();
             };
         }
-        EditTab.DropDownItems.Add(_internaliseInputsItem);
+        commaMenu.DropDownItems.Add(_internaliseInputsItem);
 
         // -------------------------------------------------------------
         // Auto Reference
@@ -265,7 +265,7 @@ public class CommaColorGroupsMenuBuilder
             _autoReferenceItem.Image = Properties.Resources.autoReference;
             _autoReferenceItem.Click += (s, e) => AutoReferenceManager.Run();
         }
-        EditTab.DropDownItems.Add(_autoReferenceItem);
+        commaMenu.DropDownItems.Add(_autoReferenceItem);
 
         // -------------------------------------------------------------
         // Register with Grasshopper's keyboard shortcut aggregator once.
