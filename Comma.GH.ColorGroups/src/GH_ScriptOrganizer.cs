@@ -159,7 +159,7 @@ namespace Comma.GH.ColorGroups
                 string label = kvp.Key;
                 var btn = new ToolStripButton
                 {
-                    Image       = (Image)CreateColorSwatch(color),
+                    Image       = CreateColorSwatch(color),
                     ToolTipText = label,
                     Tag         = ColorButtonTag
                 };
@@ -191,7 +191,7 @@ namespace Comma.GH.ColorGroups
         {
             var btn = new ToolStripButton
             {
-                Image       = (Image)WireIcon(display),
+                Image       = WireIcon(display),
                 ToolTipText = "Set selected wires: " + label,
                 Tag         = WireButtonTag
             };

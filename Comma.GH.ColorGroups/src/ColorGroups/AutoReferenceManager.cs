@@ -50,7 +50,7 @@ public static class AutoReferenceManager
 
         // Objects of unsupported types classify as null and are dropped here.
         List<(RhinoObject Obj, ParamKind? Kind)> classified = selected
-            .Select(o => (Obj: o, Kind: (ParamKind?)Classify(o)))
+            .Select(o => (Obj: o, Kind: Classify(o)))
             .Where(p => p.Kind.HasValue)
             .ToList();
 
@@ -84,7 +84,7 @@ public static class AutoReferenceManager
             param.Attributes.Pivot = new PointF(x0 - bounds.Left, y - bounds.Top);
             param.Attributes.PerformLayout();
 
-            document.AddObject((IGH_DocumentObject)param, false, int.MaxValue);
+            document.AddObject(param, false, int.MaxValue);
             // The next parameter starts below this one's laid-out height plus Gap.
             y += param.Attributes.Bounds.Height + Gap;
         }

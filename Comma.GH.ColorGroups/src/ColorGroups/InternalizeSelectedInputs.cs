@@ -131,7 +131,7 @@ namespace Comma.GH.ColorGroups.ColorGroups
                         var goo = item as IGH_Goo;
                         // Each item is duplicated, so the stored data does not share instances
                         // with upstream outputs; null items stay null.
-                        targetList.Add((IGH_Goo)goo?.Duplicate());
+                        targetList.Add(goo?.Duplicate());
                     }
                 }
             }
