@@ -249,13 +249,10 @@ namespace Comma.GH.ColorGroups.ColorGroups
             _rows.Clear();
 
             var currentPrefixColors = GlobalColorOperations.CurrentPrefixColors;
-            var defaultPrefixColors = GlobalColorOperations.DefaultPrefixColors;
 
-            // Rows are built only from the current prefixes. The default colour read here is never
-            // used, so it has no effect on the rows.
+            // Rows are built only from the current prefixes.
             foreach (var kvp in currentPrefixColors)
             {
-                defaultPrefixColors.TryGetValue(kvp.Key, out System.Drawing.Color defColor);
                 AddRow(kvp.Key, kvp.Value, false);
             }
         }

@@ -83,8 +83,7 @@ namespace Comma.GH.ColorGroups.ColorGroups
             var doc = ActiveDoc;
             if (doc == null) return;
 
-            var parms = doc.Objects.OfType<IGH_Param>();
-            foreach (var par in parms)
+            foreach (var par in doc.Objects.OfType<IGH_Param>())
                 FixInput(par);
         }
 
@@ -171,8 +170,7 @@ namespace Comma.GH.ColorGroups.ColorGroups
         {
             if (!_enabled) return;
 
-            var args = e.Objects.OfType<IGH_Param>();
-            foreach (var par in args)
+            foreach (var par in e.Objects.OfType<IGH_Param>())
                 FixInput(par);
         }
 

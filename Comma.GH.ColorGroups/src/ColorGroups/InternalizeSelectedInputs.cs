@@ -121,8 +121,7 @@ namespace Comma.GH.ColorGroups.ColorGroups
                 if (sourceList == null) continue;
 
                 // Explicitly create the parameters for the call and find the IList result
-                var potentialTargetList = ensurePathMethod.Invoke(persistentData, new object[] { branchPath });
-                var targetList = potentialTargetList as IList;
+                var targetList = ensurePathMethod.Invoke(persistentData, new object[] { branchPath }) as IList;
 
                 if (targetList != null)
                 {
