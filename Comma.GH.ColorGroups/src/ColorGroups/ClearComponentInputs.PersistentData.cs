@@ -23,12 +23,12 @@ namespace Comma.GH.ColorGroups.ColorGroups
             if (pdCountProp != null && (int)pdCountProp.GetValue(param) > 0)
             {
                 var pdProp = paramType.GetProperty("PersistentData");
-                var pdIList = pdProp?.GetValue(param);
-                var clearMethod = pdIList?.GetType().GetMethod("Clear");
+                var persistentData = pdProp?.GetValue(param);
+                var clearMethod = persistentData?.GetType().GetMethod("Clear");
                 if (clearMethod != null)
                 {
                     param.RecordUndoEvent("Clear Values");
-                    clearMethod.Invoke(pdIList, null);
+                    clearMethod.Invoke(persistentData, null);
                     param.ExpireSolution(true);
                     param.ExpirePreview(true);
                     return true;

@@ -321,8 +321,8 @@ namespace Comma.GH.ColorGroups.ColorGroups
                 // Faint only when there is at least one source and none of them shares a group
                 // with this object; an unconnected input gets default. Example: two sources, one
                 // in a shared group, gives default.
-                var all = sources.Count > 0 && sources.All(o => !HasGroupsInCommon(o, obj));
-                var display = all ? GH_ParamWireDisplay.faint : GH_ParamWireDisplay.@default;
+                var crossGroup = sources.Count > 0 && sources.All(o => !HasGroupsInCommon(o, obj));
+                var display = crossGroup ? GH_ParamWireDisplay.faint : GH_ParamWireDisplay.@default;
                 ApplyAutoWireDisplay(param, display);
             }
 
@@ -335,8 +335,8 @@ namespace Comma.GH.ColorGroups.ColorGroups
                         .OfType<IGH_ActiveObject>()
                         .ToList();
 
-                    var all = sources.Count > 0 && sources.All(o => !HasGroupsInCommon(o, obj));
-                    var display = all ? GH_ParamWireDisplay.faint : GH_ParamWireDisplay.@default;
+                    var crossGroup = sources.Count > 0 && sources.All(o => !HasGroupsInCommon(o, obj));
+                    var display = crossGroup ? GH_ParamWireDisplay.faint : GH_ParamWireDisplay.@default;
                     ApplyAutoWireDisplay(input, display);
                 }
             }

@@ -78,9 +78,9 @@ namespace Comma.GH.ColorGroups.ColorGroups
                     // For each name the field is tried before a property of the same name; break
                     // stops at the first successful write.
                     if (field?.FieldType == typeof(Color)) { field.SetValue(null, color); break; }
-                    var prop2 = groupType.GetProperty(fieldName, staticFlags);
-                    if (prop2 != null && prop2.CanWrite && prop2.PropertyType == typeof(Color))
-                    { prop2.SetValue(null, color); break; }
+                    var prop = groupType.GetProperty(fieldName, staticFlags);
+                    if (prop != null && prop.CanWrite && prop.PropertyType == typeof(Color))
+                    { prop.SetValue(null, color); break; }
                 }
                 catch { }
             }
