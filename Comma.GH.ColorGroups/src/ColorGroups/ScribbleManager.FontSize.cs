@@ -13,7 +13,7 @@ namespace Comma.GH.ColorGroups.ColorGroups
 {
     public static partial class ScribbleManager
     {
-        // ----------------- METHOD 2: UPDATE SCRIBBLE SIZE -----------------
+        // ----------------- UPDATE SCRIBBLE SIZE -----------------
 
         /// <summary>
         /// Creates a font bigger/smaller for selected scribble(s).
